@@ -1,0 +1,7 @@
+namespace Ralsalio.Controls
+{
+    /// <summary>
+    /// Raised for card notices; CardEventArgs carries the details.
+    /// </summary>
+    public delegate void CardEventHandler(object sender, CardEventArgs e);
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ralsalio.Controls.Resources
+{
+    public class Common : ResourceDictionary
+    {
+        public Common() : base()
+        {
+        }
+
+        // =====================================================================
+
+        public void ExpanderSectionLoaded( object Sender, RoutedEventArgs e )
+        {
+            // Expects a Border in a template; stretches the presenter hosting it so the section
+            // fills the width.
+            Border r = Sender as Border;
+            ContentPresenter p = r.TemplatedParent as ContentPresenter;
+            p.HorizontalAlignment = HorizontalAlignment.Stretch;
+        }
+    }
+}
