@@ -1,7 +1,5 @@
 using Ralsalio.Card;
 using Ralsalio.Card.Items;
-using Ralsalio.CatalogueProvider;
-using Ralsalio.Reather;
 using Ralsalio.Sql;
 using Ralsalio.Web;
 using Lucene.Net.Documents;

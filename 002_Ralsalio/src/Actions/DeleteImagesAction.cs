@@ -17,7 +17,6 @@ namespace Ralsalio.Actions
     using Ralsalio.Sql;
 
     using Util = Ralsalio.Util;
-    using Ralsalio.Extensions;
 
     /// <summary>
     /// Deletes cached card images once no downloaded or attached record still refers to the card.
@@ -225,7 +224,7 @@ namespace Ralsalio.Actions
 
             foreach (Download Download in DeletedDownloads)
             {
-                rc = rc && DeleteGrabbedImages(Download.ShortCode, Download.CardVersion);
+                rc = rc && DeletePreviewImages(Download.ShortCode);
             }
 
             return rc;
@@ -237,7 +236,7 @@ namespace Ralsalio.Actions
 
             foreach (Actions.Items.File File in DeletedFiles)
             {
-                rc = rc && DeleteGrabbedImages(File.ShortCode, File.CardVersion);
+                rc = rc && DeletePreviewImages(File.ShortCode);
             }
 
             return rc;
@@ -249,7 +248,7 @@ namespace Ralsalio.Actions
 
             foreach (Attachment Attachment in DeletedAttachments)
             {
-                rc = rc && DeleteGrabbedImages(Attachment.ShortCode, Attachment.CardVersion);
+                rc = rc && DeletePreviewImages(Attachment.ShortCode);
             }
 
             return rc;

@@ -7,9 +7,6 @@ using Ralsalio.Feedback;
 using Ralsalio.Settings;
 using Ralsalio.Sql;
 using Ralsalio.Web;
-using Ralsalio.File;
-using Ralsalio.FileConverter;
-using Ralsalio.ZipLib;
 
 namespace Ralsalio.Actions {
     /// <summary>

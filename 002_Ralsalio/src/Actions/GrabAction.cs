@@ -127,7 +127,7 @@ namespace Ralsalio.Actions
                 while (c.Reader.Read())
                     downloadsHistory.Add(new Download(
                         String.IsNullOrEmpty(SqlUtil.FieldString(c.Reader["ShortCode"])) ? null : SqlUtil.FieldString(c.Reader["ShortCode"]),
-                        SqlUtil.FieldInt(c.Reader["ShortCode"], -1).Value,
+                        SqlUtil.FieldInt(c.Reader["CardVersion"], -1).Value,
                         String.IsNullOrEmpty(SqlUtil.FieldString(c.Reader["CardId"])) ? null : SqlUtil.FieldString(c.Reader["CardId"]),
                         DateTimeUtil.ToEpoch(SqlUtil.FieldDateTime(c.Reader["JsonCreated"])),
                         Audit.CurrentUserVersion)
@@ -178,7 +178,7 @@ namespace Ralsalio.Actions
                             string TempImageFile = cardImage.ImageFile(Env.ImagesFolder);
                             // Existing files are kept unless OverwriteImages is set, which avoids
                             // fetching again on repeat grabs.
-                            if (!File.Exists(TempImageFile) || OverwriteImages)
+                            if (!System.IO.File.Exists(TempImageFile) || OverwriteImages)
                             {
                                 Task<WebResponse> T1 = cardImage.DownloadAsync(Env.ImagesFolder, OverwriteImages, true, x);
                                 // The continuation returns the antecedent's Result, so a failed
@@ -203,9 +203,9 @@ namespace Ralsalio.Actions
                         Env.MakeFolderExist(tempCard.QrCode.Normal.ImageFolder(Env.ImagesFolder));
 
                         string TempQr = tempCard.QrCode.Normal.ImageFile(Env.ImagesFolder);
-                        if (!File.Exists(TempQr) || OverwriteImages)
+                        if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T2 = tempCard.QrCode.Normal.DownloadAsync(Env.ImagesFolder);
+                            Task<WebResponse> T2 = tempCard.QrCode.Normal.DownloadAsync(Env.ImagesFolder, true, false, null);
                             Task<WebResponse> C2 = T2.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code {0} for {1} Version {2}",
@@ -222,9 +222,9 @@ namespace Ralsalio.Actions
                         Env.MakeFolderExist(tempCard.QrCode.Plain.ImageFolder(Env.ImagesFolder));
 
                         string TempQr = tempCard.QrCode.Plain.ImageFile(Env.ImagesFolder);
-                        if (!File.Exists(TempQr) || OverwriteImages)
+                        if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T3 = tempCard.QrCode.Plain.DownloadAsync(Env.ImagesFolder);
+                            Task<WebResponse> T3 = tempCard.QrCode.Plain.DownloadAsync(Env.ImagesFolder, true, false, null);
                             Task<WebResponse> C3 = T3.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code (plain) {0} for {1} Version {2}",
@@ -241,9 +241,9 @@ namespace Ralsalio.Actions
                         Env.MakeFolderExist(tempCard.QrCode.Mini.ImageFolder(Env.ImagesFolder));
 
                         string TempQr = tempCard.QrCode.Mini.ImageFile(Env.ImagesFolder);
-                        if (!File.Exists(TempQr) || OverwriteImages)
+                        if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T4 = tempCard.QrCode.Mini.DownloadAsync(Env.ImagesFolder);
+                            Task<WebResponse> T4 = tempCard.QrCode.Mini.DownloadAsync(Env.ImagesFolder, true, false, null);
                             Task<WebResponse> C4 = T4.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code (mini) {0} for {1} Version {2}",

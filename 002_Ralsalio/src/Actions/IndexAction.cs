@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using Ralsalio.Actions.Items;
 using Ralsalio.Card;
-using Ralsalio.Core.SQLite;
 using Ralsalio.Sql;
 using Lucene.Net.Documents;
 using NLog;

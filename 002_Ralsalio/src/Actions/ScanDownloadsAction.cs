@@ -161,6 +161,11 @@ namespace Ralsalio.Actions {
 			}
 		}
 
+		public IList<Scanned> Index(string ImagesFolder, string[] Fields) {
+			// No short code: every download is compared with the index.
+			return Index(ImagesFolder, Fields, null, null);
+		}
+
 		/// <summary>
 		/// Loads and classifies downloads only on the first call or when none were passed in. Later
 		/// calls keep working through the remaining marked rows.

@@ -233,6 +233,10 @@ namespace Ralsalio.Actions
             switch(File.Action)
             {
                 case "Update":
+                    // The old entries for this file are removed before the new cards are added, as
+                    // ScanFileAction does: the delete matches Source and Reference, so run after
+                    // the add it would remove the new cards too.
+                    FilesIndex.Delete(Env.FilesSource, File.FileName);
                     Cards = FilesIndex.AddDeck(Env.FilesSource, File.FileName, GetFileJson(File), File.Created, File.Updated, ImagesFolder);
                     if (Cards == null)
                     {
@@ -251,10 +255,6 @@ namespace Ralsalio.Actions
                             CardId = Card.CardId
                         });
                     }
-
-                    // The old entries for this file are removed after the new cards are added; if
-                    // adding fails the old entries stay in place.
-                    FilesIndex.Delete(Env.FilesSource, File.FileName);
 
                     Log.Debug(string.Format("Updated file '{0}' in Scan Index", File.FileName));
                     break;

@@ -27,6 +27,14 @@ namespace Ralsalio.Actions.Items
         }
 
         /// <summary>
+        /// Key and version only, for image bookkeeping; JsonCreated, UserVersion and Action stay null.
+        /// </summary>
+        public Download(string ShortCode, int CardVersion, string CardId)
+            : this(ShortCode, CardVersion, CardId, null, null, null)
+        {
+        }
+
+        /// <summary>
         /// Stores the arguments as given, with no null checks; Id and StarId stay null until set by
         /// the caller.
         /// </summary>
