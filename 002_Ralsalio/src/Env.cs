@@ -40,6 +40,7 @@ namespace Ralsalio {
 				if (Id == Guid.Empty) {
 					Id = Guid.NewGuid();
 					BindingSettings.Default.DeviceId = Id;
+					BindingSettings.Default.Save();
 				}
 				return Id;
 			}
@@ -294,12 +295,12 @@ namespace Ralsalio {
 		/*************************************************************************/
 		public static void MakeFolderExist(string Path) {
 			DirectoryInfo Info = new DirectoryInfo(Path);
-			// Builds the path one segment at a time from the drive, creating each missing folder
-			// in turn.
-			string[] Parts = Info.FullName.Split(new char[] { '\\' });
+			// Builds the path one segment at a time from the drive (or the root), creating each
+			// missing folder in turn; either separator may appear in the full name.
+			string[] Parts = Info.FullName.Split(new char[] { '\\', '/' });
 			string Current = Parts[0];
 			for (int Index = 1; Index < Parts.Length; Index++) {
-				Current = string.Format(@"{0}\{1}", Current, Parts[Index]);
+				Current = string.Format(@"{0}{1}{2}", Current, System.IO.Path.DirectorySeparatorChar, Parts[Index]);
 				if (!Directory.Exists(Current)) {
 					Directory.CreateDirectory(Current);
 				}

@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 
 using NLog;
 using RestSharp;
+using RestSharp.Authenticators;
 
 namespace Ralsalio.Feedback
 {
@@ -120,10 +121,10 @@ namespace Ralsalio.Feedback
 
             var Request = new RestRequest(Path, Method);
 
-            Request.AddHeader("Accept", "application/json");
-            // Clears the parameter list after AddHeader, so the Accept header added just above is
-            // dropped along with any other parameters.
+            // The parameter list is cleared before the Accept header is added, so the header is
+            // the only parameter sent.
             Request.Parameters.Clear();
+            Request.AddHeader("Accept", "application/json");
 
             var Response = Client.Execute(Request);
 

@@ -287,9 +287,9 @@ namespace Ralsalio.Manage
 				Current.Clear();
 				Tag Tag;
 				while (Adapter.Reader.Read()) {
-					Tag = new Tag(Adapter.Reader["Name"] == null ? null : Ralsalio.Manage.Tag.Unescape(Adapter.Reader["Name"].ToString()), Adapter.Reader["Colour"] == null ? null : Adapter.Reader["Colour"].ToString(), null, false);
-					// If a name appears more than once, the first row wins. Shortcut is not read
-					// and every loaded tag starts unassigned.
+					Tag = new Tag(Adapter.Reader["Name"] == null ? null : Ralsalio.Manage.Tag.Unescape(Adapter.Reader["Name"].ToString()), Adapter.Reader["Colour"] == null ? null : Adapter.Reader["Colour"].ToString(), Adapter.Reader["Shortcut"] == null ? null : Adapter.Reader["Shortcut"].ToString(), false);
+					// If a name appears more than once, the first row wins. Every loaded tag
+					// starts unassigned.
 					if (!Current.Contains(Tag))
 						Current.Add(Tag);
 				}

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using NLog;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ralsalio.Environments;
 
 namespace Ralsalio.Settings
 {
@@ -44,9 +43,9 @@ namespace Ralsalio.Settings
         public ServiceSettings(string ServiceSettingsPath)
         {
             this.ServiceSettingsPath = ServiceSettingsPath;
-            // JsonObject starts out empty and nothing here fills it, so every getter returns its
-            // default.
-            JsonObject = new JObject();
+            // Values come from the settings file when it exists; every getter falls back to its
+            // default for keys the file lacks (or when there is no file).
+            JsonObject = File.Exists(ServiceSettingsPath) ? JObject.Parse(File.ReadAllText(ServiceSettingsPath)) : new JObject();
         }
     }
 }

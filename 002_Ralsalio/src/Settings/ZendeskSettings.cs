@@ -112,10 +112,10 @@ namespace Ralsalio.Settings
             if (string.IsNullOrEmpty(UserName)) { JsonObject.SelectToken("zendesk.user_name").Parent.Remove(); }
             if (string.IsNullOrEmpty(UserEmail)) { JsonObject.SelectToken("zendesk.user_email").Parent.Remove(); }
 
-            // Fields and GroupIds are only assigned when the JSON held an array, so these counts
-            // assume both were set beforehand.
-            if (Fields.Count == 0) { JsonObject.SelectToken("zendesk.fields").Parent.Remove(); }
-            if (GroupIds.Count == 0) { JsonObject.SelectToken("zendesk.groups").Parent.Remove(); }
+            // Fields and GroupIds are only assigned when the JSON held an array; unset ones are
+            // written as null by ToJsonObject and stripped like empty ones.
+            if (Fields == null || Fields.Count == 0) { JsonObject.SelectToken("zendesk.fields").Parent.Remove(); }
+            if (GroupIds == null || GroupIds.Count == 0) { JsonObject.SelectToken("zendesk.groups").Parent.Remove(); }
         }
 
         /// <summary>
@@ -152,14 +152,14 @@ namespace Ralsalio.Settings
                 {
                     site = Site,
                     submit_url = UrlSubmitRequest,
-                    apiuser = Util.ToUnsecureString(Util.Unprotect(ApiUser)),
-                    apikey = Util.ToUnsecureString(Util.Unprotect(ApiKey)),
+                    apiuser = ApiUser == null ? null : Util.ToUnsecureString(Util.Unprotect(ApiUser)),
+                    apikey = ApiKey == null ? null : Util.ToUnsecureString(Util.Unprotect(ApiKey)),
                     anonymous_name = AnonymousName,
                     anonymous_email = AnonymousEmail,
                     user_name = UserName,
                     user_email = UserEmail,
-                    fields = Fields.Select(Field => new { id = Field.Value.Id, title = Field.Value.Title, options = Field.Value.Options.Select(Option => new { name = Option.Name, value = Option.Value }) }),
-                    groups = GroupIds.Select(Group => new { id = Group.Value, name = Group.Key })
+                    fields = Fields == null ? null : Fields.Select(Field => new { id = Field.Value.Id, title = Field.Value.Title, options = Field.Value.Options.Select(Option => new { name = Option.Name, value = Option.Value }) }),
+                    groups = GroupIds == null ? null : GroupIds.Select(Group => new { id = Group.Value, name = Group.Key })
                 }
             });
         }
