@@ -373,7 +373,13 @@ namespace Ralsalio {
 				int Description;
 				// Only the yes or no result is returned; the connection description flags are
 				// ignored.
-				return InternetGetConnectedState(out Description, 0);
+				try {
+					return InternetGetConnectedState(out Description, 0);
+				}
+				catch (DllNotFoundException) {
+					// No wininet (Mono on Linux): ask the network stack instead.
+					return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+				}
 			}
 		}
 
