@@ -20,10 +20,9 @@ namespace Ralsalio
                 // be started again, so a new instance is needed.
                 if (Scheduler == null) { return QuartzSchedulerStatus.Shutdown; }                   // scheduler created?
                 if (Scheduler.IsShutdown) { return QuartzSchedulerStatus.Shutdown; }                // scheduler shutting down?
-                // Started is checked before standby. Under this order a started scheduler that was
-                // later paused may still report Started.
-                if (Scheduler.IsStarted) { return QuartzSchedulerStatus.Started; }                  // scheduler started?
+                // Standby is checked before started: IsStarted stays true for a paused scheduler.
                 if (Scheduler.InStandbyMode) { return QuartzSchedulerStatus.Paused; }               // scheduler paused?
+                if (Scheduler.IsStarted) { return QuartzSchedulerStatus.Started; }                  // scheduler started?
                 return QuartzSchedulerStatus.Unknown;                               // unknown status?
             }
         }
@@ -133,6 +132,7 @@ namespace Ralsalio
         /// Counts running instances of one job. A job can pass its own context as Exclude so that
         /// it leaves itself out, for example to see whether another copy is already running.
         /// </summary>
+        public int JobCount(string JobName, string JobGroup) { return JobCount(Scheduler, JobName, JobGroup, null); }
         public int JobCount(string JobName, string JobGroup, JobExecutionContext Exclude) { return JobCount(Scheduler, JobName, JobGroup, Exclude); }
         public static int JobCount(IScheduler Scheduler, string JobName, string JobGroup, JobExecutionContext Exclude)
         {
