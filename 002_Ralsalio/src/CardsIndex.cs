@@ -65,13 +65,16 @@ namespace Ralsalio
 					reader = IndexReader.Open(Directory, true);
 				}
 
-				// Documents are read by position 0..NumDocs-1, which covers every document only
-				// while the reader holds no deletions.
-				int N = reader.NumDocs();
+				// Documents are read by position 0..MaxDoc-1; deleted slots are skipped.
+				int N = reader.MaxDoc();
 				Document document = null;
 				Card.Base card = null;
 				for (int n = 0; n < N; n++)
 				{
+					if (reader.IsDeleted(n))
+					{
+						continue;
+					}
 					document = reader.Document(n, selector);
 					card = Ralsalio.Card.Base.DocumentToCard(document);
 					// A card read with a field subset is marked as a stub so callers know it is
@@ -894,8 +897,8 @@ namespace Ralsalio
 		#region Distinct
 		public IList<string> DistinctMetaTags()
 		{
-			// ShortCode terms come straight from the index term list.
-			return Terms("ShortCode").Select(Tag => Tag).Distinct().ToList();
+			// Tag terms come straight from the index term list.
+			return Terms("Meta.Tags").Select(Tag => Tag).Distinct().ToList();
 		}
 		public IList<string> DistinctCardIds()
 		{

@@ -22,12 +22,12 @@ namespace Ralsalio
     /// Flattens lists into numbered document fields and reads them back; the writer and reader for
     /// each type must use the same field names.
     /// </summary>
-    class LuceneUtil
+    static class LuceneUtil
     {
         /// <summary>
         /// Same rules as JsonUtil.JsonBoolean: "1"/"0" or true/false, otherwise DefaultValue.
         /// </summary>
-        public static bool? FieldBoolean(string Field, bool? DefaultValue)
+        public static bool? FieldBoolean(string Field, bool? DefaultValue = null)
         {
             bool? FieldBoolean = DefaultValue;
             bool Bool;
@@ -48,7 +48,7 @@ namespace Ralsalio
             }
             return FieldBoolean;
         }
-        public static int? FieldInt(string Field, int? DefaultValue)
+        public static int? FieldInt(string Field, int? DefaultValue = null)
         {
             int? FieldInt = DefaultValue;
             int Int;
@@ -56,7 +56,7 @@ namespace Ralsalio
                 FieldInt = Int;
             return FieldInt;
         }
-        public static DateTime? FieldDateTime(string Field, DateTime? DefaultValue)
+        public static DateTime? FieldDateTime(string Field, DateTime? DefaultValue = null)
         {
             DateTime? FieldDateTime = DefaultValue;
             DateTime Date;
@@ -78,7 +78,7 @@ namespace Ralsalio
         /**
          * Document.Get 获取列表数据
          */
-        public static void DocumentList(Document Document, IList<History> List, string FieldName)
+        public static void DocumentList(this Document Document, IList<History> List, string FieldName)
         {
             // A missing or unparsable count field leaves Count at 0, so a document written without
             // this list reads back as empty.
@@ -98,7 +98,7 @@ namespace Ralsalio
         /// Orientation is stored under its enum name by ListToFields; an empty value reads back as
         /// Landscape.
         /// </summary>
-        public static void DocumentList(Document Document, IList<CardImage> List, string FieldName)
+        public static void DocumentList(this Document Document, IList<CardImage> List, string FieldName)
         {
             int Count = 0;
             int.TryParse(Document.Get(string.Format("{0}Count", FieldName)), out Count);
@@ -118,7 +118,7 @@ namespace Ralsalio
                 );
             }
         }
-        public static void DocumentList(Document Document, IList<string> List, string FieldName)
+        public static void DocumentList(this Document Document, IList<string> List, string FieldName)
         {
             int Count = 0;
             int.TryParse(Document.Get(string.Format("{0}Count", FieldName)), out Count);
@@ -129,7 +129,7 @@ namespace Ralsalio
         /// <summary>
         /// Each card is stored as its own JSON string and rebuilt through Card.Base.JsonToCard.
         /// </summary>
-        public static void DocumentList(Document Document, IList<Card.Base> List, string FieldName)
+        public static void DocumentList(this Document Document, IList<Card.Base> List, string FieldName)
         {
             int Count = 0;
             int.TryParse(Document.Get(string.Format("{0}Count", FieldName)), out Count);
@@ -140,7 +140,7 @@ namespace Ralsalio
         /**
          * List 转换为 Fields
          */
-        public static void ListToFields(Document Document, IList<History> List, string FieldName, Field.Store Store, Field.Index Index)
+        public static void ListToFields(this Document Document, IList<History> List, string FieldName, Field.Store Store, Field.Index Index)
         {
             // The count field is written first under "<name>Count"; items follow as
             // "<name><index><part>", e.g. "History0From", the layout DocumentList reads back.
@@ -151,7 +151,7 @@ namespace Ralsalio
                 Document.Add(new Field(string.Format("{0}{1}To", FieldName, I.ToString()), List [I].To, Store, Index));
             }
         }
-        public static void ListToFields(Document Document, IList<CardImage> List, string FieldName, Field.Store Store, Field.Index Index)
+        public static void ListToFields(this Document Document, IList<CardImage> List, string FieldName, Field.Store Store, Field.Index Index)
         {
             Document.Add(new Field(string.Format("{0}Count", FieldName), List.Count.ToString(), Store, Index));
             for (int I = 0; I < List.Count; I++) {
@@ -165,7 +165,7 @@ namespace Ralsalio
                 Document.Add(new Field(string.Format("{0}{1}Checksum", FieldName, I.ToString()), List [I].Checksum, Store, Index));
             }
         }
-        public static void ListToFields(Document Document, IList<string> List, string FieldName, Field.Store Store, Field.Index Index)
+        public static void ListToFields(this Document Document, IList<string> List, string FieldName, Field.Store Store, Field.Index Index)
         {
             Document.Add(new Field(string.Format("{0}Count", FieldName), List.Count.ToString(), Store, Index));
             for (int I = 0; I < List.Count; I++) {
@@ -173,7 +173,7 @@ namespace Ralsalio
                 Document.Add(new Field(string.Format("{0}{1}", FieldName, I.ToString()), List [I] == null ? "" : List [I], Store, Index));
             }
         }
-        public static void ListToFields(Document Document, IList<Card.Base> List, string FieldName, Field.Store Store, Field.Index Index)
+        public static void ListToFields(this Document Document, IList<Card.Base> List, string FieldName, Field.Store Store, Field.Index Index)
         {
             Document.Add(new Field(string.Format("{0}Count", FieldName), List.Count.ToString(), Store, Index));
             for (int I = 0; I < List.Count; I++) {

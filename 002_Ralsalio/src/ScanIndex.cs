@@ -6,7 +6,6 @@ using System.Linq;
 using Ralsalio.Card;
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
-using Lucene.Net.Analysis.Tokenattributes;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
@@ -50,13 +49,13 @@ namespace Ralsalio
                     IR = IndexReader.Open(Directory, true);                         // otherwise, grab the reader
                 }
 
-                // NumDocs leaves out deleted documents, but the loop reads ids 0 to NumDocs-1, so
-                // once deletes exist the ids may not line up one to one with live documents.
-                int MaxDoc = IR.NumDocs();                                          // grab total count
+                // Ids run from 0 to MaxDoc-1, deleted documents included, so those are skipped.
+                int MaxDoc = IR.MaxDoc();                                           // grab total count
                 Document iDoc = null;
                 Scanned iScanned = null;
                 for (int i = 0; i < MaxDoc; i++)
                 {
+                    if (IR.IsDeleted(i)) { continue; }                              // skip deleted documents
                     iDoc = IR.Document(i, FS);                                      // fetch document with field selection
                     iScanned = new Scanned(iDoc);                                   // create Scanned object
                     // A card loaded with only some fields is marked as a stub, so it is not
@@ -228,6 +227,7 @@ namespace Ralsalio
             return Output;                                                          // return the cards that were added
         }
 
+        public Scanned Add(string Source, string Reference, string Related, string Ads, string Json, DateTime? SourceInserted, DateTime? SourceUpdated) { return Add(Source, Reference, Related, Ads, Json, SourceInserted, SourceUpdated, null); }
         public Scanned Add(string Source, string Reference, string Related, string Ads, string Json, DateTime? SourceInserted, DateTime? SourceUpdated, string ImagesFolder)
         {
             if (Source == null) { throw new ArgumentNullException("Source"); }
@@ -241,11 +241,11 @@ namespace Ralsalio
             ScannedCard.Source = Source;
             ScannedCard.Reference = Reference;
             ScannedCard.Related = Related;
+            ScannedCard.Ads = Ads;
             ScannedCard.SourceInserted = SourceInserted;
             ScannedCard.SourceUpdated = SourceUpdated;
 
-            // ScannedCard.Ads and ImagesFolder are never set here, so those arguments do not reach
-            // the stored document.
+            // ImagesFolder is not kept on the scanned card, so it does not reach the stored document.
             Add(ScannedCard.ToDocument());
 
             return ScannedCard;
