@@ -12,7 +12,7 @@ namespace Ralsalio
     using System.IO;
     using System.Security;
 
-    public class SqlUtil
+    public static class SqlUtil
     {
         private static Logger Log = LogManager.GetCurrentClassLogger();
         private static RalsalioDatabase mSharedDatabase = null;
@@ -552,10 +552,9 @@ namespace Ralsalio
 
         public static void DisposeSharedDatabase()
         {
-            // Goes through the property, which opens the database if it is not already open, so
-            // this test is always true. After disposal the field is cleared so that the next
-            // access opens it again.
-            if (SharedDatabase != null)
+            // Tests the field, not the property, so a closed database is not opened just to be
+            // disposed. After disposal the field is cleared so that the next access opens it again.
+            if (mSharedDatabase != null)
             {
                 SharedDatabase.Dispose();
                 mSharedDatabase = null;
@@ -613,12 +612,12 @@ namespace Ralsalio
             return Field == null || Field == System.DBNull.Value;
         }
 
-        public static string FieldString(object Field)
+        public static string FieldString(this object Field)
         {
             return FieldString(Field, null);
         }
 
-        public static string FieldString(object Field, string DefaultValue)
+        public static string FieldString(this object Field, string DefaultValue)
         {
             string result = DefaultValue;
             // Only a string value is returned as is. Any other type, such as a number, gives
@@ -638,6 +637,11 @@ namespace Ralsalio
                 result = ((string)Field).ToSecureString();
             }
             return result;
+        }
+
+        public static bool? FieldBoolean(object Field)
+        {
+            return FieldBoolean(Field, null);
         }
 
         public static bool? FieldBoolean(object Field, bool? DefaultValue)
@@ -666,20 +670,25 @@ namespace Ralsalio
             return result;
         }
 
+        public static int? FieldInt(object Field)
+        {
+            return FieldInt(Field, null);
+        }
+
         public static int? FieldInt(object Field, int? DefaultValue)
         {
             if (!IsNull(Field))
             {
                 // A double is truncated toward zero by the cast, so 3.9 gives 3 and -3.9 gives -3.
                 // A double outside the int range gives an undefined result in an unchecked
-                // context.
-                if (Field is int || Field is double)
+                // context. SQLite hands INTEGER columns back as long.
+                if (Field is int || Field is long || Field is double)
                 {
-                    return Field is int ? (int)Field : (int)(double)Field;
+                    return Field is int ? (int)Field : Field is long ? (int)(long)Field : (int)(double)Field;
                 }
             }
-            // Numeric text such as "42" is parsed. Text like "4.2", or a long value, which is
-            // neither int, double nor string, gives DefaultValue.
+            // Numeric text such as "42" is parsed. Text like "4.2", or any other type, gives
+            // DefaultValue.
             if (!IsNull(Field) && Field is string)
             {
                 string s = FieldString(Field);
@@ -692,7 +701,7 @@ namespace Ralsalio
             return DefaultValue;
         }
 
-        public static DateTime? FieldDateTime(object Field, DateTime? DefaultValue = null)
+        public static DateTime? FieldDateTime(this object Field, DateTime? DefaultValue = null)
         {
             DateTime? result = DefaultValue;
             if (!IsNull(Field) && Field is string)
@@ -713,12 +722,12 @@ namespace Ralsalio
             Enum result = DefaultValue;
             if (!IsNull(Field))
             {
-                if (Field is int)
+                if (Field is int || Field is long)
                 {
                     // Enum.Parse with the number as text returns that value even when the enum
                     // does not define it. A string naming no member throws ArgumentException
                     // rather than falling back to DefaultValue.
-                    result = Enum.Parse(EnumType, ((int)Field).ToString(), true) as Enum;
+                    result = Enum.Parse(EnumType, Field.ToString(), true) as Enum;
                 }
                 else if (Field is string)
                 {

@@ -133,11 +133,12 @@ namespace System.Data.SQLite
         }
 
         /// <summary>
-        /// Creates (or truncates to) an empty database file.
+        /// Creates (or truncates to) an empty database file. The path goes through the framework's
+        /// file API as given, so it names the same file as the caller's File.Exists test.
         /// </summary>
         public static void CreateFile(string databaseFileName)
         {
-            File.Create(NativePath(databaseFileName)).Dispose();
+            File.Create(databaseFileName).Dispose();
         }
 
         public void Dispose()

@@ -69,7 +69,7 @@ namespace Ralsalio.Sql {
 
 		/*************************************************************************/
 		private int ToVersion1() {
-			ExecuteNonQuery(SqlSchemaVersion1, true);
+			ExecuteNonQuery(SqlSchemaVersion1, false);
 
 			int Version = int.Parse(ExecuteScalar(GetCurrentVersion, true).ToString());
 

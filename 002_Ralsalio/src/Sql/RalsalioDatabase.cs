@@ -156,7 +156,7 @@ namespace Ralsalio.Sql
                 if (Version == 1)
                 {
                     // Set default values
-                    UserSettingsReplace(Util.ToSecureString(""), Util.ToSecureString(""), Util.ToSecureString(""), null, null);
+                    using (UserSettingsReplace(Util.ToSecureString(""), Util.ToSecureString(""), Util.ToSecureString(""), null, null)) { }
                     Changed = true;
 
                     RaiseVersionChanged(Version);
@@ -666,7 +666,6 @@ namespace Ralsalio.Sql
             // A missing Created date is stored as DateTime.MinValue converted to UTC, not as null.
             Parameters.Add(new SQLiteParameter(@"Created", DbType.DateTime) { Value = (CardEx.Created == null ? DateTime.MinValue : ((DateTime) CardEx.Created)).ToUniversalTime() });
             Parameters.Add(new SQLiteParameter(@"IsPreview", IsPreview));
-            Parameters.Add(new SQLiteParameter(@"Accessed", DbType.DateTime) { Value = @CardEx.Accessed == null ? (DateTime?) null : ((DateTime) CardEx.Accessed).ToUniversalTime() });
 
             return ExecuteNonQuery(SqlCardExInsert, Parameters, false);
         }

@@ -79,8 +79,9 @@ namespace Ralsalio.Sql
                 Connection.Open();
 
             // ChangePassword re-keys the file on an open connection, so the stored Password is
-            // only updated after the re-key succeeds. This connection is never closed here.
+            // only updated after the re-key succeeds.
             Connection.ChangePassword(Ralsalio.Util.ToUnsecureString(Ralsalio.Util.Unprotect(Password)));
+            Connection.Dispose();
 
             this.Password = Password;
         }
@@ -115,7 +116,7 @@ namespace Ralsalio.Sql
 
         /// <summary>
         /// Nothing is released here because each command opens and disposes its own connection,
-        /// apart from Query and Encrypt.
+        /// apart from Query, whose Adapter the caller disposes.
         /// </summary>
         public void Dispose()
         {

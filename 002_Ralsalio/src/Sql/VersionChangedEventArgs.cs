@@ -21,4 +21,6 @@ namespace Ralsalio.Sql
             this.CurrentVersion = CurrentVersion;
         }
     }
+
+    public delegate void VersionChangedEventHandler(object sender, VersionChangedEventArgs e);
 }

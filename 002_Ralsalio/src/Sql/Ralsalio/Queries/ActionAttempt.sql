@@ -1,0 +1,4 @@
+-- Counts an attempt at an action.
+UPDATE Actions
+SET Attempts = Attempts + 1, Attempted = datetime('now')
+WHERE Sequence = @Sequence;

@@ -1,0 +1,4 @@
+-- Number of downloaded versions of one short code.
+SELECT COUNT(*)
+FROM Downloads
+WHERE ShortCode = @ShortCode;

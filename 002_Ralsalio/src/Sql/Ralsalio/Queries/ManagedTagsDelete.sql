@@ -1,0 +1,3 @@
+-- Removes a managed tag.
+DELETE FROM ManagedTags
+WHERE Name = @Name;
