@@ -74,7 +74,7 @@ namespace Ralsalio {
                 reader = null;
                 if (json == null) {
                     reader = Database.Card(Base.ShortCode, Base.CardId);
-                    if ((reader.Reader != null) && reader.Reader.HasRows) {
+                    if ((reader.Reader != null) && reader.Reader.Read()) {
                         json = reader.Reader["CardJson"].ToString();
                     }
                 }
@@ -146,6 +146,9 @@ namespace Ralsalio {
                     return null;
                 }
                 card = FirstCardFromString(SqlUtil.FieldString(previews.Reader["Json"]));
+                if (card == null) {
+                    return null;
+                }
                 // IsPreview is set before the stub test so the flag is on the card for any later
                 // database lookup such as JsonFromDatabase.
                 card.Audit.IsPreview = true;

@@ -40,12 +40,12 @@ namespace Ralsalio {
         }
 
         /// <summary>
-        /// The parsed text is taken as UTC and returned as local time. Unparsable text throws
-        /// InvalidCastException.
+        /// The parsed text is taken as UTC (unless it carries an offset) and returned as local time.
+        /// Unparsable text throws InvalidCastException.
         /// </summary>
         public static DateTime UtcStringToDateTime(this string UtcString) {
             DateTime utc;
-            if (DateTime.TryParse(UtcString, out utc)) {
+            if (DateTime.TryParse(UtcString, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out utc)) {
                 return DateTime.SpecifyKind(utc, DateTimeKind.Utc).ToLocalTime();
             }
             throw new InvalidCastException($"Cannot convert {UtcString} to UTC DateTime");

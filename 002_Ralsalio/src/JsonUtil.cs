@@ -14,7 +14,7 @@ namespace Ralsalio
     /// Static helpers that read decks, cards and previews from parsed JSON and turn selected tokens
     /// into typed values, falling back to a default when the token is missing or does not parse.
     /// </summary>
-    public class JsonUtil
+    public static class JsonUtil
     {
         /// <summary>
         /// A deck keeps its cards as an array under this key; a single card instead carries the
@@ -123,17 +123,17 @@ namespace Ralsalio
         /// Empty string and JSON null both come back as null, so the typed readers below treat them
         /// as missing and fall back to their defaults.
         /// </summary>
-        public static string JsonEmptyString (JToken JsonToken, string Selector)
+        public static string JsonEmptyString (this JToken JsonToken, string Selector)
         {
             return JsonString (JsonToken, Selector, null, true);
         }
 
-        public static string JsonEmptyString (JToken JsonToken, string Selector, string DefaultValue)
+        public static string JsonEmptyString (this JToken JsonToken, string Selector, string DefaultValue)
         {
             return JsonString (JsonToken, Selector, DefaultValue, true);
         }
 
-        public static string JsonString (JToken JsonToken, string Selector)
+        public static string JsonString (this JToken JsonToken, string Selector)
         {
             return JsonString (JsonToken, Selector, null);
         }
@@ -142,7 +142,7 @@ namespace Ralsalio
         /// A token that is present but JSON null always yields null, never DefaultValue;
         /// DefaultValue is used only when the selector matches nothing.
         /// </summary>
-        public static string JsonString (JToken JsonToken, string Selector, string DefaultValue, bool EmptyToNull = false)
+        public static string JsonString (this JToken JsonToken, string Selector, string DefaultValue, bool EmptyToNull = false)
         {
             JToken Part = JsonToken.SelectToken (Selector);
             // 与 Json 空字符串处理
@@ -158,7 +158,7 @@ namespace Ralsalio
         /// A present but empty value gives null, not DefaultValue, so an empty string in the JSON
         /// clears the value.
         /// </summary>
-        public static SecureString JsonSecureString (JToken JsonToken, string Selector, SecureString DefaultValue)
+        public static SecureString JsonSecureString (this JToken JsonToken, string Selector, SecureString DefaultValue)
         {
             JToken Part = JsonToken.SelectToken (Selector);
             // 与 Json 空字符串处理
@@ -174,7 +174,7 @@ namespace Ralsalio
         /// Both the parsed value and the default pass through Util.Protect before being returned;
         /// an empty value present in the JSON gives null even when a default is given.
         /// </summary>
-        public static SecureString JsonSecureAndProtectString (JToken JsonToken, string Selector, SecureString DefaultValue)
+        public static SecureString JsonSecureAndProtectString (this JToken JsonToken, string Selector, SecureString DefaultValue)
         {
             JToken Part = JsonToken.SelectToken (Selector);
             // 与 Json 空字符串处理
@@ -198,7 +198,12 @@ namespace Ralsalio
         /// "1" and "0" are accepted besides "true"/"false" in any case; anything else, including a
         /// missing or empty value, gives DefaultValue.
         /// </summary>
-        public static bool? JsonBoolean (JToken JsonToken, string Selector, bool? DefaultValue)
+        public static bool? JsonBoolean (this JToken JsonToken, string Selector)
+        {
+            return JsonBoolean (JsonToken, Selector, null);
+        }
+
+        public static bool? JsonBoolean (this JToken JsonToken, string Selector, bool? DefaultValue)
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             bool B;
@@ -214,7 +219,12 @@ namespace Ralsalio
             return DefaultValue;
         }
 
-        public static int? JsonInt (JToken JsonToken, string Selector, int? DefaultValue)
+        public static int? JsonInt (this JToken JsonToken, string Selector)
+        {
+            return JsonInt (JsonToken, Selector, null);
+        }
+
+        public static int? JsonInt (this JToken JsonToken, string Selector, int? DefaultValue)
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             int I;
@@ -224,7 +234,7 @@ namespace Ralsalio
             return DefaultValue;
         }
 
-        public static double? JsonDouble (JToken JsonToken, string Selector, double? DefaultValue)
+        public static double? JsonDouble (this JToken JsonToken, string Selector, double? DefaultValue)
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             double I;
@@ -238,7 +248,7 @@ namespace Ralsalio
         /// The number is passed to Enum.ToObject without a range check, so a value with no named
         /// member still becomes an enum value instead of DefaultValue.
         /// </summary>
-        public static Enum JsonEnumInt (JToken JsonToken, string Selector, Type EnumType, Enum DefaultValue = null)
+        public static Enum JsonEnumInt (this JToken JsonToken, string Selector, Type EnumType, Enum DefaultValue = null)
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             int I;
@@ -252,7 +262,7 @@ namespace Ralsalio
         /// Unlike the other readers, an unknown name throws from Enum.Parse rather than falling
         /// back; only blank or missing values use DefaultValue.
         /// </summary>
-        public static Enum JsonEnumString (JToken JsonToken, string Selector, Type EnumType, Enum DefaultValue = null)
+        public static Enum JsonEnumString (this JToken JsonToken, string Selector, Type EnumType, Enum DefaultValue = null)
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             if (!string.IsNullOrWhiteSpace (Result)) {
@@ -261,8 +271,21 @@ namespace Ralsalio
             return DefaultValue;
         }
 
-        public static DateTime? JsonDateTime (JToken JsonToken, string Selector, DateTime? DefaultValue)
+        public static DateTime? JsonDateTime (this JToken JsonToken, string Selector)
         {
+            return JsonDateTime (JsonToken, Selector, null);
+        }
+
+        /// <summary>
+        /// A value the JSON parser already read as a date is taken as it is; turning it into text
+        /// first would drop its fraction and offset and depend on the culture.
+        /// </summary>
+        public static DateTime? JsonDateTime (this JToken JsonToken, string Selector, DateTime? DefaultValue)
+        {
+            JToken Date = JsonToken.SelectToken (Selector);
+            if (Date != null && Date.Type == JTokenType.Date) {
+                return Date.Value<DateTime> ();
+            }
             string Result = JsonEmptyString (JsonToken, Selector);
             DateTime I;
             if (DateTime.TryParse (Result, out I)) {
@@ -275,7 +298,7 @@ namespace Ralsalio
         /// Items are appended to the caller's list, which is never cleared first; a missing
         /// selector leaves the list unchanged.
         /// </summary>
-        public static void JsonList (JToken JsonToken, IList<string> List, string Selector)
+        public static void JsonList (this JToken JsonToken, IList<string> List, string Selector)
         {
             JToken JsonList = JsonToken.SelectToken (Selector);
             if (JsonList == null) {
@@ -294,7 +317,7 @@ namespace Ralsalio
             }
         }
 
-        public static void JsonList (JToken JsonToken, IList<History> List, string Selector, string FieldName)
+        public static void JsonList (this JToken JsonToken, IList<History> List, string Selector, string FieldName)
         {
             JToken JsonList = JsonToken.SelectToken (Selector);
             if (JsonList == null) {
@@ -314,7 +337,7 @@ namespace Ralsalio
             }
         }
 
-        public static void JsonList (JToken JsonToken, IList<CardImage> List, string Selector)
+        public static void JsonList (this JToken JsonToken, IList<CardImage> List, string Selector)
         {
             JToken JsonList = JsonToken.SelectToken (Selector);
             if (JsonList == null) {

@@ -26,9 +26,9 @@ namespace Ralsalio.Card
                 int VersionMinor;
                 int CurrentMajor;
                 int CurrentMinor;
-                // Both versions must be "major.minor" with integer parts, and neither the major
-                // nor the minor part may exceed the current one. Against "1.4", "1.3" passes,
-                // while "1.5", "2.0" and "1.4.1" fail.
+                // Both versions must be "major.minor" with integer parts and the version may not
+                // exceed the current one. Against "1.4", "1.3" and "0.9" pass, while "1.5", "2.0"
+                // and "1.4.1" fail.
                 string[] Parts = SchemaVersion.Split('.');
                 string[] CurrentParts = CurrentSchemaVersion.Split('.');
                 if (Parts.Length != 2 || CurrentParts.Length != 2)
@@ -43,7 +43,7 @@ namespace Ralsalio.Card
                     return false;
                 if (VersionMajor > CurrentMajor)
                     return false;
-                if (VersionMinor > CurrentMinor)
+                if (VersionMajor == CurrentMajor && VersionMinor > CurrentMinor)
                     return false;
                 return true;
             }
@@ -257,7 +257,7 @@ namespace Ralsalio.Card
             // A null user version is written as the current one, so it never reads back as null or
             // 0.
             Document.Add(new Field("Audit.UserVersion", (!UserVersion.HasValue ? CurrentUserVersion.ToString() : UserVersion.Value.ToString()), Field.Store.YES, Field.Index.NOT_ANALYZED));
-            Document.Add(new Field("Audit.Serial", Serial, Field.Store.YES, Field.Index.NOT_ANALYZED));
+            Document.Add(new Field("Audit.Serial", Serial ?? "", Field.Store.YES, Field.Index.NOT_ANALYZED));
             Document.Add(new Field("Audit.IsStub", IsStub.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
             Document.Add(new Field("Audit.CardOwnership", CardOwnership.ToString(), Field.Store.YES, Field.Index.ANALYZED));
             Document.Add(new Field("Audit.DisplayAds", DisplayAds.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));

@@ -25,7 +25,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Windows;
 using System.ComponentModel;
-using Ralsalio.Validation;
 
 using NLog;
 
@@ -217,7 +216,7 @@ namespace Ralsalio.Card {
 			// Add the preview folder a card serial
 
 			if (String.IsNullOrEmpty(Audit.Serial)) {
-				Card.Audit.GenerateSerial(ShortCode);
+				Audit.Serial = Card.Audit.GenerateSerial(ShortCode);
 			}
 
 			for (int i = 0; i < Images.Count; i++) {
@@ -508,8 +507,8 @@ namespace Ralsalio.Card {
 
 					star = new {
 						id = Star.Id,
-						starid = Star.StarId,
-						fullname = Star.FriendlyName
+						star_id = Star.StarId,
+						friendly_name = Star.FriendlyName
 					},
 
 					address = new {
@@ -532,16 +531,18 @@ namespace Ralsalio.Card {
 						}
 					},
 
-					phones = new {
-						country_code = Phone1.CountryCode,
-						country_name = Phone1.CountryName,
-						number = Phone1.Number,
-						formatted = Phone1.Formatted,
+					phone = new {
+						phone_1_country_code = Phone1.CountryCode,
+						phone_1_country_name = Phone1.CountryName,
+						phone_1 = Phone1.Number,
+						phone_1_formatted = Phone1.Formatted,
+						phone_1_ext = Phone1.Extension,
 
-						country_code_2 = Phone2.CountryCode,
-						country_name_2 = Phone2.CountryName,
-						number_2 = Phone2.Number,
-						formatted_2 = Phone2.Formatted
+						phone_2_country_code = Phone2.CountryCode,
+						phone_2_country_name = Phone2.CountryName,
+						phone_2 = Phone2.Number,
+						phone_2_formatted = Phone2.Formatted,
+						phone_2_ext = Phone2.Extension
 					},
 
 					image_quality = ImageQualityMember,
@@ -563,59 +564,59 @@ namespace Ralsalio.Card {
 					#region Social Media
 
 					social = new {
-						skype_id = SocialLinks.Skype1,
-						skype_id_2 = SocialLinks.Skype2,
-						facebook_id = SocialLinks.Facebook,
-						twitter_id = SocialLinks.Twitter,
-						xing_id = SocialLinks.Xing,
-						cyworld_id = SocialLinks.Cyworld,
-						linkedin_id = SocialLinks.LinkedIn,
-						aim_id = SocialLinks.Aim,
-						icq_id = SocialLinks.Icq,
-						msn_id = SocialLinks.Msn,
-						gplus_id = SocialLinks.Gplus,
-						foursquare_id = SocialLinks.FourSquare,
-						heytell_id = SocialLinks.HeyTell,
-						yahoo_id = SocialLinks.Yahoo,
-						googletalk_id = SocialLinks.GoogleTalk,
-						gadugadu_id = SocialLinks.GaduGadu,
-						yahoojp_id = SocialLinks.YahooJapan,
-						qq_id = SocialLinks.Qq,
-						nateon_id = SocialLinks.Nateon,
-						hyves_id = SocialLinks.Hyves,
-						orkut_id = SocialLinks.Orkut,
-						mixi_id = SocialLinks.Mixi,
-						qip_id = SocialLinks.Qip,
-						rediff_id = SocialLinks.RediffBol,
-						vkontakte_id = SocialLinks.Vkontakte,
-						ebuddy_id = SocialLinks.Ebuddy,
-						mailru_id = SocialLinks.MailRuAgent,
-						ebay_id = SocialLinks.Ebay,
-						weibo_id = SocialLinks.Weibo,
-						myspace_id = SocialLinks.MySpace,
-						flickr_id = SocialLinks.Flickr,
-						instagram_id = SocialLinks.Instagram,
-						kakao_id = SocialLinks.Kakao,
-						pinterest_id = SocialLinks.Pinterest,
-						tumblr_id = SocialLinks.Tumblr,
-						vimeo_id = SocialLinks.Vimeo,
-						wechat_id = SocialLinks.WeChat,
-						youtube_id = SocialLinks.YouTube
+						skype = SocialLinks.Skype1,
+						skype2 = SocialLinks.Skype2,
+						facebook = SocialLinks.Facebook,
+						twitter = SocialLinks.Twitter,
+						xing = SocialLinks.Xing,
+						cyworld = SocialLinks.Cyworld,
+						linkedin = SocialLinks.LinkedIn,
+						aim = SocialLinks.Aim,
+						icq = SocialLinks.Icq,
+						msn = SocialLinks.Msn,
+						gplus = SocialLinks.Gplus,
+						foursquare = SocialLinks.FourSquare,
+						heytell = SocialLinks.HeyTell,
+						yahoo = SocialLinks.Yahoo,
+						googletalk = SocialLinks.GoogleTalk,
+						gadugadu = SocialLinks.GaduGadu,
+						yahoojapan = SocialLinks.YahooJapan,
+						qq = SocialLinks.Qq,
+						nateon = SocialLinks.Nateon,
+						hyves = SocialLinks.Hyves,
+						orkut = SocialLinks.Orkut,
+						mixi = SocialLinks.Mixi,
+						qip = SocialLinks.Qip,
+						rediffbol = SocialLinks.RediffBol,
+						vkontakte = SocialLinks.Vkontakte,
+						ebuddy = SocialLinks.Ebuddy,
+						mailruagent = SocialLinks.MailRuAgent,
+						ebay = SocialLinks.Ebay,
+						weibo = SocialLinks.Weibo,
+						myspace = SocialLinks.MySpace,
+						flickr = SocialLinks.Flickr,
+						instagram = SocialLinks.Instagram,
+						kakao = SocialLinks.Kakao,
+						pinterest = SocialLinks.Pinterest,
+						tumblr = SocialLinks.Tumblr,
+						vimeo = SocialLinks.Vimeo,
+						wechat = SocialLinks.WeChat,
+						youtube = SocialLinks.YouTube
 					},
 
 					#endregion
 
-					expires_at = Audit.Expiry.HasValue ? Audit.Expiry.Value.ToString("yyyy-MM-dd") : null,
-					images = OriginalImages.Select(Image => new { related = Image.Related, URL = Image.Source, caption = String.IsNullOrEmpty(Image.Description) ? Image.Title : string.Format("{0}\n{1}", Image.Title, Image.Description), product_link = Image.ProductLink, orientation = Image.Orientation, checksum = Image.Checksum, ad_shortcode = Image.Ad }),
+					card_expiry = Audit.Expiry.HasValue ? Audit.Expiry.Value.ToString("yyyy-MM-dd") : null,
+					images = OriginalImages.Select(Image => new { image = Image.Source, shortcode = Image.Related, ad_shortcode = Image.Ad, title = String.IsNullOrEmpty(Image.Description) ? Image.Title : string.Format("{0}\n{1}", Image.Title, Image.Description), product_link = Image.ProductLink, type = Image.Orientation, checksum = Image.Checksum }),
 
 					thumbnail = Thumbnail == null ? null : Thumbnail.Source,
 
 					cover_image = CoverImage1Index,
 					cover_image_2 = CoverImage2Index,
 
-					display_ads = Audit.DisplayAds ? 1 : 0,
+					displayad = Audit.DisplayAds ? 1 : 0,
 
-					qrcode = new System.Collections.Generic.Dictionary<string, string> { { "normal", QrCode.Normal == null ? null : QrCode.Normal.Source }, { "plain", QrCode.Plain == null ? null : QrCode.Plain.Source }, { "mini", QrCode.Mini == null ? null : QrCode.Mini.Source } },
+					aqrcode = new System.Collections.Generic.Dictionary<string, string> { { "normal", QrCode.Normal == null ? null : QrCode.Normal.Source }, { "plain", QrCode.Plain == null ? null : QrCode.Plain.Source }, { "mini", QrCode.Mini == null ? null : QrCode.Mini.Source } },
 
 					bingmaps = new System.Collections.Generic.Dictionary<string, string> { { "default", BingMaps.Default }, { "marker", BingMaps.Marker }, { "tick", BingMaps.Tick }, { "frontofcard", BingMaps.FrontOfCard }, { "logo", BingMaps.Logo } },
 

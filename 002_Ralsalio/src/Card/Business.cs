@@ -446,30 +446,31 @@ namespace Ralsalio.Card
 			return JObject.FromObject(
 			new
 			{
-				spec = // Version of the schema of this .json file format.
+				ralsaliocard = new {
+				schemaversion = // Version of the schema of this .json file format.
 				this.Audit.SchemaVersion,
-				created = // Date and time the card was created.
+				creation_time = // Date and time the card was created.
 				( this.Audit.JsonCreated == null ? null : DateTimeUtil.ToIsoString( this.Audit.JsonCreated.Value ) ),
-				version = // Version of the card data.
+				cardversion = // Version of the card data.
 				CardVersion.ToString(),
 				checksum = Checksum,
 				type = // Type of card. Possible values: "personal", "business", "event", "item".
 				this.CardType,
-				identifier = // Unique code used to identify this card.
+				cardnum = // Unique code used to identify this card.
 				ShortCode,
-				short_code = ShortCode,
-				id = // Unique identifier of this card.
+				shortcode = ShortCode,
+				cardid = // Unique identifier of this card.
 				CardId,
-				group = // Group to which this card belongs.
+				groupname = // Group to which this card belongs.
 				CardGroup,
-				previews = from Preview in PreviewList // A list of previews.
+				preview = from Preview in PreviewList // A list of previews.
 						   select Preview,
 				image_quality = ImageQualityJson,
 				star = (object) new
 				{
 					id = Star.Id, // Unique reference of the star this card is assigned to.
 					star_id = Star.StarId, // Short reference to the star this card is assigned to.
-					name = Star.FriendlyName, // Name of the star this card is assigned to.
+					friendly_name = Star.FriendlyName, // Name of the star this card is assigned to.
 				},
 				name = (object) new // Name of the card.
 				{
@@ -486,10 +487,10 @@ namespace Ralsalio.Card
 				},
 				address = (object) new // Postal addresses.
 				{
-					primary = (object) new // A physical address for this contact location.
+					address = (object) new // A physical address for this contact location.
 					{
-						address1 = Address.Address1, // Primary address line.
-						address2 = Address.Address2, // Secondary address line.
+						address_1 = Address.Address1, // Primary address line.
+						address_2 = Address.Address2, // Secondary address line.
 						city = Address.City, // Name of a city, town etc.
 						state = Address.State, // Name of a state, province etc.
 						zip = Address.Zip, // A postal code.
@@ -497,8 +498,8 @@ namespace Ralsalio.Card
 					},
 					mailing = (object) new // A mailing address for this contact location.
 					{
-						address1 = Mailing.Address1, // Primary address line.
-						address2 = Mailing.Address2, // Secondary address line.
+						address_1 = Mailing.Address1, // Primary address line.
+						address_2 = Mailing.Address2, // Secondary address line.
 						city = Mailing.City, // Name of a city, town etc.
 						state = Mailing.State, // Name of a state, province etc.
 						zip = Mailing.Zip, // A postal code.
@@ -506,8 +507,8 @@ namespace Ralsalio.Card
 					},
 					other = (object) new // An alternative address for this contact location.
 					{
-						address1 = OtherAddress.Address1, // Primary address line.
-						address2 = OtherAddress.Address2, // Secondary address line.
+						address_1 = OtherAddress.Address1, // Primary address line.
+						address_2 = OtherAddress.Address2, // Secondary address line.
 						city = OtherAddress.City, // Name of a city, town etc.
 						state = OtherAddress.State, // Name of a state, province etc.
 						zip = OtherAddress.Zip, // A postal code.
@@ -516,115 +517,139 @@ namespace Ralsalio.Card
 				},
 				phone = (object) new // Phone contact information.
 				{
-					// Phone 1 is written under "telephone_1", not "business_phone_1", while phone
-					// 2 keeps "business_phone_2". The key names here must agree with the paths the
-					// Phone class reads and strips.
-					telephone_1 = Phone1.Number, // Virtual / vanity numbers, excl. fax numbers.
+					// Each phone is written under the lower-cased key of its Phone prefix, e.g.
+					// "business_phone_1", the paths the Phone class reads and strips.
+					business_phone_1 = Phone1.Number, // Virtual / vanity numbers, excl. fax numbers.
 
-					phone_1_formatted = Phone1.Formatted,
-					phone_1_extension = Phone1.Extension,
-					phone_1_country_code = Phone1.CountryCode,
-					phone_1_country_name = Phone1.CountryName,
+					business_phone_1_formatted = Phone1.Formatted,
+					business_phone_1_ext = Phone1.Extension,
+					business_phone_1_country_code = Phone1.CountryCode,
+					business_phone_1_country_name = Phone1.CountryName,
 
 					business_phone_2 = Phone2.Number,
 
-					phone_2_formatted = Phone2.Formatted,
-					phone_2_extension = Phone2.Extension,
-					phone_2_country_code = Phone2.CountryCode,
-					phone_2_country_name = Phone2.CountryName,
+					business_phone_2_formatted = Phone2.Formatted,
+					business_phone_2_ext = Phone2.Extension,
+					business_phone_2_country_code = Phone2.CountryCode,
+					business_phone_2_country_name = Phone2.CountryName,
 
 					mobile_1 = Mobile1.Number, // Generic mobile number.
 
 					mobile_1_formatted = Mobile1.Formatted,
 					mobile_1_country_code = Mobile1.CountryCode,
+					mobile_1_ext = Mobile1.Extension,
 					mobile_1_country_name = Mobile1.CountryName,
 
 					mobile_2 = Mobile2.Number,
 
 					mobile_2_formatted = Mobile2.Formatted,
 					mobile_2_country_code = Mobile2.CountryCode,
+					mobile_2_ext = Mobile2.Extension,
 					mobile_2_country_name = Mobile2.CountryName,
 
 					business_fax = BusinessFax.Number, // Fax for the business.
 
 					business_fax_formatted = BusinessFax.Formatted,
 					business_fax_country_code = BusinessFax.CountryCode,
+					business_fax_ext = BusinessFax.Extension,
 					business_fax_country_name = BusinessFax.CountryName,
 
 					home_fax = HomeFax.Number, // Fax for the individual
 
 					home_fax_formatted = HomeFax.Formatted,
 					home_fax_country_code = HomeFax.CountryCode,
+					home_fax_ext = HomeFax.Extension,
 					home_fax_country_name = HomeFax.CountryName,
 
 					other_fax = OtherFax.Number,
 
 					other_fax_formatted = OtherFax.Formatted,
 					other_fax_country_code = OtherFax.CountryCode,
+					other_fax_ext = OtherFax.Extension,
 					other_fax_country_name = OtherFax.CountryName,
 
 					callback = Callback.Number, // Providers prefer this number to return virtual / vanity numbers, and only use the telephone number where this number is missing.
 
 					callback_formatted = Callback.Formatted,
 					callback_country_code = Callback.CountryCode,
+					callback_ext = Callback.Extension,
 					callback_country_name = Callback.CountryName,
 
 					car = Car.Number,
 
 					car_formatted = Car.Formatted,
 					car_country_code = Car.CountryCode,
+					car_ext = Car.Extension,
 					car_country_name = Car.CountryName,
 
-					listing = ListingPhone.Number, // Publicly listed phone number, useful for olde worlde white pages.
+					listing_phone = ListingPhone.Number, // Publicly listed phone number, useful for olde worlde white pages.
 
-					listing_formatted = ListingPhone.Formatted,
-					listing_country_code = ListingPhone.CountryCode,
-					listing_country_name = ListingPhone.CountryName,
+					listing_phone_formatted = ListingPhone.Formatted,
+					listing_phone_country_code = ListingPhone.CountryCode,
+					listing_phone_ext = ListingPhone.Extension,
+					listing_phone_country_name = ListingPhone.CountryName,
 
 					home_1 = Home1.Number,
 
 					home_1_formatted = Home1.Formatted,
 					home_1_country_code = Home1.CountryCode,
+					home_1_ext = Home1.Extension,
 					home_1_country_name = Home1.CountryName,
 
 					home_2 = Home2.Number,
 
 					home_2_formatted = Home2.Formatted,
 					home_2_country_code = Home2.CountryCode,
+					home_2_ext = Home2.Extension,
 					home_2_country_name = Home2.CountryName,
 
 					isdn = Isdn.Number,
 
 					isdn_formatted = Isdn.Formatted,
 					isdn_country_code = Isdn.CountryCode,
+					isdn_ext = Isdn.Extension,
 					isdn_country_name = Isdn.CountryName,
 
 					other = OtherPhone.Number,
 
 					other_formatted = OtherPhone.Formatted,
 					other_country_code = OtherPhone.CountryCode,
+					other_ext = OtherPhone.Extension,
 					other_country_name = OtherPhone.CountryName,
 
 					pager = Pager.Number,
 
 					pager_formatted = Pager.Formatted,
 					pager_country_code = Pager.CountryCode,
+					pager_ext = Pager.Extension,
 					pager_country_name = Pager.CountryName,
 
 					primary = Primary.Number, // Pick any you like as the primary number.
 
 					primary_formatted = Primary.Formatted,
 					primary_country_code = Primary.CountryCode,
+					primary_ext = Primary.Extension,
 					primary_country_name = Primary.CountryName,
 
-					radio = RadioBand.Number,
+					radioband = RadioBand.Number,
+
+					radioband_formatted = RadioBand.Formatted,
+					radioband_ext = RadioBand.Extension,
+					radioband_country_code = RadioBand.CountryCode,
+					radioband_country_name = RadioBand.CountryName,
 
 					telex = Telex.Number,
+
+					telex_formatted = Telex.Formatted,
+					telex_ext = Telex.Extension,
+					telex_country_code = Telex.CountryCode,
+					telex_country_name = Telex.CountryName,
 
 					tty = Tty.Number,
 
 					tty_formatted = Tty.Formatted,
 					tty_country_code = Tty.CountryCode,
+					tty_ext = Tty.Extension,
 					tty_country_name = Tty.CountryName
 				},
 				birthday = ( Birthday == null ? "" : Birthday.Value.ToString( "yyyy-MM-dd" ) ), // Contact person's birthday.
@@ -640,16 +665,16 @@ namespace Ralsalio.Card
 					email_2 = Email2, // Email address to use for sales leads.
 					email_3 = Email3, // Email address to use for event invitations.
 				},
-				geo = (object) new // Location geo-coordinates.
+				geodata = (object) new // Location geo-coordinates.
 				{
 					latitude = GeoCode.Latitude, // A number between -90.0 and 90.0.
 					longitude = GeoCode.Longitude, // A number between -180.0 and 180.0.
 				},
 				tags = string.Join( ",",
 				Tags.ToArray() ), // List of tags, comma separated.
-				categories = ListCategories, // List of categories.
+				listcategory = ListCategories, // List of categories.
 				slogan = Slogan, // Business slogan, advertising catchphrase etc.
-				operating_hours = (object) new // Opening time for business.
+				operatinghours = (object) new // Opening time for business.
 				{
 					monday = OperatingHours.Monday,
 					tuesday = OperatingHours.Tuesday,
@@ -659,11 +684,11 @@ namespace Ralsalio.Card
 					saturday = OperatingHours.Saturday,
 					sunday = OperatingHours.Sunday
 				},
-				character_strings = new JObject( new JProperty( "short", DescriptionShort ),
+				description = new JObject( new JProperty( "short", DescriptionShort ),
 				new JProperty( "long", DescriptionLong ) ), // An area for localised strings
 				social = (object) new // Internet addresses.
 				{
-					skype1 = SocialLinks.Skype1, // Public skype id or homepage
+					skype = SocialLinks.Skype1, // Public skype id or homepage
 					skype2 = SocialLinks.Skype2,
 					facebook = SocialLinks.Facebook,
 					twitter = SocialLinks.Twitter,
@@ -679,7 +704,7 @@ namespace Ralsalio.Card
 					yahoo = SocialLinks.Yahoo, // Public yahoo account
 					googletalk = SocialLinks.GoogleTalk, // Instant message address
 					gadugadu = SocialLinks.GaduGadu, // ID
-					yahoo_japan = SocialLinks.YahooJapan, // Public yahoo japan account
+					yahoojapan = SocialLinks.YahooJapan, // Public yahoo japan account
 					qq = SocialLinks.Qq, // Homepage
 					nateon = SocialLinks.Nateon, // Homepage
 					hyves = SocialLinks.Hyves, // Homepage
@@ -689,7 +714,7 @@ namespace Ralsalio.Card
 					rediffbol = SocialLinks.RediffBol,
 					vkontakte = SocialLinks.Vkontakte, // Homepage
 					ebuddy = SocialLinks.Ebuddy, // Username
-					mailru_agent = SocialLinks.MailRuAgent, // Username
+					mailruagent = SocialLinks.MailRuAgent, // Username
 					ebay = SocialLinks.Ebay, // Store URL
 					weibo = SocialLinks.Weibo, // IM Homepage
 					myspace = SocialLinks.MySpace, // IM Homepage
@@ -702,34 +727,34 @@ namespace Ralsalio.Card
 					wechat = SocialLinks.WeChat,
 					youtube = SocialLinks.YouTube
 				},
-				expiry = ( this.Audit.Expiry == null ? null : this.Audit.Expiry.Value.ToString( "yyyy-MM-dd" ) ), // ISO format.
-				original_images = from Image in OriginalImages // A list of card images.
+				card_expiry = ( this.Audit.Expiry == null ? null : this.Audit.Expiry.Value.ToString( "yyyy-MM-dd" ) ), // ISO format.
+				images = from Image in OriginalImages // A list of card images.
 								  select
 			new // A card image.
 			{
 				// The description is the title alone when no description is set. Otherwise it is
 				// the title, a newline, then the description.
-				related = Image.Related, // Indicates whether this image is directly related to the entity.
-				source = Image.Source, // The URL of the image.
-				description = string.IsNullOrEmpty( Image.Description ) ? Image.Title : string.Format( "{0}\n{1}",
+				shortcode = Image.Related, // Indicates whether this image is directly related to the entity.
+				image = Image.Source, // The URL of the image.
+				title = string.IsNullOrEmpty( Image.Description ) ? Image.Title : string.Format( "{0}\n{1}",
 				Image.Title,
 				Image.Description ), // A free-form description of this image.
-				link = Image.ProductLink, // A URL link that will open if the end user clicks / touches the image.
-				orientation = Image.Orientation, // Indicates whether the image is a portrait or a landscape.
+				product_link = Image.ProductLink, // A URL link that will open if the end user clicks / touches the image.
+				type = Image.Orientation, // Indicates whether the image is a portrait or a landscape.
 				checksum = Image.Checksum,
-				ad = Image.Ad // Determines whether an ad is to be displayed with this original image.
+				ad_shortcode = Image.Ad // Determines whether an ad is to be displayed with this original image.
 			},
 				thumbnail = ( Thumbnail == null ? null : Thumbnail.Source ), // A URL pointing to an image that has an aspect ratio between 2.5:1.0 and 1:2.5 and is at least 50 pixels wide by 125 high.
-				image1 = CoverImage1Index, // The index into the built-in images representing the first image on the card.
-				image2 = CoverImage2Index, // The index into the built-in images representing the second image on the card.
-				ad = this.Audit.DisplayAds ? 1 : 0,
-				qr = new Dictionary<string, string> // A choice of QR codes
+				cover_image = CoverImage1Index, // The index into the built-in images representing the first image on the card.
+				cover_image_2 = CoverImage2Index, // The index into the built-in images representing the second image on the card.
+				displayad = this.Audit.DisplayAds ? 1 : 0,
+				aqrcode = new Dictionary<string, string> // A choice of QR codes
 				{
 					{ "normal", QrCode.Normal == null ? null : QrCode.Normal.Source },
 					{ "plain", QrCode.Plain == null ? null : QrCode.Plain.Source },
 					{ "mini", QrCode.Mini == null ? null : QrCode.Mini.Source }
 				},
-				bing_maps_controls = new Dictionary<string, string> // A choice of Bing Maps controls
+				bingmaps = new Dictionary<string, string> // A choice of Bing Maps controls
 				{
 					{ "default", BingMaps.Default },
 					{ "marker", BingMaps.Marker },
@@ -738,9 +763,10 @@ namespace Ralsalio.Card
 					{ "logo", BingMaps.Logo }
 				},
 				// For internal use!
-				is_stub = this.Audit.IsStub ? "1" : "0",
-				is_owned = this.Audit.IsOwned ? "1" : "0",
-				is_preview = this.Audit.IsPreview ? "1" : "0"
+				stubcard = this.Audit.IsStub ? "1" : "0",
+				owncard = this.Audit.IsOwned ? "1" : "0",
+				previewcard = this.Audit.IsPreview ? "1" : "0"
+				}
 			} );
 		}
 

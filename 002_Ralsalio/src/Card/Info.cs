@@ -246,22 +246,25 @@ namespace Ralsalio.Card
                     QualityString = ImageQuality.Value.ToInt();
             }
 
+            // Sections the base writes the same way for every card
+            JToken BaseJson = base.ToJsonObject()["ralsaliocard"];
+
 			return JObject.FromObject(new
 			{
 				ralsaliocard = new 
                 {
-				    created = Audit.SchemaVersion,
-                    jsoncreated = Audit.JsonCreated == null ? null : DateTimeUtil.ToIsoString(Audit.JsonCreated.Value),
-				    version = CardVersion.ToString(),
-                    chk = Checksum,
+				    schemaversion = Audit.SchemaVersion,
+                    creation_time = Audit.JsonCreated == null ? null : DateTimeUtil.ToIsoString(Audit.JsonCreated.Value),
+				    cardversion = CardVersion.ToString(),
+                    checksum = Checksum,
 				    type = CardType,
 				    shortcode = ShortCode,
-                    entrycode = ShortCode,
+                    cardnum = ShortCode,
 			      	cardid = CardId,
-                    cardgroup = CardGroup,
-				    previews = from Preview in PreviewList 
+                    groupname = CardGroup,
+				    preview = from Preview in PreviewList 
                               select Preview,
-				    quality = QualityString,
+				    image_quality = QualityString,
                     price = Price,
                     pricetype = PriceType == InfoPriceType.NotApplicable ? "" : PriceType.ToString().ToLower(),
                     condition = Condition == InfoCondition.NotApplicable ? "" : Condition.ToString().ToLower(),
@@ -269,8 +272,8 @@ namespace Ralsalio.Card
                     star = new 
                     {
                         id = Star.Id,
-                        starid = Star.StarId,
-                        friendlyname = Star.FriendlyName
+                        star_id = Star.StarId,
+                        friendly_name = Star.FriendlyName
                     },
                     name = new 
                     {
@@ -279,7 +282,7 @@ namespace Ralsalio.Card
                     },
                     address = new 
                     {
-                        primary = new
+                        address = new
                         {
                             address_1 = Address.Address1,
                             address_2 = Address.Address2,
@@ -287,7 +290,8 @@ namespace Ralsalio.Card
                             state = Address.State,
                             zip = Address.Zip,
                             country = Address.Country
-                        }
+                        },
+                        mailing = BaseJson["address"]["mailing"]
                     },
                     phone = new
                     {
@@ -295,19 +299,26 @@ namespace Ralsalio.Card
                         phone_1_formatted = Phone1.Formatted,
                         phone_1_country_code = Phone1.CountryCode,
                         phone_1_country_name = Phone1.CountryName,
+                        phone_1_ext = Phone1.Extension,
+                        phone_2 = Phone2.Number,
+                        phone_2_formatted = Phone2.Formatted,
+                        phone_2_country_code = Phone2.CountryCode,
+                        phone_2_country_name = Phone2.CountryName,
+                        phone_2_ext = Phone2.Extension,
                         mobile = Mobile.Number,
                         mobile_formatted = Mobile.Formatted,
                         mobile_country_code = Mobile.CountryCode,
-                        mobile_country_name = Mobile.CountryName
+                        mobile_country_name = Mobile.CountryName,
+                        mobile_ext = Mobile.Extension
                     },
                     email = new 
                     {
                         email_1 = Email1
                     },
-                    geocode = new 
+                    geodata = new 
                     {
-                        lat = GeoCode.Latitude,
-                        lng = GeoCode.Longitude
+                        latitude = GeoCode.Latitude,
+                        longitude = GeoCode.Longitude
                     },
 				    tags = string.Join(",", Tags.ToArray()),
 				    listcategory = ListCategories,
@@ -316,28 +327,29 @@ namespace Ralsalio.Card
 				                      @short = DescriptionShort,
 									  @long = DescriptionLong
 				                  },
-					expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
+					social = BaseJson["social"],
+					card_expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
 				    images = from Image in OriginalImages 
 							let Title = string.IsNullOrEmpty(Image.Description) ? Image.Title : string.Format("{0}\n{1}", Image.Title, Image.Description)
 							select new 
 							      {
 									// An image title and description are joined with a newline
 									// into one title value.
-									rel = Image.Related,
-									src = Image.Source,
+									shortcode = Image.Related,
+									image = Image.Source,
 									title = Title,
-                                    @product = Image.ProductLink,
-              						@orientation = Image.Orientation,
-              						@chk = Image.Checksum,
-									@ad = Image.Ad
+                                    product_link = Image.ProductLink,
+              						type = Image.Orientation,
+              						checksum = Image.Checksum,
+									ad_shortcode = Image.Ad
 							      },
                     thumbnail = Thumbnail == null ? null : Thumbnail.Source,
-                    relatedcontacts = from RelatedContact in RelatedContacts
+                    related_contacts = from RelatedContact in RelatedContacts
                                       select RelatedContact,
-                    coverimage1index = CoverImage1Index,
-                    coverimage2index = CoverImage2Index,
-                    displayads = Audit.DisplayAds ? 1 : 0,
-                    qrcodes = new Dictionary<string, string>
+                    cover_image = CoverImage1Index,
+                    cover_image_2 = CoverImage2Index,
+                    displayad = Audit.DisplayAds ? 1 : 0,
+                    aqrcode = new Dictionary<string, string>
                     {
                         { "normal", QrCode.Normal == null ? null : QrCode.Normal.Source },
                         { "plain", QrCode.Plain == null ? null : QrCode.Plain.Source },
@@ -351,9 +363,9 @@ namespace Ralsalio.Card
                         { "frontofcard", BingMaps.FrontOfCard },
                         { "logo", BingMaps.Logo },
                     },
-                    stub = Audit.IsStub ? "1" : "0",
-          			owned = Audit.IsOwned ? "1" : "0",
-				    preview = Audit.IsPreview ? "1" : "0"
+                    stubcard = Audit.IsStub ? "1" : "0",
+          			owncard = Audit.IsOwned ? "1" : "0",
+				    previewcard = Audit.IsPreview ? "1" : "0"
 				}
 			});
 		}

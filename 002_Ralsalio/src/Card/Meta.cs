@@ -296,11 +296,11 @@ namespace Ralsalio.Card
                     shortcode = ShortCode,
                     cardtype = CardType,
                     groupname = CardGroup,
-					starimage = new
+					star = new
 					{
 						id = Star.Id,
-						starid = Star.StarId,
-						friendlyname = Star.FriendlyName,
+						star_id = Star.StarId,
+						friendly_name = Star.FriendlyName,
 					},
                     metaid = MetaId,
                     created = (Created == null) ? null : ((DateTime)Created).ToIsoString(),

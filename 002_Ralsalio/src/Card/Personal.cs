@@ -177,22 +177,23 @@ namespace Ralsalio.Card
 
 			return JObject.FromObject(new
 			{
-				schema_version = Audit.SchemaVersion,
-				json_created = Audit.JsonCreated == null ? null : Audit.JsonCreated.Value.ToEpoch().ToString(),
-				card_version = CardVersion.ToString(),
+				ralsaliocard = new {
+				schemaversion = Audit.SchemaVersion,
+				creation_time = Audit.JsonCreated == null ? null : DateTimeUtil.ToIsoString(Audit.JsonCreated.Value),
+				cardversion = CardVersion.ToString(),
 				checksum = Checksum,
 				type = CardType,
 				shortcode = ShortCode,
-				aim_number = ShortCode,
-				id = CardId,
-				cardgroup = CardGroup,
-				previews = from Preview in PreviewList select Preview,
+				cardnum = ShortCode,
+				cardid = CardId,
+				groupname = CardGroup,
+				preview = from Preview in PreviewList select Preview,
 				image_quality = ImageQuality,
 				star = new
 				{
 					id = Star.Id,
-					starid = Star.StarId,
-					friendlyname = Star.FriendlyName,
+					star_id = Star.StarId,
+					friendly_name = Star.FriendlyName,
 				},
 				name = new
 				{
@@ -207,12 +208,12 @@ namespace Ralsalio.Card
 						suffix = ContactSuffix,
 					}
 				},
-				addresses = new
+				address = new
 				{
-					work = new
+					address = new
 					{
-						address1 = Address.Address1,
-						address2 = Address.Address2,
+						address_1 = Address.Address1,
+						address_2 = Address.Address2,
 						city = Address.City,
 						state = Address.State,
 						zip = Address.Zip,
@@ -220,28 +221,41 @@ namespace Ralsalio.Card
 					},
 					mailing = new
 					{
-						address1 = Mailing.Address1,
-						address2 = Mailing.Address2,
+						address_1 = Mailing.Address1,
+						address_2 = Mailing.Address2,
 						city = Mailing.City,
 						state = Mailing.State,
 						zip = Mailing.Zip,
 						country = Mailing.Country,
 					},
 				},
-				phones = new
+				phone = new
 				{
 					home = Phone1.Number,
-					home_countrycode = Phone1.CountryCode,
-					home_countryname = Phone1.CountryName,
+					home_country_code = Phone1.CountryCode,
+					home_country_name = Phone1.CountryName,
+					home_formatted = Phone1.Formatted,
+					home_ext = Phone1.Extension,
+					phone_2 = Phone2.Number,
+					phone_2_country_code = Phone2.CountryCode,
+					phone_2_country_name = Phone2.CountryName,
+					phone_2_formatted = Phone2.Formatted,
+					phone_2_ext = Phone2.Extension,
 					mobile_1 = Mobile1.Number,
-					mobile_1_countrycode = Mobile1.CountryCode,
-					mobile_1_countryname = Mobile1.CountryName,
+					mobile_1_country_code = Mobile1.CountryCode,
+					mobile_1_country_name = Mobile1.CountryName,
+					mobile_1_formatted = Mobile1.Formatted,
+					mobile_1_ext = Mobile1.Extension,
 					mobile_2 = Mobile2.Number,
-					mobile_2_countrycode = Mobile2.CountryCode,
-					mobile_2_countryname = Mobile2.CountryName,
+					mobile_2_country_code = Mobile2.CountryCode,
+					mobile_2_country_name = Mobile2.CountryName,
+					mobile_2_formatted = Mobile2.Formatted,
+					mobile_2_ext = Mobile2.Extension,
 					fax = Fax.Number,
-					fax_countrycode = Fax.CountryCode,
-					fax_countryname = Fax.CountryName,
+					fax_country_code = Fax.CountryCode,
+					fax_country_name = Fax.CountryName,
+					fax_formatted = Fax.Formatted,
+					fax_ext = Fax.Extension,
 				},
 				personals = new
 				{
@@ -280,74 +294,74 @@ namespace Ralsalio.Card
 					games = from Item in Games select Item,
 				},
 				url = Url,
-				geolocation = new
+				geodata = new
 				{
 					latitude = GeoCode.Latitude,
 					longitude = GeoCode.Longitude
 				},
 				tags = String.Join(",", Tags.ToArray()),
-				listcategories = ListCategories,
+				listcategory = ListCategories,
 				description = new JObject(new JProperty("short", DescriptionShort), new JProperty("long", DescriptionLong)),
 				social = new
 				{
-					Skype1 = SocialLinks.Skype1,
-					Skype2 = SocialLinks.Skype2,
-					Facebook = SocialLinks.Facebook,
-					Twitter = SocialLinks.Twitter,
-					Xing = SocialLinks.Xing,
-					Cyworld = SocialLinks.Cyworld,
-					LinkedIn = SocialLinks.LinkedIn,
-					Aim = SocialLinks.Aim,
-					Icq = SocialLinks.Icq,
-					Msn = SocialLinks.Msn,
-					Gplus = SocialLinks.Gplus,
-					FourSquare = SocialLinks.FourSquare,
-					HeyTell = SocialLinks.HeyTell,
-					Yahoo = SocialLinks.Yahoo,
-					GoogleTalk = SocialLinks.GoogleTalk,
-					GaduGadu = SocialLinks.GaduGadu,
-					YahooJapan = SocialLinks.YahooJapan,
-					Qq = SocialLinks.Qq,
-					Nateon = SocialLinks.Nateon,
-					Hyves = SocialLinks.Hyves,
-					Orkut = SocialLinks.Orkut,
-					Mixi = SocialLinks.Mixi,
-					Qip = SocialLinks.Qip,
-					RediffBol = SocialLinks.RediffBol,
-					Vkontakte = SocialLinks.Vkontakte,
-					Ebuddy = SocialLinks.Ebuddy,
-					MailRuAgent = SocialLinks.MailRuAgent,
-					Ebay = SocialLinks.Ebay,
-					Weibo = SocialLinks.Weibo,
-					MySpace = SocialLinks.MySpace,
-					Flickr = SocialLinks.Flickr,
-					Instagram = SocialLinks.Instagram,
-					Kakao = SocialLinks.Kakao,
-					Pinterest = SocialLinks.Pinterest,
-					Tumblr = SocialLinks.Tumblr,
-					Vimeo = SocialLinks.Vimeo,
-					WeChat = SocialLinks.WeChat,
-					YouTube = SocialLinks.YouTube,
+					skype = SocialLinks.Skype1,
+					skype2 = SocialLinks.Skype2,
+					facebook = SocialLinks.Facebook,
+					twitter = SocialLinks.Twitter,
+					xing = SocialLinks.Xing,
+					cyworld = SocialLinks.Cyworld,
+					linkedin = SocialLinks.LinkedIn,
+					aim = SocialLinks.Aim,
+					icq = SocialLinks.Icq,
+					msn = SocialLinks.Msn,
+					gplus = SocialLinks.Gplus,
+					foursquare = SocialLinks.FourSquare,
+					heytell = SocialLinks.HeyTell,
+					yahoo = SocialLinks.Yahoo,
+					googletalk = SocialLinks.GoogleTalk,
+					gadugadu = SocialLinks.GaduGadu,
+					yahoojapan = SocialLinks.YahooJapan,
+					qq = SocialLinks.Qq,
+					nateon = SocialLinks.Nateon,
+					hyves = SocialLinks.Hyves,
+					orkut = SocialLinks.Orkut,
+					mixi = SocialLinks.Mixi,
+					qip = SocialLinks.Qip,
+					rediffbol = SocialLinks.RediffBol,
+					vkontakte = SocialLinks.Vkontakte,
+					ebuddy = SocialLinks.Ebuddy,
+					mailruagent = SocialLinks.MailRuAgent,
+					ebay = SocialLinks.Ebay,
+					weibo = SocialLinks.Weibo,
+					myspace = SocialLinks.MySpace,
+					flickr = SocialLinks.Flickr,
+					instagram = SocialLinks.Instagram,
+					kakao = SocialLinks.Kakao,
+					pinterest = SocialLinks.Pinterest,
+					tumblr = SocialLinks.Tumblr,
+					vimeo = SocialLinks.Vimeo,
+					wechat = SocialLinks.WeChat,
+					youtube = SocialLinks.YouTube,
 				},
-				expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
+				card_expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
 				images = from Image in OriginalImages select new
 				{
 					// The image title carries the description on a second line, joined with "\n",
 					// only when a description exists. For example, Title "Logo" with Description
 					// "Blue" gives "Logo\nBlue".
-					related = Image.Related,
-					source = Image.Source,
+					shortcode = Image.Related,
+					image = Image.Source,
 					title = String.IsNullOrEmpty(Image.Description) ? Image.Title : String.Format("{0}\n{1}", Image.Title, Image.Description),
-					productlink = Image.ProductLink,
-					orientation = Image.Orientation,
+					product_link = Image.ProductLink,
+					type = Image.Orientation,
 					checksum = Image.Checksum,
-					ad = Image.Ad,
+					ad_shortcode = Image.Ad,
 				},
 				thumbnail = Thumbnail == null ? null : Thumbnail.Source,
-				coverimage = CoverImage1Index,
-				coverimage2 = CoverImage2Index,
-				displayads = Audit.DisplayAds ? 1 : 0,
-				qrcodes = new Dictionary<string, string>() {
+				cover_image = CoverImage1Index,
+				cover_image_2 = CoverImage2Index,
+				displayad = Audit.DisplayAds ? 1 : 0,
+				aqrcode = new Dictionary<string, string>() {
 					{ "normal", QrCode.Normal == null ? null : QrCode.Normal.Source },
 					{ "plain", QrCode.Plain == null ? null : QrCode.Plain.Source },
 					{ "mini", QrCode.Mini == null ? null : QrCode.Mini.Source },
@@ -359,9 +373,10 @@ namespace Ralsalio.Card
 					{ "frontofcard", BingMaps.FrontOfCard },
 					{ "logo", BingMaps.Logo },
 				},
-				stub = Audit.IsStub ? "1" : "0",
-				owned = Audit.IsOwned ? "1" : "0",
-				preview = Audit.IsPreview ? "1" : "0",
+				stubcard = Audit.IsStub ? "1" : "0",
+				owncard = Audit.IsOwned ? "1" : "0",
+				previewcard = Audit.IsPreview ? "1" : "0",
+				}
 			});
 		}
 
@@ -380,8 +395,9 @@ namespace Ralsalio.Card
 			ContactLastName = Document.Get("Name.Contact.LastName");
 			ContactSuffix = Document.Get("Name.Contact.Suffix");
 
-			// The Home phone is not rebuilt from the document, so Phone1 keeps the value
-			// Initialise gave it.
+			// The base rebuilt Phone1 under the "Phone_1" prefix; the personal home phone is
+			// indexed under "Home".
+			Phone1 = new Items.Phone("Home", Document);
 			Mobile1 = new Items.Phone("Mobile_1", Document);
 			Mobile2 = new Items.Phone("Mobile_2", Document);
 			Fax = new Items.Phone("Fax", Document);

@@ -10,25 +10,8 @@ namespace Ralsalio.Card
     /// <summary>
     /// Real Estate Card
     /// </summary>
-    public class RealEstate : Base
+    public partial class RealEstate : Base
     {
-        /// <summary>
-        /// These sections are read directly when the JSON is built and are not checked for null
-        /// there, so a card must have every one of them assigned before it is serialized.
-        /// </summary>
-        public Property Property { get; set; }
-        public AddressExtra AddressExtra { get; set; }
-        public Rooms Rooms { get; set; }
-        public Land Land { get; set; }
-        public Price Price { get; set; }
-        public Features Features { get; set; }
-        public CloseTo CloseTo { get; set; }
-        public Furnishings Furnishings { get; set; }
-        public HeatingCooling HeatingCooling { get; set; }
-        public OtherData OtherData { get; set; }
-        public BusinessDetails BusinessDetails { get; set; }
-        public Agent Agent { get; set; }
-
         /// <summary>
         /// Returns the json representation for this card
         /// </summary>
@@ -57,287 +40,277 @@ namespace Ralsalio.Card
                     imageQuality = ((ImageQuality) ImageQuality).ToInt();
                 }
             }
+            // The phones and social links are written by the base under the same keys
+            JToken BaseJson = base.ToJsonObject()["ralsaliocard"];
             return
                 JObject.FromObject(new
                 {
-                    Version =
+                    ralsaliocard =
                         new
                         {
-                            Schema = Audit.SchemaVersion,
-                            Json = (Audit.JsonCreated == null) ? null : DateTimeUtil.ToIsoString((DateTime) Audit.JsonCreated),
-                            Card = CardVersion.ToString(),
-                            Checksum
-                        },
-                    Card =
-                        new
-                        {
-                            Type = CardType,
-                            ShortCode,
-                            SellerCode = ShortCode,
-                            CardId,
-                            CardGroup,
-                            PreviewList = from Preview in PreviewList
+                            schemaversion = Audit.SchemaVersion,
+                            creation_time = (Audit.JsonCreated == null) ? null : DateTimeUtil.ToIsoString((DateTime) Audit.JsonCreated),
+                            cardversion = CardVersion.ToString(),
+                            checksum = Checksum,
+                            type = CardType,
+                            shortcode = ShortCode,
+                            cardnum = ShortCode,
+                            cardid = CardId,
+                            groupname = CardGroup,
+                            preview = from Preview in PreviewList
                                           select Preview,
-                           ImageQuality = imageQuality,
-                            Url,
-                       },
-                    Attachment =
-                        new
-                        {
-                            Star =
+                           image_quality = imageQuality,
+                            url = Url,
+                            star =
                                 new
                                 {
-                                    Id = Star.Id,
-                                    StarId = Star.StarId,
-                                    FriendlyName = Star.FriendlyName
+                                    id = Star.Id,
+                                    star_id = Star.StarId,
+                                    friendly_name = Star.FriendlyName
+                                },
+                    property =
+                        new
+                        {
+                            residential_commercial = Property.ResidentialCommercial,
+                            zoning = Property.Zoning,
+                            property_type = Property.Type,
+                            title = Property.Title,
+                            property_id = Property.Id,
+                            built = Property.Built,
+                            material = Property.Material,
+                            sale_type = ((int) Property.SaleType).ToString(),   
+                            green_rating = Property.GreenRating,
+                            property_faces = Property.Faces,
+                            mobile_home_make = Property.MobileHomeMake,
+                            mobile_home_type = Property.MobileHomeType,
+                            mobile_home_year = Property.MobileHomeYear
+                        },
+                    address =
+                        new
+                        {
+                            address =
+                                new
+                                {
+                                    address_1 = Address.Address1,
+                                    address_2 = Address.Address2,
+                                    city = Address.City,
+                                    state = Address.State,
+                                    zip = Address.Zip,
+                                    country = Address.Country
+                                },
+                            mailing = BaseJson["address"]["mailing"]
+                        },
+                            address_extra =
+                                new
+                                {
+                                    province = AddressExtra.Province,
+                                    school_district = AddressExtra.SchoolDistrict
+                                },
+                            geodata =
+                                new
+                                {
+                                    latitude = GeoCode.Latitude,
+                                    longitude = GeoCode.Longitude
+                                },
+                    phone = BaseJson["phone"],
+                    social = BaseJson["social"],
+                    rooms =
+                        new
+                        {
+                            bedrooms = Rooms.Bedrooms,
+                            bathrooms = Rooms.Bathrooms,
+                            garage_spaces = Rooms.GarageSpaces,
+                            carport = Rooms.Carports,
+                            open_car_spaces = Rooms.OpenCarSpaces,
+                            secured_parking_spaces = Rooms.SecuredParkingSpaces,
+                            remote_garage_lock = Rooms.RemoteGarageLock,
+                            ensuite = Rooms.Ensuite,
+                            study = Rooms.Study,
+                            gym = Rooms.Gym,
+                            workshop = Rooms.Workshop,
+                            rumpus = Rooms.Rumpus
+                        },
+                    land =
+                        new
+                        {
+                            unit = Land.Unit,
+                            land_size = Land.LandSize,
+                            building_size = Land.BuildingSize,
+                            total_size = Land.TotalSize
+                        },
+                    price =
+                        new
+                        {
+                            currency = Price.Currency,
+                            under_contract = Price.UnderContract,
+                            sale =
+                                new
+                                {
+                                    price = Price.Sale.Price,
+                                    price_range_low = Price.Sale.PriceRangeLow,
+                                    price_range_high = Price.Sale.PriceRangeHigh,
+                                    openhouse_date = Price.Sale.OpenHouseDate == null ? null : ((DateTime)Price.Sale.OpenHouseDate).ToString("yyyy-MM-dd HH:mm:ss"),
+                                    openhouse_duration = Price.Sale.OpenHouseDuration
+                                },
+                            rent =
+                                new
+                                {
+                                    bond = Price.Rent.Bond,
+                                    price = Price.Rent.Price,
+                                    price_time_length = Price.Rent.PriceTimeLength,
+                                    lease_term = Price.Rent.LeaseTerm,
+                                    lease_term_time_length = Price.Rent.LeaseTermTimeLength,
+                                    price_range_low = Price.Rent.PriceRangeLow,
+                                    price_range_high = Price.Rent.PriceRangeHigh,
+                                    openhouse_date = Price.Rent.OpenHouseDate == null ? null : ((DateTime)Price.Rent.OpenHouseDate).ToString("yyyy-MM-dd HH:mm:ss"),
+                                    openhouse_duration = Price.Rent.OpenHouseDuration
+                                },
+                            auction =
+                                new
+                                {
+                                    reserve_price = Price.Auction.ReservePrice,
+                                    price_range_low = Price.Auction.PriceRangeLow,
+                                    price_range_high = Price.Auction.PriceRangeHigh,
+                                    auction_date = Price.Auction.AuctionDate == null ? null : ((DateTime)Price.Auction.AuctionDate).ToString("yyyy-MM-dd HH:mm:ss")
                                 }
                         },
-                    Property =
+                    features =
                         new
                         {
-                            ResidentialCommercial = Property.ResidentialCommercial,
-                            Zoning = Property.Zoning,
-                            Type = Property.Type,
-                            Title = Property.Title,
-                            Id = Property.Id,
-                            Built = Property.Built,
-                            Material = Property.Material,
-                            SaleType = ((int) Property.SaleType).ToString(),   
-                            GreenRating = Property.GreenRating,
-                            Faces = Property.Faces,
-                            MobileHomeMake = Property.MobileHomeMake,
-                            MobileHomeType = Property.MobileHomeType,
-                            MobileHomeYear = Property.MobileHomeYear
+                            alarm_system = Features.AlarmSystem,
+                            intercom = Features.Intercom,
+                            builtinwardrobes = Features.BuiltInWardrobes,
+                            floorboards = Features.FloorBoards,
+                            abovegroundpool = Features.AboveGroundPool,
+                            indoorpool = Features.IndoorPool,
+                            ingroundpool = Features.IngroundPool,
+                            outdoor_spa = Features.OutdoorSpa,
+                            indoor_spa = Features.IndoorSpa,
+                            tennis_court = Features.TennisCourt,
+                            balcony = Features.Balcony,
+                            deck = Features.Deck,
+                            courtyard = Features.CourtYard,
+                            outdoor_entertainment_area = Features.OutdoorEntertainmentArea,
+                            garden_shed = Features.GardenShed,
+                            fenced = Features.Fenced,
+                            solar_panels = Features.SolarPanels,
+                            solar_hot_water = Features.SolarHotWater,
+                            water_tank = Features.WaterTank,
+                            grey_water = Features.GreyWater,
+                            green_appliances = Features.GreenAppliances,
+                            city_views = Features.CityViews,
+                            double_glazed_windows = Features.DoubleGlazedWindows,
+                            garden = Features.Garden,
+                            separate_dining_area = Features.SeparateDiningArea,
+                            green_water_fixtures = Features.GreenWaterFixtures,
+                            water_views = Features.WaterViews,
+                            sewer_type = Features.SewerType,
                         },
-                    Address =
+                    close_to =
                         new
                         {
-                            Address =
-                                new
-                                {
-                                    Address.Address1,
-                                    Address.Address2,
-                                    Address.City,
-                                    Address.State,
-                                    Address.Zip,
-                                    Address.Country
-                                },
-                            AddressExtra =
-                                new
-                                {
-                                    Province = AddressExtra.Province,
-                                    SchoolDistrict = AddressExtra.SchoolDistrict
-                                },
-                            GeoCode =
-                                new
-                                {
-                                    Latitude = GeoCode.Latitude,
-                                    Longitude = GeoCode.Longitude
-                                },
+                            schools = CloseTo.Schools,
+                            railway = CloseTo.Railway,
+                            shopping_mall = CloseTo.ShoppingMall,
+                            parks = CloseTo.Parks,
+                            community_facilities = CloseTo.CommunityFacilities,
+                            entertainment = CloseTo.Entertainment,
+                            restaurants = CloseTo.Restaurants,
+                            recreation = CloseTo.Recreation,
+                            healthcare = CloseTo.Healthcare,
+                            emergency_services = CloseTo.EmergencyServices,
+                            railwaylines = CloseTo.RailwayLines,
+                            airports = CloseTo.Airports,
+                            power_stations = CloseTo.PowerStations,
+                            trashdumps = CloseTo.TrashDumps,
+                            jails = CloseTo.Jails,
+                            cemeteries = CloseTo.Cemeteries,
+                            effluent_plant = CloseTo.EffluentPlant
                         },
-                    Rooms =
-                        new
-                        {
-                            Bedrooms = Rooms.Bedrooms,
-                            Bathrooms = Rooms.Bathrooms,
-                            GarageSpaces = Rooms.GarageSpaces,
-                            Carports = Rooms.Carports,
-                            OpenCarSpaces = Rooms.OpenCarSpaces,
-                            SecuredParkingSpaces = Rooms.SecuredParkingSpaces,
-                            RemoteGarageLock = Rooms.RemoteGarageLock,
-                            Ensuite = Rooms.Ensuite,
-                            Study = Rooms.Study,
-                            Gym = Rooms.Gym,
-                            Workshop = Rooms.Workshop,
-                            Rumpus = Rooms.Rumpus
-                        },
-                    Land =
-                        new
-                        {
-                            Unit = Land.Unit,
-                            LandSize = Land.LandSize,
-                            BuildingSize = Land.BuildingSize,
-                            TotalSize = Land.TotalSize
-                        },
-                    Price =
-                        new
-                        {
-                            Currency = Price.Currency,
-                            UnderContract = Price.UnderContract,
-                            Sale =
-                                new
-                                {
-                                    Price = Price.Sale.Price,
-                                    PriceRangeLow = Price.Sale.PriceRangeLow,
-                                    PriceRangeHigh = Price.Sale.PriceRangeHigh,
-                                    OpenHouseDate = Price.Sale.OpenHouseDate == null ? null : ((DateTime)Price.Sale.OpenHouseDate).ToString("yyyy-MM-dd HH:mm:ss"),
-                                    OpenHouseDuration = Price.Sale.OpenHouseDuration
-                                },
-                            Rent =
-                                new
-                                {
-                                    Bond = Price.Rent.Bond,
-                                    Price = Price.Rent.Price,
-                                    PriceTimeLength = Price.Rent.PriceTimeLength,
-                                    LeaseTerm = Price.Rent.LeaseTerm,
-                                    LeaseTermTimeLength = Price.Rent.LeaseTermTimeLength,
-                                    PriceRangeLow = Price.Rent.PriceRangeLow,
-                                    PriceRangeHigh = Price.Rent.PriceRangeHigh,
-                                    OpenHouseDate = Price.Rent.OpenHouseDate == null ? null : ((DateTime)Price.Rent.OpenHouseDate).ToString("yyyy-MM-dd HH:mm:ss"),
-                                    OpenHouseDuration = Price.Rent.OpenHouseDuration
-                                },
-                            Auction =
-                                new
-                                {
-                                    ReservePrice = Price.Auction.ReservePrice,
-                                    PriceRangeLow = Price.Auction.PriceRangeLow,
-                                    PriceRangeHigh = Price.Auction.PriceRangeHigh,
-                                    AuctionDate = Price.Auction.AuctionDate == null ? null : ((DateTime)Price.Auction.AuctionDate).ToString("yyyy-MM-dd HH:mm:ss")
-                                }
-                        },
-                    Feature =
-                        new
-                        {
-                            Features.AlarmSystem,
-                            Features.Intercom,
-                            Features.BuiltInWardrobes,
-                            Features.FloorBoards,
-                            Features.AboveGroundPool,
-                            Features.IndoorPool,
-                            Features.IngroundPool,
-                            Features.OutdoorSpa,
-                            Features.IndoorSpa,
-                            Features.TennisCourt,
-                            Features.Balcony,
-                            Features.Deck,
-                            Features.CourtYard,
-                            Features.OutdoorEntertainmentArea,
-                            Features.GardenShed,
-                            Features.Fenced,
-                            Features.SolarPanels,
-                            Features.SolarHotWater,
-                            Features.WaterTank,
-                            Features.GreyWater,
-                            Features.GreenAppliances,
-                            Features.CityViews,
-                            Features.DoubleGlazedWindows,
-                            Features.Garden,
-                            Features.SeparateDiningArea,
-                            Features.GreenWaterFixtures,
-                            Features.WaterViews,
-                            Features.SewerType,
-                        },
-                    CloseTo =
-                        new
-                        {
-                            CloseTo.Schools,
-                            CloseTo.Railway,
-                            CloseTo.ShoppingMall,
-                            CloseTo.Parks,
-                            CloseTo.CommunityFacilities,
-                            CloseTo.Entertainment,
-                            CloseTo.Restaurants,
-                            CloseTo.Recreation,
-                            CloseTo.Healthcare,
-                            CloseTo.EmergencyServices,
-                            CloseTo.RailwayLines,
-                            CloseTo.Airports,
-                            CloseTo.PowerStations,
-                            CloseTo.TrashDumps,
-                            CloseTo.Jails,
-                            CloseTo.Cemeteries,
-                            CloseTo.EffluentPlant
-                        },
-                    Furnishings = new
+                    furnishings = new
                     {
-                        Furnishings.DishWasher,
-                        Furnishings.DishWasherType,
-                        Furnishings.DiningTable,
-                        Furnishings.Lounge,
-                        Furnishings.WashingMachine,
-                        Furnishings.WashingMachineType,
-                        Furnishings.Television,
-                        Furnishings.TelevisionType,
-                        Furnishings.Fridge,
-                        Furnishings.FridgeType
+                        dishwasher = Furnishings.DishWasher,
+                        dishwasher_type = Furnishings.DishWasherType,
+                        diningtable = Furnishings.DiningTable,
+                        lounge = Furnishings.Lounge,
+                        washing_machine = Furnishings.WashingMachine,
+                        washing_machine_type = Furnishings.WashingMachineType,
+                        television = Furnishings.Television,
+                        television_type = Furnishings.TelevisionType,
+                        fridge = Furnishings.Fridge,
+                        fridge_type = Furnishings.FridgeType
                     },
-                    HeatingCooling = new
+                    heating_cooling = new
                     {
-                        HeatingCooling.DuctedHeating,
-                        HeatingCooling.DuctedCooling,
-                        HeatingCooling.SplitSystemHeating,
-                        HeatingCooling.HydronicHeating,
-                        HeatingCooling.SplitSystemAc,
-                        HeatingCooling.AirConditioning,
-                        HeatingCooling.GasHeating,
-                        HeatingCooling.ReverseCycleAc,
-                        HeatingCooling.EvaporativeCooling,
-                        HeatingCooling.WoodHeating,
-                        HeatingCooling.WoodHeatingType,
-                        HeatingCooling.DuctedVacuum
+                        ducted_heating = HeatingCooling.DuctedHeating,
+                        ducted_cooling = HeatingCooling.DuctedCooling,
+                        split_system_heating = HeatingCooling.SplitSystemHeating,
+                        hydronic_heating = HeatingCooling.HydronicHeating,
+                        split_system_ac = HeatingCooling.SplitSystemAc,
+                        air_conditioning = HeatingCooling.AirConditioning,
+                        gasheating = HeatingCooling.GasHeating,
+                        reverse_cycle_ac = HeatingCooling.ReverseCycleAc,
+                        evaporative_cooling = HeatingCooling.EvaporativeCooling,
+                        wood_heating = HeatingCooling.WoodHeating,
+                        wood_heating_type = HeatingCooling.WoodHeatingType,
+                        ducted_vacuum = HeatingCooling.DuctedVacuum
                     },
-                    OtherData = new
+                    other_data = new
                     {
-                        OtherData.WaterCosts,
-                        OtherData.Rates,
-                        OtherData.Broadband,
-                        OtherData.BroadbandType,
-                        OtherData.PayTv,
-                        OtherData.PayTvType,
-                        OtherData.PetRestrictions
+                        water_costs = OtherData.WaterCosts,
+                        rates = OtherData.Rates,
+                        broadband = OtherData.Broadband,
+                        broadband_type = OtherData.BroadbandType,
+                        paytv = OtherData.PayTv,
+                        paytv_type = OtherData.PayTvType,
+                        pet_restrictions = OtherData.PetRestrictions
                     },
-                    Description = new JObject(
+                    description = new JObject(
                              new JProperty("short", DescriptionShort), new JProperty("long", DescriptionLong)
                         ),
-                    Audit = new
-                    {
-                        Stub = (Audit.IsStub ? "1" : "0"),
-                        Owned = (Audit.IsOwned ? "1" : "0"),
-                        Preview = (Audit.IsPreview ? "1" : "0"),
-                        Expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd HH:mm:ss")
-                    },
-                    Keywords = new
-                    {
-                        Tags = String.Join(",", Tags.ToArray()),
-                        Categories = ListCategories,
-                        Thumbnail = Thumbnail == null ? null : Thumbnail.Source,
-                        Images = from Image in OriginalImages
+                        stubcard = (Audit.IsStub ? "1" : "0"),
+                        owncard = (Audit.IsOwned ? "1" : "0"),
+                        previewcard = (Audit.IsPreview ? "1" : "0"),
+                        card_expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
+                        tags = String.Join(",", Tags.ToArray()),
+                        listcategory = ListCategories,
+                        thumbnail = Thumbnail == null ? null : Thumbnail.Source,
+                        images = from Image in OriginalImages
                                  select
                                      new
                                      {
                                          // The images come from OriginalImages in list order, so
                                          // CoverImage1Index and CoverImage2Index below are taken
                                          // to refer to positions in this same sequence.
-                                         Related = Image.Related,
-                                         Source = Image.Source,
-                                         Caption = string.IsNullOrEmpty(Image.Description) ? Image.Title : String.Format("{0}\n{1}", Image.Title, Image.Description),
-                                         ProductLink = Image.ProductLink,
-                                         Orientation = Image.Orientation,
-                                         Checksum = Image.Checksum,
-                                         Ad = Image.Ad
+                                         shortcode = Image.Related,
+                                         image = Image.Source,
+                                         title = string.IsNullOrEmpty(Image.Description) ? Image.Title : String.Format("{0}\n{1}", Image.Title, Image.Description),
+                                         product_link = Image.ProductLink,
+                                         type = Image.Orientation,
+                                         checksum = Image.Checksum,
+                                         ad_shortcode = Image.Ad
                                      },
-                        CoverImage1Index,
-                        CoverImage2Index
-                    },
-                    BusinessDetails = new
+                        cover_image = CoverImage1Index,
+                        cover_image_2 = CoverImage2Index,
+                    business_details = new
                     {
-                        ShortCode = BusinessDetails.ShortCode,
-                        Title = BusinessDetails.Title
+                        shortcode = BusinessDetails.ShortCode,
+                        title = BusinessDetails.Title
                     },
-                    Agent = new
+                    agent = new
                     {
-                        ShortCode = Agent.ShortCode,
-                        FirstName = Agent.FirstName,
-                        LastName = Agent.LastName
+                        shortcode = Agent.ShortCode,
+                        first_name = Agent.FirstName,
+                        last_name = Agent.LastName
                     },
-                    DisplayAds = Audit.DisplayAds ? 1 : 0,
-                    QrCode = new Dictionary<string, string>
+                    displayad = Audit.DisplayAds ? 1 : 0,
+                    aqrcode = new Dictionary<string, string>
                                  {
                                      { "normal", QrCode.Normal == null ? null : QrCode.Normal.Source },
                                      { "plain", QrCode.Plain == null ? null : QrCode.Plain.Source },
                                      { "mini", QrCode.Mini == null ? null : QrCode.Mini.Source }
                                  },
-                    BingMaps = new Dictionary<string, string>
+                    bingmaps = new Dictionary<string, string>
                                  {
                                      { "default", BingMaps.Default },
                                      { "marker", BingMaps.Marker },
@@ -345,6 +318,7 @@ namespace Ralsalio.Card
                                      { "frontofcard", BingMaps.FrontOfCard },
                                      { "logo", BingMaps.Logo }
                                  }
+                        }
                 });
         }
     }

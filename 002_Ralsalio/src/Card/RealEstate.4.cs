@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Castalia;
 using Lucene.Net.Documents;
 
 namespace Ralsalio.Card
@@ -129,7 +128,7 @@ namespace Ralsalio.Card
             this.Features.DoubleGlazedWindows = LuceneUtil.FieldBoolean(Document.Get("Features.DoubleGlazedWindows"));
             this.Features.Garden = LuceneUtil.FieldBoolean(Document.Get("Features.Garden"));
             this.Features.SeparateDiningArea = LuceneUtil.FieldBoolean(Document.Get("Features.SeparateDiningArea"));
-            this.Features.GreenWaterFixtures = LuceneUtil.FieldBoolean(Document.Get("Features.SeparateDiningArea"));
+            this.Features.GreenWaterFixtures = LuceneUtil.FieldBoolean(Document.Get("Features.GreenWaterFixtures"));
             this.Features.WaterViews = LuceneUtil.FieldBoolean(Document.Get("Features.WaterViews"));
             this.Features.SewerType = Document.Get("Features.SewerType");
 
@@ -137,7 +136,7 @@ namespace Ralsalio.Card
             // ---------------------------------------------------
             this.CloseTo.Schools = LuceneUtil.FieldBoolean(Document.Get("CloseTo.Schools"));
             this.CloseTo.Railway = LuceneUtil.FieldBoolean(Document.Get("CloseTo.Railway"));
-            this.CloseTo.ShoppingMall = LuceneUtil.FieldBoolean(Document.Get("CloseTo.ShoppongMall"));
+            this.CloseTo.ShoppingMall = LuceneUtil.FieldBoolean(Document.Get("CloseTo.ShoppingMall"));
             this.CloseTo.Parks = LuceneUtil.FieldBoolean(Document.Get("CloseTo.Parks"));
             this.CloseTo.CommunityFacilities = LuceneUtil.FieldBoolean(Document.Get("CloseTo.CommunityFacilities"));
             this.CloseTo.Entertainment = LuceneUtil.FieldBoolean(Document.Get("CloseTo.Entertainment"));
@@ -214,6 +213,182 @@ namespace Ralsalio.Card
             // Agent.ShortCode, so the links always match those two properties.
             this.Related.Add(Document.Get("BusinessDetails.ShortCode"));
             this.Related.Add(Document.Get("Agent.ShortCode"));
+        }
+
+        /// <summary>
+        /// Adds the real-estate fields to the base document under the names FromDocument reads;
+        /// unset (null) values are left out. Text is analysed, numbers, flags and codes are kept
+        /// as single terms.
+        /// </summary>
+        public override Document ToDocument()
+        {
+            Document Document = base.ToDocument();
+            Action<string, string, Field.Index> Add = (Name, Value, Index) =>
+            {
+                if (Value != null)
+                {
+                    Document.Add(new Field(Name, Value, Field.Store.YES, Index));
+                }
+            };
+
+            // Property
+            Add("Property.ResidentialCommercial", this.Property.ResidentialCommercial, Field.Index.ANALYZED);
+            Add("Property.Zoning", this.Property.Zoning, Field.Index.ANALYZED);
+            Add("Property.Type", this.Property.Type, Field.Index.ANALYZED);
+            Add("Property.Title", this.Property.Title, Field.Index.ANALYZED);
+            Add("Property.Id", this.Property.Id, Field.Index.NOT_ANALYZED);
+            Add("Property.Built", this.Property.Built?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Property.Material", this.Property.Material, Field.Index.ANALYZED);
+            Add("Property.SaleType", this.Property.SaleType == SaleType.Unknown ? null : this.Property.SaleType.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Property.GreenRating", this.Property.GreenRating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Property.Faces", this.Property.Faces, Field.Index.NOT_ANALYZED);
+            Add("Property.MobileHomeMake", this.Property.MobileHomeMake, Field.Index.ANALYZED);
+            Add("Property.MobileHomeType", this.Property.MobileHomeType, Field.Index.ANALYZED);
+            Add("Property.MobileHomeYear", this.Property.MobileHomeYear?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Address Extra
+            Add("AddressExtra.Province", this.AddressExtra.Province, Field.Index.ANALYZED);
+            Add("AddressExtra.SchoolDistrict", this.AddressExtra.SchoolDistrict, Field.Index.ANALYZED);
+
+            // Rooms
+            Add("Rooms.Bedrooms", this.Rooms.Bedrooms?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Bathrooms", this.Rooms.Bathrooms?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.GarageSpaces", this.Rooms.GarageSpaces?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Carports", this.Rooms.Carports?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.OpenCarSpaces", this.Rooms.OpenCarSpaces?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.SecuredParkingSpaces", this.Rooms.SecuredParkingSpaces?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.RemoteGarageLock", this.Rooms.RemoteGarageLock?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Ensuite", this.Rooms.Ensuite?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Study", this.Rooms.Study?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Gym", this.Rooms.Gym?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Workshop", this.Rooms.Workshop?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Rooms.Rumpus", this.Rooms.Rumpus?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Land
+            Add("Land.Unit", this.Land.Unit, Field.Index.NOT_ANALYZED);
+            Add("Land.LandSize", this.Land.LandSize?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Land.BuildingSize", this.Land.BuildingSize?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Land.TotalSize", this.Land.TotalSize?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Price
+            Add("Price.Currency", this.Price.Currency, Field.Index.NOT_ANALYZED);
+            Add("Price.UnderContract", this.Price.UnderContract?.ToString(), Field.Index.NOT_ANALYZED);
+
+            Add("Price.Sale.Price", this.Price.Sale.Price?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Sale.PriceRangeLow", this.Price.Sale.PriceRangeLow?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Sale.PriceRangeHigh", this.Price.Sale.PriceRangeHigh?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Sale.OpenHouseDate", this.Price.Sale.OpenHouseDate?.ToIsoString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Sale.OpenHouseDuration", this.Price.Sale.OpenHouseDuration?.ToString(), Field.Index.NOT_ANALYZED);
+
+            Add("Price.Rent.Bond", this.Price.Rent.Bond?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.Price", this.Price.Rent.Price?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.PriceTimeLength", this.Price.Rent.PriceTimeLength, Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.LeaseTerm", this.Price.Rent.LeaseTerm?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.LeaseTermTimeLength", this.Price.Rent.LeaseTermTimeLength, Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.PriceRangeLow", this.Price.Rent.PriceRangeLow?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.PriceRangeHigh", this.Price.Rent.PriceRangeHigh?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.OpenHouseDate", this.Price.Rent.OpenHouseDate?.ToIsoString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Rent.OpenHouseDuration", this.Price.Rent.OpenHouseDuration?.ToString(), Field.Index.NOT_ANALYZED);
+
+            Add("Price.Auction.ReservePrice", this.Price.Auction.ReservePrice?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Auction.PriceRangeLow", this.Price.Auction.PriceRangeLow?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Auction.PriceRangeHigh", this.Price.Auction.PriceRangeHigh?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Price.Auction.AuctionDate", this.Price.Auction.AuctionDate?.ToIsoString(), Field.Index.NOT_ANALYZED);
+
+            // Features
+            Add("Features.AlarmSystem", this.Features.AlarmSystem?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.Intercom", this.Features.Intercom?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.BuiltInWardrobes", this.Features.BuiltInWardrobes?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.FloorBoards", this.Features.FloorBoards?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.AboveGroundPool", this.Features.AboveGroundPool?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.IndoorPool", this.Features.IndoorPool?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.IngroundPool", this.Features.IngroundPool?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.OutdoorSpa", this.Features.OutdoorSpa?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.IndoorSpa", this.Features.IndoorSpa?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.TennisCourt", this.Features.TennisCourt?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.Balcony", this.Features.Balcony?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.Deck", this.Features.Deck?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.CourtYard", this.Features.CourtYard?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.OutdoorEntertainmentArea", this.Features.OutdoorEntertainmentArea?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.GardenShed", this.Features.GardenShed?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.Fenced", this.Features.Fenced?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.SolarPanels", this.Features.SolarPanels?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.SolarHotWater", this.Features.SolarHotWater?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.WaterTank", this.Features.WaterTank?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.GreyWater", this.Features.GreyWater?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.GreenAppliances", this.Features.GreenAppliances?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.CityViews", this.Features.CityViews?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.DoubleGlazedWindows", this.Features.DoubleGlazedWindows?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.Garden", this.Features.Garden?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.SeparateDiningArea", this.Features.SeparateDiningArea?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.GreenWaterFixtures", this.Features.GreenWaterFixtures?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.WaterViews", this.Features.WaterViews?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Features.SewerType", this.Features.SewerType, Field.Index.ANALYZED);
+
+            // Close To
+            Add("CloseTo.Schools", this.CloseTo.Schools?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Railway", this.CloseTo.Railway?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.ShoppingMall", this.CloseTo.ShoppingMall?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Parks", this.CloseTo.Parks?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.CommunityFacilities", this.CloseTo.CommunityFacilities?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Entertainment", this.CloseTo.Entertainment?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Restaurants", this.CloseTo.Restaurants?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Recreation", this.CloseTo.Recreation?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Healthcare", this.CloseTo.Healthcare?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.EmergencyServices", this.CloseTo.EmergencyServices?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.RailwayLines", this.CloseTo.RailwayLines?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Airports", this.CloseTo.Airports?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.PowerStations", this.CloseTo.PowerStations?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.TrashDumps", this.CloseTo.TrashDumps?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Jails", this.CloseTo.Jails?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.Cemeteries", this.CloseTo.Cemeteries?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("CloseTo.EffluentPlant", this.CloseTo.EffluentPlant?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Furnishings
+            Add("Furnishings.Lounge", this.Furnishings.Lounge?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.DiningTable", this.Furnishings.DiningTable?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.DishWasher", this.Furnishings.DishWasher?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.DishWasherType", this.Furnishings.DishWasherType, Field.Index.ANALYZED);
+            Add("Furnishings.WashingMachine", this.Furnishings.WashingMachine?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.WashingMachineType", this.Furnishings.WashingMachineType, Field.Index.ANALYZED);
+            Add("Furnishings.Television", this.Furnishings.Television?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.TelevisionType", this.Furnishings.TelevisionType, Field.Index.ANALYZED);
+            Add("Furnishings.Fridge", this.Furnishings.Fridge?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("Furnishings.FridgeType", this.Furnishings.FridgeType, Field.Index.ANALYZED);
+
+            // Heating and Cooling
+            Add("HeatingCooling.DuctedHeating", this.HeatingCooling.DuctedHeating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.DuctedCooling", this.HeatingCooling.DuctedCooling?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.SplitSystemHeating", this.HeatingCooling.SplitSystemHeating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.HydronicHeating", this.HeatingCooling.HydronicHeating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.SplitSystemAc", this.HeatingCooling.SplitSystemAc?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.AirConditioning", this.HeatingCooling.AirConditioning?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.GasHeating", this.HeatingCooling.GasHeating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.ReverseCycleAc", this.HeatingCooling.ReverseCycleAc?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.EvaporativeCooling", this.HeatingCooling.EvaporativeCooling?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.WoodHeating", this.HeatingCooling.WoodHeating?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("HeatingCooling.WoodHeatingType", this.HeatingCooling.WoodHeatingType, Field.Index.ANALYZED);
+            Add("HeatingCooling.DuctedVacuum", this.HeatingCooling.DuctedVacuum?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Other Data
+            Add("OtherData.WaterCosts", this.OtherData.WaterCosts?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("OtherData.Rates", this.OtherData.Rates?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("OtherData.Broadband", this.OtherData.Broadband?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("OtherData.BroadbandType", this.OtherData.BroadbandType, Field.Index.ANALYZED);
+            Add("OtherData.PayTv", this.OtherData.PayTv?.ToString(), Field.Index.NOT_ANALYZED);
+            Add("OtherData.PayTvType", this.OtherData.PayTvType, Field.Index.ANALYZED);
+            Add("OtherData.PetRestrictions", this.OtherData.PetRestrictions?.ToString(), Field.Index.NOT_ANALYZED);
+
+            // Business Details
+            Add("BusinessDetails.ShortCode", this.BusinessDetails.ShortCode, Field.Index.NOT_ANALYZED);
+            Add("BusinessDetails.Title", this.BusinessDetails.Title, Field.Index.ANALYZED);
+
+            // Agent
+            Add("Agent.ShortCode", this.Agent.ShortCode, Field.Index.NOT_ANALYZED);
+            Add("Agent.FirstName", this.Agent.FirstName, Field.Index.ANALYZED);
+            Add("Agent.LastName", this.Agent.LastName, Field.Index.ANALYZED);
+
+            return Document;
         }
         #endregion
     }

@@ -3,6 +3,7 @@ namespace Ralsalio.Card
     #region Imports
 
     using System;
+    using System.Linq;
 
     using Newtonsoft.Json.Linq;
 
@@ -114,7 +115,7 @@ namespace Ralsalio.Card
         {
             get
             {
-                return null;
+                return Link(BusinessDetails.ShortCode, "Agency");
             }
         }
 
@@ -125,8 +126,22 @@ namespace Ralsalio.Card
         {
             get
             {
+                return Link(Agent.ShortCode, "Agent");
+            }
+        }
+
+        /// <summary>
+        /// A link to the card with this short code, its card taken from the CardEx links (null
+        /// while that card is not loaded); null without a short code.
+        /// </summary>
+        private CardLink Link(string ShortCode, string Type)
+        {
+            if (string.IsNullOrEmpty(ShortCode))
+            {
                 return null;
             }
+            Base Card = CardEx == null ? null : CardEx.Links.Where(Link => Link != null && Link.ShortCode == ShortCode).FirstOrDefault();
+            return new CardLink(ShortCode, Type, Card);
         }
 
         /// <summary>

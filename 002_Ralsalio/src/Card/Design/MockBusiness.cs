@@ -1,5 +1,3 @@
-using Ralsalio.Card.Model;
-
 namespace Ralsalio.Card.Design
 {
     public class MockBusiness : Business

@@ -79,6 +79,22 @@ namespace Ralsalio.Card.Items
 
 
         /// <summary>
+        /// An image known only by its source, such as a thumbnail.
+        /// </summary>
+        public CardImage(string Source) :
+            this(Source, null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// An image with its links and title but no description, product link or checksum.
+        /// </summary>
+        public CardImage(string Source, string Related, string Ad, string Title) :
+            this(Source, Related, Ad, Title, null, null, Orientation.Landscape, null)
+        {
+        }
+
+        /// <summary>
         /// Defaults IsStripped to true.
         /// </summary>
         public CardImage(string Source, string Related, string Ad, string Title, string Description, string ProductLink, Orientation Orientation, string Checksum) :
@@ -152,6 +168,15 @@ namespace Ralsalio.Card.Items
             // Throws FormatException if the service does not return valid base-64.
             var JpegData = Convert.FromBase64String(JpegBase64);
             return Save(Root, JpegData, Overwrite, Quantise);
+        }
+
+        /// <summary>
+        /// Fetches and writes the image as it is (overwriting, not quantised), e.g. a QR code whose
+        /// caller has already decided that the file is to be written.
+        /// </summary>
+        public Task<WebResponse> DownloadAsync(string Root)
+        {
+            return DownloadAsync(Root, true, false, null);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using ZalneZa.Foundation.JavaScriptSerialisation;
 using Lucene.Net.Documents;
 
 namespace Ralsalio.Card.Items

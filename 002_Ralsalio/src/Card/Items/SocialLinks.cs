@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Ralsalio.Card.Items;
-using Utilities;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Search;
-using Ralsalio_Crypto;
 
 namespace Ralsalio.Card.Items
 {
