@@ -132,8 +132,8 @@ namespace Ralsalio.Card
 				if (CompanyName == null && Alias == null) { JsonObject.SelectToken("ralsaliocard.name").Parent.Remove(); }
 			}
 
-			// Phone1 gets no strip or index call here, while the other three phones do, so its
-			// home keys stay in the JSON even when they are empty.
+			// Phone1 (the home phone) is stripped by the base class, the other three phones
+			// here.
 			Mobile1.StripJson(JsonObject);
 			Mobile2.StripJson(JsonObject);
 			Fax.StripJson(JsonObject);
