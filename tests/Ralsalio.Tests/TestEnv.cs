@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+
+namespace Ralsalio.Tests
+{
+    /// <summary>
+    /// Points the profile folders (Env.ProfileFolder and everything under it) at a new temporary folder before any test
+    /// touches them: under Mono, LocalApplicationData follows XDG_DATA_HOME.
+    /// </summary>
+    public static class TestEnv
+    {
+        public static readonly string Root;
+
+        static TestEnv()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "ralsalio-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+            Env.CheckFolders();
+        }
+
+        public static void Init() { }
+
+        /// <summary>A new empty folder below the test root.</summary>
+        public static string NewFolder(string Name)
+        {
+            var folder = Path.Combine(Root, Name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+}
