@@ -149,14 +149,15 @@ namespace Ralsalio.Actions
             // removed only when no version at all is referenced.
             rc = rc && DeletePreviewImages(ShortCode);
 
-            String Folder = CardImage.ImageFolder(Env.ImagesFolder, ShortCode, false);
+            // Images sit in the card's folder "<ShortCode>_<serial>" (Base.SetImageMeta).
+            String Folder = CardImage.ImageFolder(Env.ImagesFolder, String.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode)), false);
             if (!Directory.Exists(Folder))
                 return rc;
 
-            // Grabbed image names start with the short code and version, for example "ABC_3_*".
+            // Grabbed image names start with the short code and version, for example "ABC_v3_*".
             rc = rc && DeleteImages(
                 Folder,
-                String.Format("{0}_{1}_*", ShortCode, CardVersion));
+                String.Format("{0}_v{1}_*", ShortCode, CardVersion));
 
             return rc;
         }
@@ -206,7 +207,7 @@ namespace Ralsalio.Actions
             if (TotalInstances(ShortCode, null, false) != 0)
                 return rc;
 
-            String Folder = CardImage.ImageFolder(Env.ImagesFolder, ShortCode, true);
+            String Folder = CardImage.ImageFolder(Env.ImagesFolder, String.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode)), true);
             if (!Directory.Exists(Folder))
                 return rc;
 
