@@ -218,10 +218,10 @@ namespace Ralsalio
 
                 for (int iChar = 0; iChar < nByteCount; iChar++)
                 {
-                    // Each char is decoded from its own slice of nBytesPerChar bytes, so for
-                    // UTF-16 text of 6 bytes that decodes to 3 chars the slices are 2 bytes wide
-                    // at offsets 0, 2 and 4.
-                    SS.AppendChar(Encoding.Unicode.GetChars(bytesDecrypted, iChar * nBytesPerChar, nBytesPerChar)[0]);
+                    // Each char is the UTF-16 code unit in its own slice of nBytesPerChar bytes,
+                    // so for UTF-16 text of 6 bytes that decodes to 3 chars the slices are 2 bytes
+                    // wide at offsets 0, 2 and 4. Taken unit by unit, surrogate pairs stay whole.
+                    SS.AppendChar((char)BitConverter.ToUInt16(bytesDecrypted, iChar * nBytesPerChar));
                 }
 
                 SS.MakeReadOnly();
@@ -269,7 +269,7 @@ namespace Ralsalio
 
                 for (int iChar = 0; iChar < nByteCount; iChar++)
                 {
-                    SS.AppendChar(Encoding.Unicode.GetChars(bytesDecrypted, iChar * nBytesPerChar, nBytesPerChar)[0]);
+                    SS.AppendChar((char)BitConverter.ToUInt16(bytesDecrypted, iChar * nBytesPerChar));
                 }
 
                 SS.MakeReadOnly();
