@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Quartz;
+using Quartz.Impl;
+using Ralsalio.Actions;
+using Download = Ralsalio.Actions.Items.Download;
+using Ralsalio.Card;
+using Ralsalio.Card.Items;
+using Xunit;
+
+namespace Ralsalio.Tests
+{
+    /// <summary>
+    /// The job scheduler as the hosts use it (QuartzScheduler over a 1.x job file) and the jobs of 002 it runs.
+    /// </summary>
+    public class SchedulerTests
+    {
+        public SchedulerTests() { TestEnv.Init(); }
+
+        /// <summary>The job file of a host: the image clean-up job and a chain that starts it, both 002 job classes.</summary>
+        private static string JobFile(string Folder)
+        {
+            var downloads = Path.Combine(Folder, "Downloads");
+            var attachments = Path.Combine(Folder, "Attachments");
+            var xml = $@"<?xml version=""1.0"" encoding=""utf-8""?>
+<quartz xmlns=""http://quartznet.sourceforge.net/JobSchedulingData"" version=""1.0"" overwrite-existing-jobs=""true"">
+  <job>
+    <job-detail>
+      <name>DeleteImages</name><group>Ralsalio</group>
+      <job-type>Ralsalio.Scheduler.Jobs.DeleteImages, Ralsalio</job-type>
+      <durable>true</durable>
+      <job-data-map>
+        <entry><key>DownloadsIndexFolder</key><value>{downloads}</value></entry>
+        <entry><key>AttachmentsIndexFolder</key><value>{attachments}</value></entry>
+      </job-data-map>
+    </job-detail>
+  </job>
+  <job>
+    <job-detail>
+      <name>Start</name><group>Ralsalio</group>
+      <job-type>Ralsalio.Scheduler.Jobs.SynchronousChain, Ralsalio</job-type>
+      <durable>true</durable>
+      <job-data-map>
+        <entry><key>Jobs</key><value>Blocking|Test,DeleteImages|Ralsalio</value></entry>
+        <entry><key>NextJobName</key><value>DeleteImages</value></entry>
+        <entry><key>NextJobGroup</key><value>Ralsalio</value></entry>
+      </job-data-map>
+    </job-detail>
+  </job>
+  <job>
+    <job-detail>
+      <name>Blocking</name><group>Test</group>
+      <job-type>Ralsalio.Tests.BlockingJob, Ralsalio.Tests</job-type>
+      <durable>true</durable>
+    </job-detail>
+  </job>
+</quartz>";
+            var path = Path.Combine(Folder, "Jobs.xml");
+            File.WriteAllText(path, xml);
+            return path;
+        }
+
+        /// <summary>The scheduler QuartzScheduler made under this name (the factory hands back the named one), to look at job data.</summary>
+        private static IScheduler Raw(string Name)
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
+        }
+
+        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 15000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
+                Thread.Sleep(25);
+            }
+            return true;
+        }
+
+        /// <summary>An image file where the card model stores it (Base.SetImageMeta / CardImage.ImageFile).</summary>
+        private static string MakeImage(string ShortCode, string FileId, bool IsPreview)
+        {
+            var folderId = string.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode));
+            Directory.CreateDirectory(CardImage.ImageFolder(Env.ImagesFolder, folderId, IsPreview));
+            var file = CardImage.ImageFile(Env.ImagesFolder, folderId, FileId, IsPreview);
+            File.WriteAllText(file, "jpeg");
+            return file;
+        }
+
+        [Fact]
+        public void HostScheduler_RunsQueuedDeleteImagesJob_ThroughStartPauseResumeStop()
+        {
+            var folder = TestEnv.NewFolder("sched");
+            var name = "Agent-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile(folder));
+            var grabbed = MakeImage("GONE1", "GONE1_v3_0", false);
+            var qr = MakeImage("GONE1", "GONE1_v3_qr", false);
+            var preview = MakeImage("GONE1", "GONE1_0", true);
+
+            scheduler.Start();
+            Assert.Equal(QuartzSchedulerStatus.Started, scheduler.Status);
+
+            // as 006 ScanDownloads does: data on the trigger of the stateful job
+            scheduler.QueueJob("DeleteImages", "Ralsalio", "DeleteImages-Downloads-Trigger", "Ralsalio",
+                new Dictionary<string, object> { { "DeletedDownloads", new List<Download> { new Download("GONE1", 3, "GONE1-3") } } });
+
+            Assert.True(WaitFor(() => !File.Exists(grabbed) && !File.Exists(preview)), "images of the deleted download were not deleted");
+            Assert.False(File.Exists(qr));
+            Assert.False(Directory.Exists(Path.GetDirectoryName(grabbed)));
+            Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)));
+
+            scheduler.Pause();
+            Assert.Equal(QuartzSchedulerStatus.Paused, scheduler.Status);
+            scheduler.Resume();
+            Assert.Equal(QuartzSchedulerStatus.Started, scheduler.Status);
+            scheduler.Stop(true);
+            Assert.Equal(QuartzSchedulerStatus.Shutdown, scheduler.Status);
+        }
+
+        [Fact]
+        public void SynchronousChain_StartsNextJobOnlyWhenNoListedJobRuns()
+        {
+            var folder = TestEnv.NewFolder("chain");
+            var name = "Chain-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile(folder));
+            scheduler.Start();
+            try
+            {
+                BlockingJob.Running.Reset();
+                scheduler.QueueJob("Blocking", "Test", "Block", "Test", new Dictionary<string, object>());
+                Assert.True(BlockingJob.Running.Wait(15000));
+                Assert.Equal(1, scheduler.JobCount("Blocking", "Test"));
+
+                // a listed job runs: the chain does not queue its next job
+                scheduler.QueueJob("Start", "Ralsalio", "Manual1", "Ralsalio", new Dictionary<string, object>());
+                Assert.True(WaitFor(() => Raw(name).GetTrigger("Manual1", "Ralsalio") == null && scheduler.JobCount("Start", "Ralsalio") == 0));
+                Assert.Null(Raw(name).GetTrigger("Start-DeleteImages-Trigger", "Ralsalio"));
+                Assert.Null(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"));
+
+                scheduler.Interrupt();
+                Assert.True(WaitFor(() => scheduler.JobCount("Blocking", "Test") == 0), "interrupted job still runs");
+
+                // nothing listed runs: the chain queues DeleteImages, which runs and saves its state
+                scheduler.QueueJob("Start", "Ralsalio", "Manual2", "Ralsalio", new Dictionary<string, object>());
+                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)), "chain did not start DeleteImages");
+            }
+            finally { scheduler.Stop(false); }
+        }
+
+        [Fact]
+        public void QueueJob_RefusesDataForNonStatefulJobAndReusedTrigger_IgnoresUnknownJob()
+        {
+            var folder = TestEnv.NewFolder("queue");
+            var scheduler = new QuartzScheduler("Queue-" + Guid.NewGuid().ToString("N"), JobFile(folder));
+            scheduler.Start();
+            scheduler.Pause();      // triggers stay queued while paused
+            try
+            {
+                var data = new Dictionary<string, object> { { "ImagesFolder", folder } };
+                Assert.Throws<SchedulerException>(() => scheduler.QueueJob("Start", "Ralsalio", "T1", "Ralsalio", data));
+
+                scheduler.QueueJob("DeleteImages", "Ralsalio", "T2", "Ralsalio", data);
+                Assert.Throws<SchedulerException>(() => scheduler.QueueJob("DeleteImages", "Ralsalio", "T2", "Ralsalio", data));
+
+                scheduler.QueueJob("NoSuchJob", "Ralsalio", "T3", "Ralsalio", new Dictionary<string, object>());
+                Assert.Equal(0, scheduler.JobCount("DeleteImages", "Ralsalio"));
+            }
+            finally { scheduler.Stop(false); }
+            Assert.Throws<InvalidOperationException>(() => QuartzScheduler.JobCount(null, "DeleteImages", "Ralsalio", null));
+        }
+
+        [Fact]
+        public void DeleteImagesAction_KeepsImagesOfCardsStillDownloaded()
+        {
+            var folder = TestEnv.NewFolder("delimg");
+            var downloads = new ScanIndex(Env.DownloadsSource);
+            var attachments = new ScanIndex(Env.AttachmentsSource);
+            downloads.Open(Path.Combine(folder, "Downloads"));
+            attachments.Open(Path.Combine(folder, "Attachments"));
+            try
+            {
+                downloads.BeginTransaction();
+                attachments.BeginTransaction();
+                downloads.Add(Env.DownloadsSource, "KEEP1", "", "", @"{""ralsaliocard"":{""shortcode"":""KEEP1"",""cardversion"":""2"",""type"":2,""cardid"":""KEEP1-2""}}", null, null);
+                attachments.Add(Env.AttachmentsSource, "STUB1", "", "", @"{""ralsaliocard"":{""shortcode"":""STUB1"",""cardversion"":""1"",""type"":2,""cardid"":""STUB1-1"",""stubcard"":true}}", null, null);
+                downloads.CommitTransaction();
+                attachments.CommitTransaction();
+                var keepV2 = MakeImage("KEEP1", "KEEP1_v2_0", false);
+                var keepV1 = MakeImage("KEEP1", "KEEP1_v1_0", false);
+                var keepPreview = MakeImage("KEEP1", "KEEP1_0", true);
+                var stub = MakeImage("STUB1", "STUB1_v1_0", false);
+                var action = new DeleteImagesAction(downloads, attachments);
+
+                Assert.True(action.DeleteGrabbedImages("KEEP1", 2));      // still downloaded
+                Assert.True(File.Exists(keepV2));
+
+                Assert.True(action.DeleteGrabbedImages("KEEP1", 1));      // old version: its files go, the folder and previews stay
+                Assert.False(File.Exists(keepV1));
+                Assert.True(File.Exists(keepV2));
+                Assert.True(File.Exists(keepPreview));
+
+                Assert.True(action.DeleteGrabbedImages("STUB1", 1));     // a stub record in the attachments keeps nothing
+                Assert.False(File.Exists(stub));
+            }
+            finally { downloads.Close(); attachments.Close(); }
+        }
+    }
+
+    /// <summary>A job of the test's job file that runs until the scheduler interrupts it.</summary>
+    public class BlockingJob : Ralsalio.Scheduler.Jobs.Base
+    {
+        public static readonly ManualResetEventSlim Running = new ManualResetEventSlim(false);
+
+        public override void Execute(JobExecutionContext Context)
+        {
+            Running.Set();
+            var watch = Stopwatch.StartNew();
+            while (!Interrupted && watch.ElapsedMilliseconds < 30000) { Thread.Sleep(20); }
+            base.Execute(Context);
+        }
+    }
+}
