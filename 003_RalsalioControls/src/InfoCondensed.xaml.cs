@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Ralsalio.Card;
-using Ralsalio.Hosting;
 
 namespace Ralsalio.Controls
 {

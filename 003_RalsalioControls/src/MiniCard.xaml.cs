@@ -6,9 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
-using Windows;
-using Windows.Controls;
-using Windows.Converters;
 
 namespace Ralsalio.Controls
 {

@@ -2,8 +2,6 @@ using NLog;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Windows;
-using Windows.Controls;
 
 namespace Ralsalio.Controls
 {

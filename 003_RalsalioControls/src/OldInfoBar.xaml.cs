@@ -70,9 +70,9 @@ namespace Ralsalio.Controls
         public static readonly DependencyProperty NoDressingProperty =
             DependencyProperty.Register("NoDressing", typeof(bool), typeof(OldInfoBar), new UIPropertyMetadata(false));
 
-        public string NoDressing
+        public bool NoDressing
         {
-            get { return (string)GetValue(NoDressingProperty); }
+            get { return (bool)GetValue(NoDressingProperty); }
             set { SetValue(NoDressingProperty, value); }
         }
 
@@ -115,7 +115,7 @@ namespace Ralsalio.Controls
             Action = null;
         }
 
-        public void Custom(string Message, InfoBarStatus Status, string Action)
+        public void Custom(string Message, InfoBarStatus Status, string Action = null)
         {
             this.Status = Status;
             this.Message = Message;

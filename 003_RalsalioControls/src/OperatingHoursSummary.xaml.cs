@@ -60,14 +60,15 @@ namespace Ralsalio.Controls
                 CardViewModel model = DataContext as CardViewModel;
                 if (model.Card != null)
                 {
-                    OperatingHours hours = null;
+                    Ralsalio.Card.Items.OperatingHours hours = null;
                     try
                     {
                         // Card.OperatingHours is accessed dynamically. A card without that
                         // property throws RuntimeBinderException, and any value that is not
                         // OperatingHours leaves every row in place.
-                        if (model.Card.OperatingHours is OperatingHours)
-                            hours = model.Card.OperatingHours as OperatingHours;
+                        dynamic card = model.Card;
+                        if (card.OperatingHours is Ralsalio.Card.Items.OperatingHours)
+                            hours = card.OperatingHours as Ralsalio.Card.Items.OperatingHours;
                         else
                             return;
                     }

@@ -3,10 +3,11 @@ using System.Windows.Controls;
 
 namespace Ralsalio.Controls.Resources
 {
-    public class Common : ResourceDictionary
+    public partial class Common : ResourceDictionary
     {
         public Common() : base()
         {
+            InitializeComponent();
         }
 
         // =====================================================================

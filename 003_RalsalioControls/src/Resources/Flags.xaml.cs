@@ -6,9 +6,9 @@ using System.Windows.Input;
 
 namespace Ralsalio.Controls.Resources
 {
-    public class Flags : ResourceDictionary
+    public partial class Flags : ResourceDictionary
     {
-        public Flags() { }
+        public Flags() { InitializeComponent(); }
         /// <summary>
         /// Clicking a flag image toggles its phone between formatted and raw display. Any other
         /// sender or data context is ignored.
@@ -17,8 +17,8 @@ namespace Ralsalio.Controls.Resources
         {
             if (!(sender is Image)) return;
             var image = sender as Image;
-            if (!(image.DataContext is Phone)) return;
-            var phone = image.DataContext as Phone;
+            if (!(image.DataContext is Ralsalio.Card.Items.Phone)) return;
+            var phone = image.DataContext as Ralsalio.Card.Items.Phone;
             phone.ShowFormatted = !phone.ShowFormatted;
         }
     }
