@@ -70,9 +70,9 @@ namespace Ralsalio.Controls
             {
                 if (mNavigateShortCodeCommand == null)
                 {
-                    // Builds a card address from Env.UrlCard and the short code, for example
-                    // "code1" gives UrlCard + "/code1". A null parameter throws here.
-                    mNavigateShortCodeCommand = new RelayCommand<string>(p => { NetUtil.NavigateUrl(string.Format("{0}/{1}", Env.UrlCard, p.ToString())); });
+                    // Builds a card address from Env.UrlCard (which ends in "/") and the short code,
+                    // for example "code1" gives UrlCard + "code1". A null parameter throws here.
+                    mNavigateShortCodeCommand = new RelayCommand<string>(p => { NetUtil.NavigateUrl(string.Format("{0}{1}", Env.UrlCard, p.ToString())); });
                 }
                 return mNavigateShortCodeCommand;
             }

@@ -107,9 +107,9 @@ namespace Ralsalio.Controls
             {
                 CardViewModel cvm = this.DataContext as CardViewModel;
                 if (cvm.Card != null)
-                    if (cvm.Card is Card.Business)
+                    if (cvm.Card is Ralsalio.Card.Business)
                     {
-                        Card.Business business = cvm.Card as Card.Business;
+                        Ralsalio.Card.Business business = cvm.Card as Ralsalio.Card.Business;
 
                         // Information page
                         if (string.IsNullOrWhiteSpace(business.DescriptionShort))
@@ -124,7 +124,7 @@ namespace Ralsalio.Controls
                         if (string.IsNullOrEmpty(business.Address.MultiLine))
                             DetailsFlowDocument.Blocks.Remove(Address); 
                         
-                        if (((Card.Base)business).Phone1.IsEmpty)
+                        if (((Ralsalio.Card.Base)business).Phone1.IsEmpty)
                         {
                             // Heading, flag image, number and line break go together so an empty
                             // field leaves no blank line behind.
@@ -225,13 +225,13 @@ namespace Ralsalio.Controls
         }
     }
 
-    [System.Windows.Data.ValueConversion(typeof(Card.Base), typeof(Card.Listing))]
+    [System.Windows.Data.ValueConversion(typeof(Ralsalio.Card.Base), typeof(Ralsalio.Card.Listing))]
     public class ListingCardConverter : System.Windows.Data.IValueConverter
     {
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is Card.Listing)
-                return value as Card.Listing;
+            if (value is Ralsalio.Card.Listing)
+                return value as Ralsalio.Card.Listing;
             // Anything that is not a Listing yields UnsetValue, so the binding falls back to its
             // default.
             return DependencyProperty.UnsetValue;
@@ -240,7 +240,7 @@ namespace Ralsalio.Controls
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // ConvertBack returns null for anything that is not a Card.Base.
-            return value as Card.Base;
+            return value as Ralsalio.Card.Base;
         }
     }
 }

@@ -196,6 +196,30 @@ namespace Ralsalio.Controls
                 this.CardControlViewModel.ToggleMaximiseDynamicPaneCommand.Execute(null);
             }
         }
+        /// <summary>
+        /// Notes, tags and task toggles (parameter true or false) and map requests (parameter the
+        /// address's BindingMeta) raised in the details pane or the ribbon set what the dynamic pane
+        /// shows.
+        /// </summary>
+        private void DynamicView_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (this.CardControlViewModel == null)
+                return;
+            if (e.Command == Commands.ShowMap)
+            {
+                this.CardControlViewModel.ShowMap = e.Parameter as BindingMeta;
+                return;
+            }
+            if (!(e.Parameter is bool))
+                return;
+            var show = (bool)e.Parameter;
+            if (e.Command == Commands.ShowNotes)
+                this.CardControlViewModel.ShowNotes = show;
+            else if (e.Command == Commands.ShowTags)
+                this.CardControlViewModel.ShowTags = show;
+            else if (e.Command == Commands.ShowTask)
+                this.CardControlViewModel.ShowTask = show;
+        }
         private void ResetCard_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (this.CardControlViewModel == null)

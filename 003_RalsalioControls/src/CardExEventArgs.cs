@@ -5,9 +5,9 @@ namespace Ralsalio.Controls
     /// </summary>
     public class CardExEventArgs
     {
-        public Card.CardEx CardEx { get; private set; }
+        public Ralsalio.Card.CardEx CardEx { get; private set; }
 
-        public CardExEventArgs(Card.CardEx CardEx)
+        public CardExEventArgs(Ralsalio.Card.CardEx CardEx)
         {
             this.CardEx = CardEx;
         }

@@ -14,6 +14,8 @@ namespace Ralsalio.Controls
     [ValueConversion(typeof(CardImage), typeof(System.Windows.Media.ImageSource))]
     public class CardImageConverter : IValueConverter
     {
+        public static readonly CardImageConverter Default = new CardImageConverter();
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var image = value as CardImage;

@@ -9,10 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Windows;
-using Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
-using Windows.Helpers;
+using System.Windows.Controls.Ribbon;
 
 namespace Ralsalio.Controls
 {

@@ -1,7 +1,6 @@
 using Ralsalio.Actions;
 using Ralsalio.Card;
 using Ralsalio.Card.Items;
-using Ralsalio.Controls.Models;
 using Ralsalio.Feedback;
 using Ralsalio.Settings;
 using Ralsalio.Sql;

@@ -369,7 +369,7 @@ namespace Ralsalio.Controls
 					                LocateMode = null;
 					            }
 					        };
-					    Task.Factory.StartNew(job);
+					    System.Threading.Tasks.Task.Factory.StartNew(job);
 					}));
 			}
 		}

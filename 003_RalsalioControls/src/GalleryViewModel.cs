@@ -308,7 +308,7 @@ namespace Ralsalio.Controls
                         Dispatcher.Invoke(wrapBummer);
                     }            
                 };
-            Task.Factory.StartNew(job);
+            System.Threading.Tasks.Task.Factory.StartNew(job);
         }
 		#endregion
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Ralsalio.Views;
 
 namespace Ralsalio.Controls
 {

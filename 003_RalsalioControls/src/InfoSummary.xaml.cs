@@ -168,9 +168,9 @@ namespace Ralsalio.Controls
                     this.Price.Inlines.Remove(this.PriceValue);
                 }
 
-                // "(negotiable)" is kept only for Quote. For None the whole Price paragraph is
+                // "(negotiable)" is kept only for Negotiable. For None the whole Price paragraph is
                 // already gone.
-                if (CurrentInfo.PriceType != InfoPriceType.Quote)
+                if (CurrentInfo.PriceType != InfoPriceType.Negotiable)
                 {
                     this.Price.Inlines.Remove(this.PriceNegotiable);
                 }

@@ -5,7 +5,6 @@ using Ralsalio.Card;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Documents;
-using Ralsalio.Content;
 
 namespace Ralsalio.Controls
 {
@@ -264,8 +263,8 @@ namespace Ralsalio.Controls
         /// <returns></returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((value is Card.Personal))
-                return value as Card.Personal;
+            if ((value is Ralsalio.Card.Personal))
+                return value as Ralsalio.Card.Personal;
             // UnsetValue makes the binding use its fallback or default value instead of a
             // non-Personal card.
             return System.Windows.DependencyProperty.UnsetValue;
@@ -282,7 +281,7 @@ namespace Ralsalio.Controls
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Any value that is not a Base comes back as null.
-            return value as Card.Base;
+            return value as Ralsalio.Card.Base;
         }
 
         #endregion

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ralsalio.Card;
-using Ralsalio.Helpers;
 using Ralsalio.Sql;
 using ObsaVo.DirtyChecking;
 

@@ -1,12 +1,9 @@
 using Ralsalio.Card;
-using Ralsalio.Models;
 using Ralsalio.Card.Items;
-using Ralsalio.Functionality;
 using NLog;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using ControlsLibrary_source;
 
 namespace Ralsalio.Controls
 {
@@ -138,7 +135,7 @@ namespace Ralsalio.Controls
     }// end TextBoxMargin
 
     // adds a history item's period label and description text box to grid
-    private void AddLabelAndTextBox(Grid grid, History item, int i)
+    private void AddLabelAndTextBox(Grid grid, Ralsalio.Card.Items.History item, int i)
     {
       // creates label to hold the item's period
       Label label = new Label();
@@ -223,7 +220,7 @@ namespace Ralsalio.Controls
     {
       // DataContext must already be a Personal whose lists are all non-null, because every Count
       // below is read without a check.
-      Personal card = this.DataContext as Personal;
+      Personal card = (this.DataContext as CardViewModel)?.Card as Personal;
 
       // Indices start at 1 within each section, so every history grid is laid out independently of
       // the others.
@@ -231,7 +228,7 @@ namespace Ralsalio.Controls
       {
         int i = 0;
 
-        foreach (History item in card.Education)
+        foreach (Ralsalio.Card.Items.History item in card.Education)
         {
           i = i + 1;
 
@@ -248,7 +245,7 @@ namespace Ralsalio.Controls
       {
         int i = 0;
 
-        foreach(History item in card.School)
+        foreach(Ralsalio.Card.Items.History item in card.School)
         {
           i = i + 1;
 
@@ -264,7 +261,7 @@ namespace Ralsalio.Controls
       {
         int i = 0;
 
-        foreach (History item in card.College)
+        foreach (Ralsalio.Card.Items.History item in card.College)
         {
           i = i + 1;
 
@@ -280,7 +277,7 @@ namespace Ralsalio.Controls
       {
         int i = 0;
 
-        foreach (History item in card.Employers)
+        foreach (Ralsalio.Card.Items.History item in card.Employers)
         {
           i = i + 1;
 

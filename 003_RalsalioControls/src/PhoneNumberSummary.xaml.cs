@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Ralsalio.Card;
 using Ralsalio.Card.Items;
-using Ralsalio.Helpers;
 using Ralsalio.Sql;
 
 namespace Ralsalio.Controls
@@ -74,10 +73,10 @@ namespace Ralsalio.Controls
 			if (this.CardControlViewModel == null)
 				return;
 
-			if (this.CardControlViewModel.ShowPhone == null || !(this.CardControlViewModel.ShowPhone.Value is Phone))
+			if (this.CardControlViewModel.ShowPhone == null || !(this.CardControlViewModel.ShowPhone.Value is Ralsalio.Card.Items.Phone))
 				return;
 
-			var T = this.CardControlViewModel.ShowPhone.Value as Phone;
+			var T = this.CardControlViewModel.ShowPhone.Value as Ralsalio.Card.Items.Phone;
 
 			if (string.IsNullOrWhiteSpace(T.CountryCode))
 				this.Phone.Inlines.Remove(this.CountryImage);

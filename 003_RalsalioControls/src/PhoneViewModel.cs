@@ -10,7 +10,7 @@ namespace Ralsalio.Controls
 		#region Fields
 		
 		private Base mCard;
-		private Phone mPhone;
+		private Ralsalio.Card.Items.Phone mPhone;
 		
 		#endregion Fields
 		
@@ -32,7 +32,7 @@ namespace Ralsalio.Controls
 				}
 			}
 			
-		public Phone Phone
+		public Ralsalio.Card.Items.Phone Phone
 			{
 			get
 				{
@@ -52,7 +52,7 @@ namespace Ralsalio.Controls
 		
 		#region Construction
 		
-		public PhoneViewModel (Base Card, Phone Phone)
+		public PhoneViewModel (Base Card, Ralsalio.Card.Items.Phone Phone)
 			{
 			this.Card = Card;
 			this.Phone = Phone;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Ralsalio.App;
 using Newtonsoft.Json;
 using System.Windows.Documents;
 using Ralsalio.Card;

@@ -26,9 +26,9 @@ namespace Ralsalio.Controls {
         protected void Hyperlink_Click(object sender, RoutedEventArgs e) {
             // The redirect needs the card as its data context. With any other data context the
             // click does nothing.
-            if(sender is Hyperlink && DataContext is Card.Base) {
+            if(sender is Hyperlink && DataContext is Ralsalio.Card.Base) {
                 var hyperlink = (Hyperlink)sender;
-                NetUtil.RedirectUrl(DataContext as Card.Base, hyperlink.NavigateUri.ToString(), false);
+                NetUtil.RedirectUrl(DataContext as Ralsalio.Card.Base, hyperlink.NavigateUri.ToString(), false);
             }
         }
     }

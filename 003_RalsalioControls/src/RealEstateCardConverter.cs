@@ -4,7 +4,7 @@ namespace Ralsalio.Controls {
     using System.Windows;
     using System.Windows.Data;
 
-    [ValueConversion(typeof(Card.Base), typeof(Card.RealEstate))]
+    [ValueConversion(typeof(Ralsalio.Card.Base), typeof(Ralsalio.Card.RealEstate))]
     public class RealEstateCardConverter : IValueConverter {
         #region Implementation of IValueConverter
 
@@ -13,8 +13,8 @@ namespace Ralsalio.Controls {
         /// then uses its fallback or the property default.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            if(value is Card.RealEstate) {
-                return value as Card.RealEstate;
+            if(value is Ralsalio.Card.RealEstate) {
+                return value as Ralsalio.Card.RealEstate;
             }
             return DependencyProperty.UnsetValue;
         }
@@ -23,7 +23,7 @@ namespace Ralsalio.Controls {
         /// Values that are not a Card.Base, including null, come back as null.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
-            return value as Card.Base;
+            return value as Ralsalio.Card.Base;
         }
 
         #endregion

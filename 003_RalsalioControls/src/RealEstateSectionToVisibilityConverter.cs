@@ -59,7 +59,7 @@ namespace Ralsalio.Controls
                             string.IsNullOrEmpty(card.Property.Id) && 
                             card.Property.Built == null && 
                             string.IsNullOrEmpty(card.Property.Material) && 
-                            card.Property.SaleType == RealEstate.PropertyDetails.SaleTypeEnum.Unknown && 
+                            card.Property.SaleType == SaleType.Unknown && 
                             card.Property.GreenRating == null && 
                             string.IsNullOrEmpty(card.Property.Faces) && 
                             string.IsNullOrEmpty(card.Property.FacesDisplay) && 

@@ -119,7 +119,7 @@ namespace Ralsalio.Controls
             int? zendeskID = null;
             // A card whose Aux is Outlook is reported as coming from the Outlook add-in, every
             // other card as Plus. A null ID means the report was not created.
-            zendeskID = Zendesk.ReportCard(CardViewModel.Card, Request, CardViewModel.Card.Aux is Card.Auxiliary.Outlook ? Feedback.AppSource.OutlookAddin : Feedback.AppSource.Plus);
+            zendeskID = Zendesk.ReportCard(CardViewModel.Card, Request, CardViewModel.Card.Aux is Ralsalio.Card.Auxiliary.Outlook ? Feedback.AppSource.OutlookAddin : Feedback.AppSource.Plus);
 
             if (zendeskID == null)
             {

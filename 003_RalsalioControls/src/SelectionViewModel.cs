@@ -2,9 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using Ralsalio.Card;
-using Ralsalio.Cards;
-using Ralsalio.Linq;
-using Microsoft.Windows.Controls;
 using MvvmFoundation.Wpf;
 
 using Ralsalio;
@@ -59,7 +56,7 @@ namespace Ralsalio.Controls
                     DispatcherUtil.Invoke(ThrowException);
                 }
             };
-            Task.Factory.StartNew(ThreadedStart);
+            System.Threading.Tasks.Task.Factory.StartNew(ThreadedStart);
         }
 
         #endregion

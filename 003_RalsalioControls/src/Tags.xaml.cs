@@ -317,7 +317,7 @@ namespace Ralsalio.Controls
             CollectionViewSource cvs = Resources["UnassignedTags"] as CollectionViewSource;
             if (cvs != null && cvs.View != null)
             {
-                SelectedState = LeftListView.SelectedItems as List<Ralsalio.Manage.Tag>;
+                SelectedState = LeftListView.SelectedItems.Cast<Ralsalio.Manage.Tag>().ToList();
                 cvs.View.Refresh();
                 if (SelectedState != null)
                     foreach (Ralsalio.Manage.Tag AT in SelectedState)
@@ -328,7 +328,7 @@ namespace Ralsalio.Controls
             cvs = Resources["AssignedTags"] as CollectionViewSource;
             if (cvs != null && cvs.View != null)
             {
-                SelectedState = RightListView.SelectedItems as List<Ralsalio.Manage.Tag>;
+                SelectedState = RightListView.SelectedItems.Cast<Ralsalio.Manage.Tag>().ToList();
                 cvs.View.Refresh();
                 if (SelectedState != null)
                     foreach (Ralsalio.Manage.Tag AT in SelectedState)

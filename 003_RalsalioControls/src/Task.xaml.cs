@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Ralsalio;
 using Ralsalio.Sql;
-using Ralsalio.ApplicationData;
 using ObsaVo.DirtyChecking;
 
 namespace Ralsalio.Controls
@@ -549,7 +548,7 @@ namespace Ralsalio.Controls
                     else if (this.WhenComboBox.SelectedIndex == 3)
                     {
                         //This weekend
-                        int DaySpan = (int)DayOfWeek.Friday - (int)DateTime.Today.DayOfWeek;
+                        int DaySpan = Math.Max(0, (int)DayOfWeek.Friday - (int)DateTime.Today.DayOfWeek);
                         DateTime Friday = DateTime.Today.AddDays(DaySpan);
                         if (DateTime.Today.AddDays(2).CompareTo(Friday) > 0)
                         {

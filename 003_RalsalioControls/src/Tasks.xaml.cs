@@ -139,7 +139,7 @@ namespace Ralsalio.Controls
 
         // =====================================================================
 
-        private Ralsalio.Card.TaskStatus mTaskStatus = Card.TaskStatus.OnGoing;
+        private Ralsalio.Card.TaskStatus mTaskStatus = Ralsalio.Card.TaskStatus.OnGoing;
         public Ralsalio.Card.TaskStatus TaskStatus
         {
             get { return mTaskStatus; }
@@ -436,19 +436,19 @@ namespace Ralsalio.Controls
                 {
                     switch ( TaskStatus )
                     {
-                        case Card.TaskStatus.Complete:
+                        case Ralsalio.Card.TaskStatus.Complete:
                             {
                                 e.Accepted = cvm.Card.Meta.TaskCompleted != null;
                                 break;
                             }
                         
-                        case Card.TaskStatus.Pending:
+                        case Ralsalio.Card.TaskStatus.Pending:
                             {
                                 // Pending means not completed and the reminder is due. With a
                                 // reminder at 10:00 and now at 10:05, the span is +300 s and the
                                 // card is accepted. DateTime.Now is read per refresh, so a
                                 // reminder that falls due later only appears on the next Refresh.
-                                if ( ( cvm.Card.Meta.TaskCompleted == null ) && ( TaskStatus == Card.TaskStatus.Pending ) && ( cvm.Card.Meta.TaskReminder != null ) )
+                                if ( ( cvm.Card.Meta.TaskCompleted == null ) && ( TaskStatus == Ralsalio.Card.TaskStatus.Pending ) && ( cvm.Card.Meta.TaskReminder != null ) )
                                 {
                                     TimeSpan span = DateTime.Now.Subtract( cvm.Card.Meta.TaskReminder.Value );
                                     e.Accepted = span.TotalSeconds >= 0;
