@@ -20,6 +20,11 @@ namespace Ralsalio.Controls
     {
         #region Properties
         public CardControlViewModel CardControlViewModel { get; private set; }
+
+        /// <summary>
+        /// The product named in the About pane.
+        /// </summary>
+        public static string ProductName { get { return Product.Plus; } }
         #endregion
 
         #region Constructor

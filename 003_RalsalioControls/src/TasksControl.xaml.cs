@@ -10,13 +10,8 @@ namespace Ralsalio.Controls
     /// </summary>
     public partial class TasksControl : UserControl
     {
-        #region Properties - Pseudo-Public
+        // TasksRibbon, InfoBar and Tasks are the public x:Name fields of TasksControl.xaml.
 
-        public TasksRibbon TasksRibbon;
-        public OldInfoBar InfoBar;
-        public Tasks Tasks;
-
-        #endregion
         #region Properties - Public
 
         /// <summary>
