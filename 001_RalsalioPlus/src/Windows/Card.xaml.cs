@@ -13,7 +13,7 @@ namespace Ralsalio.Plus.Windows
     /// <summary>
     /// Interaction logic for Card.xaml
     /// </summary>
-    public partial class Card : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class Card : System.Windows.Controls.Ribbon.RibbonWindow
     {
         private NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
 

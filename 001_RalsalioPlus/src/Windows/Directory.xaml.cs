@@ -9,7 +9,7 @@ using NLog;
 
 namespace Ralsalio.Plus.Windows
 {
-    public partial class Directory : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class Directory : System.Windows.Controls.Ribbon.RibbonWindow
     {
         public DirectoryViewModel DirectoryViewModel { get; private set; }
 

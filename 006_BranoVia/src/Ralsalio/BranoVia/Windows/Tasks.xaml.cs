@@ -9,7 +9,7 @@ using Ralsalio.Ipc;
 using Ralsalio.Server;
 using Ralsalio.Settings;
 using Ralsalio.Web;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using NLog;
 using System;
 using System.Collections.Generic;
