@@ -179,7 +179,12 @@ namespace Ralsalio.Controls
 				return;
 
 			if (!Ready(false))
+			{
+				// The shown editor stays, and the view model is told so.
+				if (ViewModel != null && ShownView != null && Content != null)
+					ViewModel.DynamicView = ShownView;
 				return;
+			}
 
 			var dynamicControl = Content as IDynamicControl;
 			if (dynamicControl != null)
