@@ -347,7 +347,7 @@ namespace Ralsalio.Controls
 				// cleared in finally whether or not Locate throws.
 				return mLocateCommand ?? (mLocateCommand = new RelayCommand<String>(p =>
 					{
-					    Action job = () =>
+					    System.Action job = () =>
 					        {
 					            try
 					            {
@@ -358,7 +358,7 @@ namespace Ralsalio.Controls
 					            {
 					                // The exception is rethrown inside a dispatcher call so it
 					                // surfaces on the UI thread instead of being lost in the task.
-					                Action wrapBummer = () =>
+					                System.Action wrapBummer = () =>
 					                    {
 					                        throw e;
 					                    };
@@ -486,7 +486,7 @@ namespace Ralsalio.Controls
 							{
 								// SearchComplete is raised with null event args and marshalled to
 								// the dispatcher, because handlers may touch the UI.
-								Action act = () => SearchComplete(this, null);
+								System.Action act = () => SearchComplete(this, null);
 								DispatcherUtil.Invoke(act);
 							}
 						}
