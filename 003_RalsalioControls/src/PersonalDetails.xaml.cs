@@ -218,8 +218,8 @@ namespace Ralsalio.Controls
     // adds array's listed objects to control
     private void AddArray()
     {
-      // DataContext must already be a Personal whose lists are all non-null, because every Count
-      // below is read without a check.
+      // DataContext must already be a card view model holding a Personal whose lists are all
+      // non-null, because every Count below is read without a check.
       Personal card = (this.DataContext as CardViewModel)?.Card as Personal;
 
       // Indices start at 1 within each section, so every history grid is laid out independently of
