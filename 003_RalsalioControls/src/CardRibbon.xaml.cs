@@ -9,10 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Windows;
-using Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
-using Windows.Helpers;
+using System.Windows.Controls.Ribbon;
 
 namespace Ralsalio.Controls
 {
@@ -23,6 +20,11 @@ namespace Ralsalio.Controls
     {
         #region Properties
         public CardControlViewModel CardControlViewModel { get; private set; }
+
+        /// <summary>
+        /// The product named in the About pane.
+        /// </summary>
+        public static string ProductName { get { return Product.Plus; } }
         #endregion
 
         #region Constructor
