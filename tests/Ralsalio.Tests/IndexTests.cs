@@ -26,13 +26,13 @@ namespace Ralsalio.Tests
             Index.Dispose();
         }
 
-        internal static string CardJson(string ShortCode, int Version, int Type, string Company, bool Own = false)
+        internal static string CardJson(string ShortCode, int Version, int Type, string Company, bool Own = false, string Created = "2024-01-01T00:00:00")
         {
-            return @"{""ralsaliocard"":{""schemaversion"":""1.4"",""creation_time"":""2024-01-01T00:00:00.0000000+00:00"",
+            return @"{""ralsaliocard"":{""schemaversion"":""1.4"",""creation_time"":""" + Created + @""",
                 ""cardversion"":""" + Version + @""",""type"":" + Type + @",""shortcode"":""" + ShortCode + @""",
                 ""cardid"":""" + ShortCode + "-" + Version + @""",""groupname"":""Test""," + (Own ? @"""owncard"":true," : "") + @"
                 ""star"":{""id"":""" + ShortCode + @""",""star_id"":""1"",""friendly_name"":""" + Company + @"""},
-                ""name"":{""company_name"":""" + Company + @""",""contact_name"":{""firstname"":""Ann"",""lastname"":""Lee""}}}}";
+                ""name"":{""company_name"":""" + Company + @"""}}}";
         }
 
         private static string MetaJson(string ShortCode, string Reminder, string Completed, string Tags)
@@ -61,6 +61,112 @@ namespace Ralsalio.Tests
         private static string[] Codes(IEnumerable<Base> Cards)
         {
             return Cards.Select(Card => Card.ShortCode).OrderBy(Code => Code).ToArray();
+        }
+
+        // A small library: own Listing, Division, Business (two versions), own Business with a completed task,
+        // Business cards with reminders at the AsAt minute and later, an Info card and a stub.
+        private void Seed()
+        {
+            AddAll(
+                () => Index.Add(CardJson("LI01", 1, 1, "Lister Books", true), null, null, AuditFor(true, CardOwnership.Owned)),
+                () => Index.Add(CardJson("DV01", 1, 11, "Divvy Sales"), null, null, AuditFor(true, CardOwnership.Collected)),
+                () => Index.Add(CardJson("BU01", 1, 2, "Acme Widgets"), null, MetaJson("BU01", "2024-03-10T12:00:00", null, "vip"), AuditFor(false, CardOwnership.Collected)),
+                () => Index.Add(CardJson("BU01", 2, 2, "Acme Widgets"), null, MetaJson("BU01", "2024-03-10T12:00:00", null, "vip"), AuditFor(true, CardOwnership.Collected)),
+                () => Index.Add(CardJson("BU02", 1, 2, "Acme Gadgets", true), null, MetaJson("BU02", "2024-03-01T09:00:00", "2024-03-02T10:00:00", ""), AuditFor(true, CardOwnership.Owned)),
+                () => Index.Add(CardJson("BU03", 1, 2, "Zeta Works"), null, MetaJson("BU03", "2024-03-10T12:30:45", null, "vip"), AuditFor(true, CardOwnership.Collected)),
+                () => Index.Add(CardJson("BU04", 1, 2, "Yolo Parts"), null, MetaJson("BU04", "2024-03-10T12:31:00", null, ""), AuditFor(true, CardOwnership.Collected)),
+                () => Index.Add(CardJson("IN01", 1, 4, "Info Desk"), null, null, AuditFor(true, CardOwnership.Collected)),
+                () => Index.Add(CardJson("ST01", 1, 2, "Acme Stub"), null, null, new Audit { IsLatest = true, IsStub = true, CardOwnership = CardOwnership.Collected }));
+        }
+
+        // Rule: each filter of the search adds its own clause (type by CardTypeSequence, ownership, task flags,
+        // latest only), and stubs never show.
+        [Theory]
+        [InlineData(CardType.Listing, CardOwnership.Any, TaskStatus.Any, true, "LI01")]
+        [InlineData(CardType.Division, CardOwnership.Any, TaskStatus.Any, true, "DV01")]
+        [InlineData(CardType.Business, CardOwnership.Any, TaskStatus.Any, true, "BU01 BU02 BU03 BU04")]
+        [InlineData(CardType.Business, CardOwnership.Any, TaskStatus.Any, false, "BU01 BU01 BU02 BU03 BU04")]
+        [InlineData(CardType.Info, CardOwnership.Any, TaskStatus.Any, true, "IN01")]
+        [InlineData((CardType)(-1), CardOwnership.Owned, TaskStatus.Any, true, "BU02 LI01")]
+        [InlineData((CardType)(-1), CardOwnership.Collected, TaskStatus.Any, true, "BU01 BU03 BU04 DV01 IN01")]
+        [InlineData((CardType)(-1), CardOwnership.Any, TaskStatus.Active, true, "BU01 BU02 BU03 BU04")]
+        [InlineData((CardType)(-1), CardOwnership.Any, TaskStatus.Complete, true, "BU02")]
+        [InlineData((CardType)(-1), CardOwnership.Any, TaskStatus.Incomplete, true, "BU01 BU03 BU04")]
+        [InlineData(CardType.Business, CardOwnership.Owned, TaskStatus.Complete, true, "BU02")]
+        public void FullTextFiltersSelectTheirCards(CardType Type, CardOwnership Ownership, TaskStatus Status, bool LatestOnly, string Expected)
+        {
+            Seed();
+
+            var Found = Index.FullText("*", Type, Ownership, Status, LatestOnly);
+
+            Assert.Equal(Expected, string.Join(" ", Codes(Found)));
+        }
+
+        // Rule: a single plain word becomes a required prefix search; text with query syntax passes through to
+        // the parser unchanged (no "*" added to its words), and a bare "*" means no text restriction.
+        [Theory]
+        [InlineData("acm", "BU01 BU02")]
+        [InlineData("Acme", "BU01 BU02")]
+        [InlineData("+widg", "")]
+        [InlineData("+acme +widgets", "BU01")]
+        [InlineData("+Name.CompanyName:zeta", "BU03")]
+        [InlineData("*", "BU01 BU02 BU03 BU04 DV01 IN01 LI01")]
+        public void FullTextQueryText(string Query, string Expected)
+        {
+            Seed();
+
+            var Found = Index.FullText(Query, (CardType)(-1), CardOwnership.Any, TaskStatus.Any, true);
+
+            Assert.Equal(Expected, string.Join(" ", Codes(Found)));
+        }
+
+        // Rule: task lists look at the latest version only; Reminders takes incomplete tasks whose reminder is
+        // at or before the AsAt minute (seconds within that minute included).
+        [Fact]
+        public void TaskListsAndReminders()
+        {
+            Seed();
+
+            Assert.Equal(new[] { "BU01", "BU03" }, Codes(Index.Reminders(new DateTime(2024, 3, 10, 12, 30, 0))));
+            Assert.Equal(new[] { "BU01" }, Codes(Index.Reminders(new DateTime(2024, 3, 10, 12, 29, 59))));
+            Assert.Equal(new[] { "BU01", "BU03", "BU04" }, Codes(Index.Incompleted()));
+            Assert.Equal(new[] { "BU02" }, Codes(Index.Completed()));
+        }
+
+        // Rule: look-ups by short code pick the highest CardVersion; OwnCards finds cards by ownership.
+        [Fact]
+        public void VersionAndOwnershipLookups()
+        {
+            Seed();
+
+            Assert.Equal(2, Index.RecentCard("BU01").CardVersion);
+            Assert.Null(Index.RecentCard("XX99"));
+            Assert.Equal(new[] { "BU01-2", "LI01-1" }, Index.RecentCards(new[] { "BU01", "LI01" }).Select(Card => Card.CardId).OrderBy(Id => Id).ToArray());
+            Assert.Equal("BU01-1", Index.CardVersion("BU01", 1).CardId);
+            Assert.Equal(1, Index.Card("BU01", "BU01-1").CardVersion);
+            Assert.Equal(new[] { "BU02", "LI01" }, Codes(Index.OwnCards()));
+            Assert.Equal(new[] { CardType.Business, CardType.Division, CardType.Info, CardType.Listing }, Index.AllCardTypes().OrderBy(Type => Type.ToString()).ToArray());
+        }
+
+        // Rule: deletions by key and by short code (as IndexAction and RemoveFromCardsIndexAction make them) leave
+        // the other documents, and readers see them inside the transaction and after the commit.
+        [Fact]
+        public void AllCardsAfterDeletions()
+        {
+            Seed();
+
+            Index.BeginTransaction();
+            Index.Delete("BU01", "BU01-2");
+            Index.DeleteCards("BU02");
+            Index.Replace("DV01", "DV01-1", CardJson("DV01", 2, 11, "Divvy Sales"), null, null, AuditFor(true, CardOwnership.Collected));
+            Assert.DoesNotContain(Index.AllCards(), Card => Card.CardId == "BU01-2" || Card.ShortCode == "BU02");
+            Index.CommitTransaction();
+
+            var All = Index.AllCards();
+            Assert.Equal(new[] { "BU01-1", "BU03-1", "BU04-1", "DV01-2", "IN01-1", "LI01-1", "ST01-1" }, All.Select(Card => Card.CardId).OrderBy(Id => Id).ToArray());
+            Assert.True(All.Single(Card => Card.ShortCode == "ST01").Audit.IsStub);
+            Assert.Equal(1, Index.RecentCard("BU01").CardVersion);
+            Assert.Equal(new[] { "BU01", "BU03", "BU04", "DV01", "IN01", "LI01", "ST01" }, Index.DistinctShortCodes().OrderBy(Code => Code).ToArray());
         }
 
         // Job: a card the Agent indexes is found by the search box (one word → prefix search, Any filters,
