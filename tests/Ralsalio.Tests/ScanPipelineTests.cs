@@ -16,7 +16,8 @@ namespace Ralsalio.Tests
     public class ScanPipelineTests : IDisposable
     {
         private readonly string Folder;
-        private readonly RalsalioDatabase Database;
+        private RalsalioDatabase Database;
+        private string DownloadsFolder, CardsFolder, ImagesFolder;
 
         public ScanPipelineTests()
         {
@@ -24,6 +25,21 @@ namespace Ralsalio.Tests
             Folder = TestEnv.NewFolder("pipeline");
             Database = new RalsalioDatabase(Path.Combine(Folder, "Ralsalio.db"), null);
             Assert.True(Database.ValidateSchema());
+            DownloadsFolder = Path.Combine(Folder, "Downloads");
+            CardsFolder = Path.Combine(Folder, "Cards");
+            ImagesFolder = Path.Combine(Folder, "Images");
+        }
+
+        // The jobs' defaults when their job data names no paths: the shared database (validated by the program at
+        // start) and the profile's index folders. RemoveCardWorkflow knows only these.
+        private void UseProfileDefaults()
+        {
+            Database.Dispose();
+            Assert.NotNull(SqlUtil.SharedDatabase);
+            Database = new RalsalioDatabase(Env.RalsalioDatabasePath, Ralsalio.Web.Service.DatabaseKey);
+            DownloadsFolder = Env.DownloadsIndexFolder;
+            CardsFolder = Env.CardsIndexFolder;
+            ImagesFolder = Env.ImagesFolder;
         }
 
         public void Dispose()
@@ -41,10 +57,10 @@ namespace Ralsalio.Tests
         {
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             {
-                DownloadsIndex.Open(Path.Combine(Folder, "Downloads"));
+                DownloadsIndex.Open(DownloadsFolder);
                 var Action = new ScanDownloadsAction(Database, DownloadsIndex, null);
                 DownloadsIndex.BeginTransaction();
-                Action.Index(Path.Combine(Folder, "Images"), new[] { "Source", "Reference", "ShortCode", "CardId" });
+                Action.Index(ImagesFolder, new[] { "Source", "Reference", "ShortCode", "CardId" });
                 DownloadsIndex.CommitTransaction();
                 DownloadsIndex.Close();
             }
@@ -55,7 +71,7 @@ namespace Ralsalio.Tests
         {
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             {
-                DownloadsIndex.Open(Path.Combine(Folder, "Downloads"));
+                DownloadsIndex.Open(DownloadsFolder);
                 var Action = new CatalogueAction(Database, new List<ScanIndex> { DownloadsIndex }, null, null);
                 Action.Catalogue();
                 Action.Build();
@@ -68,7 +84,7 @@ namespace Ralsalio.Tests
         {
             using (var Cards = new CardsIndex())
             {
-                Cards.Open(Path.Combine(Folder, "Cards"));
+                Cards.Open(CardsFolder);
                 Cards.BeginTransaction();
                 new IndexAction(Database, Cards, null).Index(new[] { "ShortCode", "CardId" }, null, null);
                 Cards.CommitTransaction();
@@ -80,7 +96,7 @@ namespace Ralsalio.Tests
         {
             using (var Cards = new CardsIndex())
             {
-                Cards.Open(Path.Combine(Folder, "Cards"));
+                Cards.Open(CardsFolder);
                 return Cards.FullText(Text, (CardType)(-1), CardOwnership.Any, TaskStatus.Any, true);
             }
         }
@@ -112,7 +128,7 @@ namespace Ralsalio.Tests
         {
             using (var Cards = new CardsIndex())
             {
-                Cards.Open(Path.Combine(Folder, "Cards"));
+                Cards.Open(CardsFolder);
                 return Cards.AllCards();
             }
         }
@@ -156,7 +172,7 @@ namespace Ralsalio.Tests
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             using (var FilesIndex = new ScanIndex(Env.FilesSource))
             {
-                DownloadsIndex.Open(Path.Combine(Folder, "Downloads"));
+                DownloadsIndex.Open(DownloadsFolder);
                 FilesIndex.Open(Path.Combine(Folder, "Files"));
                 FilesIndex.BeginTransaction();
                 FilesIndex.AddDeck(Env.FilesSource, CardFile, Deck("MS01", 1, "Merged Stores"), DateTime.Now, DateTime.Now, null);
@@ -181,6 +197,141 @@ namespace Ralsalio.Tests
             Assert.False(Filed.Audit.FromDownload);
             Assert.True(Filed.Audit.FromFileSystem);
             Assert.Equal(2, AllCards().Count);
+        }
+    
+        // Job: removing a card (RemoveCardWorkflow's local steps, then DeleteDownloadAction.Delete as its
+        // RemoveDownload step starts) takes it out of the cards index, the catalogue, the Downloads scan index,
+        // CardEx and the Downloads table; other cards stay, and the next Agent run does not bring it back.
+        // (RemoveDownload's history thumbnail needs WPF and RemoveFromCloud the web service: not run here.)
+        [Fact]
+        public void RemovedCardLeavesEveryLocalStore()
+        {
+            UseProfileDefaults();
+            var Grab = new GrabAction(Database);
+            Grab.ReplaceDownload(Deck("RM01", 1, "Removable Goods"));
+            Grab.ReplaceDownload(Deck("RM02", 1, "Remaining Goods"));
+            RunAgent();
+            Assert.Single(Search("removable"));
+
+            var Remove = new RemoveCardWorkflow("RM01");
+            Remove.Arm();
+            Remove.RemoveFromIndex();
+            Remove.RemoveFromCatalogue();
+            Remove.RemoveFromScan();
+            Remove.RemoveCardEx();
+            Remove.Disarm();
+            using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
+            {
+                DownloadsIndex.Open(DownloadsFolder);
+                Assert.Equal("RM01", new DeleteDownloadAction(Database, DownloadsIndex).Delete("RM01").ShortCode);
+                Assert.Empty(DownloadsIndex.References(Env.DownloadsSource, "RM01"));
+                Assert.Single(DownloadsIndex.References(Env.DownloadsSource, "RM02"));
+            }
+
+            Assert.Empty(Search("removable"));
+            Assert.Equal(0, Database.DownloadsCount("RM01"));
+            using (var CardEx = Database.CardEx("RM01", 1))
+            {
+                Assert.False(CardEx.Reader.Read());
+            }
+            using (var Scanned = Database.Scanned(Env.DownloadsSource))
+            {
+                Assert.True(Scanned.Reader.Read());
+                Assert.Equal("RM02", Scanned.Reader["ShortCode"].FieldString());
+                Assert.False(Scanned.Reader.Read());
+            }
+            RunAgent();
+            Assert.Empty(Search("removable"));
+            Assert.Single(Search("remaining"));
+        }
+    }
+}
+
+namespace Ralsalio.Tests
+{
+    using Ralsalio.Manage;
+
+    /// <summary>
+    /// Managed tags (the tag editor's Ralsalio.Manage.Tags) kept in the ManagedTags table.
+    /// </summary>
+    public class ManagedTagsTests : IDisposable
+    {
+        private readonly RalsalioDatabase Database;
+
+        public ManagedTagsTests()
+        {
+            TestEnv.Init();
+            Database = new RalsalioDatabase(Path.Combine(TestEnv.NewFolder("tags"), "Ralsalio.db"), null);
+            Assert.True(Database.ValidateSchema());
+        }
+
+        public void Dispose()
+        {
+            Database.Dispose();
+        }
+
+        private Tags Loaded()
+        {
+            var Tags = new Tags();
+            Tags.Load(Database);
+            return Tags;
+        }
+
+        // Job: tags with a colour or shortcut are stored (names with spaces and underscores round-trip), edited,
+        // dropped when they lose both, and deleted; plain tags are never stored.
+        [Fact]
+        public void ManagedTagsAreSavedEditedAndDropped()
+        {
+            Assert.False(new Tags().Load(Database));
+            var Tags = new Tags();
+            Tags.Current.Add(new Tag("Key client", "Red", "K", false));
+            Tags.Current.Add(new Tag("a_b", null, "B", false));
+            Tags.Current.Add(new Tag("Gone", "Green", null, false));
+            Tags.Current.Add(new Tag("plain", null, null, false));
+            Tags.Save(Database);
+
+            var Stored = Loaded();
+            Assert.Equal(new[] { "Key client", "a_b", "Gone" }, Stored.Current.Select(Tag => Tag.Name).ToArray());
+            Assert.Equal("Red", Stored.Current[0].Colour);
+            Assert.False(Stored.Dirty);
+
+            Stored.Current[0].Colour = "Blue";
+            Stored.Current[1].Shortcut = null;
+            Stored.Current.RemoveAt(2);
+            Stored.Current.Add(new Tag("New one", "Pink", null, false));
+            Assert.True(Stored.Dirty);
+            Stored.Save(Database);
+
+            var Again = Loaded();
+            Assert.Equal(new[] { "Key client", "New one" }, Again.Current.Select(Tag => Tag.Name).ToArray());
+            Assert.Equal("Blue", Again.Current[0].Colour);
+            Assert.Equal("K", Again.Current[0].Shortcut);
+            using (var Row = Database.ManagedTag("New one"))
+            {
+                Assert.True(Row.Reader.Read());
+                Assert.Equal("Pink", Row.Reader["Colour"].FieldString());
+            }
+        }
+
+        // Rule: the card tag editor assigns managed tags to a card's Meta and takes unassigned ones off; Meta
+        // stores them escaped (space → "_") and reads them back.
+        [Fact]
+        public void TagsAreAssignedToCardMeta()
+        {
+            var Meta = new Meta();
+            Meta.Tags.Add("vip");
+            var Tags = new Tags();
+            Tags.Current.Add(new Tag("Key client", "Red", null, false));
+            Tags.ReadMetaTags(Meta);
+            Assert.True(Tags.Current.Single(Tag => Tag.Name == "vip").Assigned);
+
+            Tags.Current.Single(Tag => Tag.Name == "Key client").Assigned = true;
+            Tags.Current.Single(Tag => Tag.Name == "vip").Assigned = false;
+            Tags.WriteMetaTags(Meta);
+
+            Assert.Equal(new[] { "Key client" }, Meta.Tags.ToArray());
+            Assert.Equal("Key_client", Meta.SerialiseTags(Meta.Tags));
+            Assert.Equal(new[] { "Key client", "a_b" }, Meta.DeserialiseTags("Key_client a&#x5F;b").ToArray());
         }
     }
 }
