@@ -234,6 +234,7 @@ namespace Ralsalio.Tests
         [Fact]
         public void SharedDatabase_RunsQueuedUpgradeActions_Once()
         {
+            TestEnv.NewSharedDatabase();
             var Card = CardUtil.FirstCardFromString(CardTests.RealEstateDeck);
             var Setup = new RalsalioDatabase(Env.RalsalioDatabasePath, Web.Service.DatabaseKey);
             Assert.True(Setup.ValidateSchema());

@@ -35,6 +35,7 @@ namespace Ralsalio.Tests
         private void UseProfileDefaults()
         {
             Database.Dispose();
+            TestEnv.NewSharedDatabase();
             Assert.NotNull(SqlUtil.SharedDatabase);
             Database = new RalsalioDatabase(Env.RalsalioDatabasePath, Ralsalio.Web.Service.DatabaseKey);
             DownloadsFolder = Env.DownloadsIndexFolder;

@@ -21,6 +21,16 @@ namespace Ralsalio.Tests
 
         public static void Init() { }
 
+        /// <summary>Closes the shared database and removes its file, so the next use starts a new one.</summary>
+        public static void NewSharedDatabase()
+        {
+            SqlUtil.DisposeSharedDatabase();
+            foreach (var Suffix in new[] { "", "-wal", "-shm" })
+            {
+                File.Delete(Env.RalsalioDatabasePath.Replace('\\', '/') + Suffix);
+            }
+        }
+
         /// <summary>A new empty folder below the test root.</summary>
         public static string NewFolder(string Name)
         {
