@@ -214,6 +214,7 @@ namespace Ralsalio.Tests
             RunAgent();
             Assert.Single(Search("removable"));
 
+            var Images = Directory.CreateDirectory(Card.Items.CardImage.ImageFolder(ImagesFolder, "RM01_" + Search("removable")[0].Audit.Serial, false).Replace('\\', '/'));
             var Remove = new RemoveCardWorkflow("RM01");
             Remove.Arm();
             Remove.RemoveFromIndex();
@@ -230,6 +231,7 @@ namespace Ralsalio.Tests
             }
 
             Assert.Empty(Search("removable"));
+            Assert.False(Directory.Exists(Images.FullName));
             Assert.Equal(0, Database.DownloadsCount("RM01"));
             using (var CardEx = Database.CardEx("RM01", 1))
             {

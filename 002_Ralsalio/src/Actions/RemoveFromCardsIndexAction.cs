@@ -25,8 +25,8 @@ namespace Ralsalio.Actions
         }
 
         /// <summary>
-        /// Returns the images folder name from the first indexed card for the short code, or null
-        /// if none exist.
+        /// Returns the grabbed images folder (Grabbed\ShortCode_Serial, as Base.SetImageMeta names it)
+        /// of the first indexed card for the short code, or null if none exist.
         /// </summary>
         public string ImagesPath(string ShortCode)
         {
@@ -34,7 +34,7 @@ namespace Ralsalio.Actions
             IList<Base> Cards = CardsIndex.CardsForShortCode(ShortCode);
             if (Cards.Count > 0)
             {
-                return Cards[0].Star.SafeCode;
+                return string.Format(@"{0}\{1}_{2}", Card.Items.CardImage.GrabbedImagesFolder, ShortCode, Cards[0].Audit.Serial);
             }
             return null;
         }
