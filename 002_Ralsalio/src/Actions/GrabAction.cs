@@ -205,7 +205,7 @@ namespace Ralsalio.Actions
                         string TempQr = tempCard.QrCode.Normal.ImageFile(Env.ImagesFolder);
                         if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T2 = tempCard.QrCode.Normal.DownloadAsync(Env.ImagesFolder, true, false, null);
+                            Task<WebResponse> T2 = tempCard.QrCode.Normal.DownloadAsync(Env.ImagesFolder);
                             Task<WebResponse> C2 = T2.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code {0} for {1} Version {2}",
@@ -224,7 +224,7 @@ namespace Ralsalio.Actions
                         string TempQr = tempCard.QrCode.Plain.ImageFile(Env.ImagesFolder);
                         if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T3 = tempCard.QrCode.Plain.DownloadAsync(Env.ImagesFolder, true, false, null);
+                            Task<WebResponse> T3 = tempCard.QrCode.Plain.DownloadAsync(Env.ImagesFolder);
                             Task<WebResponse> C3 = T3.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code (plain) {0} for {1} Version {2}",
@@ -243,7 +243,7 @@ namespace Ralsalio.Actions
                         string TempQr = tempCard.QrCode.Mini.ImageFile(Env.ImagesFolder);
                         if (!System.IO.File.Exists(TempQr) || OverwriteImages)
                         {
-                            Task<WebResponse> T4 = tempCard.QrCode.Mini.DownloadAsync(Env.ImagesFolder, true, false, null);
+                            Task<WebResponse> T4 = tempCard.QrCode.Mini.DownloadAsync(Env.ImagesFolder);
                             Task<WebResponse> C4 = T4.ContinueWith((Antecedant) =>
                             {
                                 Log.Debug(String.Format("Downloaded QR Code (mini) {0} for {1} Version {2}",
