@@ -16,7 +16,7 @@ namespace SendFileTo
         /// <summary>
         /// The folder messages are written to.
         /// </summary>
-        public static string OutboxFolder
+        private static string OutboxFolder
         {
             get
             {
@@ -24,11 +24,6 @@ namespace SendFileTo
                 return string.IsNullOrEmpty(Folder) ? Path.Combine(Path.GetTempPath(), "Ralsalio Outbox") : Folder;
             }
         }
-
-        /// <summary>
-        /// The path of the last message folder written, or null.
-        /// </summary>
-        public string LastMessageFolder { get; private set; }
 
         public bool AddAttachment(string strAttachmentFileName)
         {
@@ -56,7 +51,6 @@ namespace SendFileTo
             Message.Append(strBody);
             File.WriteAllText(Path.Combine(Folder, "message.txt"), Message.ToString());
 
-            LastMessageFolder = Folder;
             mAttachments.Clear();
             return 0;
         }
