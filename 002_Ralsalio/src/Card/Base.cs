@@ -563,46 +563,7 @@ namespace Ralsalio.Card {
 
 					#region Social Media
 
-					social = new {
-						skype = SocialLinks.Skype1,
-						skype2 = SocialLinks.Skype2,
-						facebook = SocialLinks.Facebook,
-						twitter = SocialLinks.Twitter,
-						xing = SocialLinks.Xing,
-						cyworld = SocialLinks.Cyworld,
-						linkedin = SocialLinks.LinkedIn,
-						aim = SocialLinks.Aim,
-						icq = SocialLinks.Icq,
-						msn = SocialLinks.Msn,
-						gplus = SocialLinks.Gplus,
-						foursquare = SocialLinks.FourSquare,
-						heytell = SocialLinks.HeyTell,
-						yahoo = SocialLinks.Yahoo,
-						googletalk = SocialLinks.GoogleTalk,
-						gadugadu = SocialLinks.GaduGadu,
-						yahoojapan = SocialLinks.YahooJapan,
-						qq = SocialLinks.Qq,
-						nateon = SocialLinks.Nateon,
-						hyves = SocialLinks.Hyves,
-						orkut = SocialLinks.Orkut,
-						mixi = SocialLinks.Mixi,
-						qip = SocialLinks.Qip,
-						rediffbol = SocialLinks.RediffBol,
-						vkontakte = SocialLinks.Vkontakte,
-						ebuddy = SocialLinks.Ebuddy,
-						mailruagent = SocialLinks.MailRuAgent,
-						ebay = SocialLinks.Ebay,
-						weibo = SocialLinks.Weibo,
-						myspace = SocialLinks.MySpace,
-						flickr = SocialLinks.Flickr,
-						instagram = SocialLinks.Instagram,
-						kakao = SocialLinks.Kakao,
-						pinterest = SocialLinks.Pinterest,
-						tumblr = SocialLinks.Tumblr,
-						vimeo = SocialLinks.Vimeo,
-						wechat = SocialLinks.WeChat,
-						youtube = SocialLinks.YouTube
-					},
+					social = SocialLinks.ToJsonObject(),
 
 					#endregion
 

@@ -686,47 +686,7 @@ namespace Ralsalio.Card
 				},
 				description = new JObject( new JProperty( "short", DescriptionShort ),
 				new JProperty( "long", DescriptionLong ) ), // An area for localised strings
-				social = (object) new // Internet addresses.
-				{
-					skype = SocialLinks.Skype1, // Public skype id or homepage
-					skype2 = SocialLinks.Skype2,
-					facebook = SocialLinks.Facebook,
-					twitter = SocialLinks.Twitter,
-					xing = SocialLinks.Xing,
-					cyworld = SocialLinks.Cyworld,
-					linkedin = SocialLinks.LinkedIn,
-					aim = SocialLinks.Aim, // AOL Instant Messenger
-					icq = SocialLinks.Icq, // ICQ number
-					msn = SocialLinks.Msn, // Instant message address
-					gplus = SocialLinks.Gplus,
-					foursquare = SocialLinks.FourSquare,
-					heytell = SocialLinks.HeyTell,
-					yahoo = SocialLinks.Yahoo, // Public yahoo account
-					googletalk = SocialLinks.GoogleTalk, // Instant message address
-					gadugadu = SocialLinks.GaduGadu, // ID
-					yahoojapan = SocialLinks.YahooJapan, // Public yahoo japan account
-					qq = SocialLinks.Qq, // Homepage
-					nateon = SocialLinks.Nateon, // Homepage
-					hyves = SocialLinks.Hyves, // Homepage
-					orkut = SocialLinks.Orkut, // Homepage
-					mixi = SocialLinks.Mixi, // Homepage
-					qip = SocialLinks.Qip, // Profile
-					rediffbol = SocialLinks.RediffBol,
-					vkontakte = SocialLinks.Vkontakte, // Homepage
-					ebuddy = SocialLinks.Ebuddy, // Username
-					mailruagent = SocialLinks.MailRuAgent, // Username
-					ebay = SocialLinks.Ebay, // Store URL
-					weibo = SocialLinks.Weibo, // IM Homepage
-					myspace = SocialLinks.MySpace, // IM Homepage
-					flickr = SocialLinks.Flickr, // IM Homepage
-					instagram = SocialLinks.Instagram,
-					kakao = SocialLinks.Kakao,
-					pinterest = SocialLinks.Pinterest,
-					tumblr = SocialLinks.Tumblr,
-					vimeo = SocialLinks.Vimeo,
-					wechat = SocialLinks.WeChat,
-					youtube = SocialLinks.YouTube
-				},
+				social = SocialLinks.ToJsonObject(),
 				card_expiry = ( this.Audit.Expiry == null ? null : this.Audit.Expiry.Value.ToString( "yyyy-MM-dd" ) ), // ISO format.
 				images = from Image in OriginalImages // A list of card images.
 								  select

@@ -582,6 +582,54 @@ namespace Ralsalio.Card.Items
         }
 
         /// <summary>
+        /// The card JSON's "social" entry, under the keys FromJson reads; the card writers share it.
+        /// </summary>
+        public object ToJsonObject()
+        {
+            return new
+            {
+                skype = Skype1,
+                skype2 = Skype2,
+                facebook = Facebook,
+                twitter = Twitter,
+                xing = Xing,
+                cyworld = Cyworld,
+                linkedin = LinkedIn,
+                aim = Aim,
+                icq = Icq,
+                msn = Msn,
+                gplus = Gplus,
+                foursquare = FourSquare,
+                heytell = HeyTell,
+                yahoo = Yahoo,
+                googletalk = GoogleTalk,
+                gadugadu = GaduGadu,
+                yahoojapan = YahooJapan,
+                qq = Qq,
+                nateon = Nateon,
+                hyves = Hyves,
+                orkut = Orkut,
+                mixi = Mixi,
+                qip = Qip,
+                rediffbol = RediffBol,
+                vkontakte = Vkontakte,
+                ebuddy = Ebuddy,
+                mailruagent = MailRuAgent,
+                ebay = Ebay,
+                weibo = Weibo,
+                myspace = MySpace,
+                flickr = Flickr,
+                instagram = Instagram,
+                kakao = Kakao,
+                pinterest = Pinterest,
+                tumblr = Tumblr,
+                vimeo = Vimeo,
+                wechat = WeChat,
+                youtube = YouTube
+            };
+        }
+
+        /// <summary>
         /// Adds one stored field per non-empty handle. A handle that is null or empty adds no
         /// field, so a contact with no handles adds nothing to the document.
         /// </summary>
