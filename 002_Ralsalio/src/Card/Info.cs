@@ -327,7 +327,7 @@ namespace Ralsalio.Card
 				                      @short = DescriptionShort,
 									  @long = DescriptionLong
 				                  },
-					social = BaseJson["social"],
+					social = SocialLinks.ToJsonObject(),
 					card_expiry = Audit.Expiry == null ? null : Audit.Expiry.Value.ToString("yyyy-MM-dd"),
 				    images = from Image in OriginalImages 
 							let Title = string.IsNullOrEmpty(Image.Description) ? Image.Title : string.Format("{0}\n{1}", Image.Title, Image.Description)

@@ -113,7 +113,7 @@ namespace Ralsalio.Card
                                     longitude = GeoCode.Longitude
                                 },
                     phone = BaseJson["phone"],
-                    social = BaseJson["social"],
+                    social = SocialLinks.ToJsonObject(),
                     rooms =
                         new
                         {
