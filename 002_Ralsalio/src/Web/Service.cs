@@ -206,21 +206,22 @@ namespace Ralsalio.Web {
 		/// Full signed deck of a card in the account; KeyCodeException for an unknown code.
 		/// </summary>
 		public static string GrabCard(string ShortCode, ImageQuality Quality) {
-			return Post("GrabCard", new JObject {
-				{ "shortcode", ShortCode },
-				{ "quality", Quality.ToString().ToLower() }
-			});
+			return Deck("GrabCard", ShortCode, Quality);
 		}
 
 		public static string GetPreview(string ShortCode, ImageQuality Quality) {
-			return Post("GetPreview", new JObject {
-				{ "shortcode", ShortCode },
-				{ "quality", Quality.ToString().ToLower() }
-			});
+			return Deck("GetPreview", ShortCode, Quality);
 		}
 
 		public static string GetStub(string ShortCode, ImageQuality Quality) {
-			return Post("GetStub", new JObject {
+			return Deck("GetStub", ShortCode, Quality);
+		}
+
+		/// <summary>
+		/// The deck text of one short code at an image quality (GrabCard, GetPreview, GetStub).
+		/// </summary>
+		private static string Deck(string Operation, string ShortCode, ImageQuality Quality) {
+			return Post(Operation, new JObject {
 				{ "shortcode", ShortCode },
 				{ "quality", Quality.ToString().ToLower() }
 			});
