@@ -752,9 +752,11 @@ namespace Ralsalio.Bootstrapper
         private void Bootstrapper_DetectComplete(object sender, DetectCompleteEventArgs e)
         {
             // When detection already raised an error, no start prompt is added and automatic
-            // planning is skipped.
+            // planning is skipped; without the full UI the dispatcher is shut down instead.
             if (Error)
             {
+                if (Bootstrapper.Command.Display != Display.Full)
+                    CustomApplication.BootstrapperDispatcher.InvokeShutdown();
                 return;
             }
 
@@ -775,21 +777,6 @@ namespace Ralsalio.Bootstrapper
                     // The start prompt goes first in the list and is removed again in ApplyBegin.
                     // Its wording follows Install as set by PlusMsi detection.
                     Actions.Insert(0, new Action(ActionType.UserStart, String.Format("Click the {0} button (below) to start", Install ? "Install" : "Uninstall") , null) { ActionState = ActionState.InProgress });
-
-                    // Without the full UI, detection moves straight on to planning with the action
-                    // from the command. A negative detect status shuts the dispatcher down
-                    // instead.
-                    if (Bootstrapper.Command.Display != Display.Full)
-                    {
-                        if (e.Status >= 0)
-                        {
-                            Plan(Bootstrapper.Command.Action);
-                        }
-                        else
-                        {
-                            CustomApplication.BootstrapperDispatcher.InvokeShutdown();
-                        }
-                    }             
                 }
                 catch (Exception ex)
                 {
@@ -804,6 +791,9 @@ namespace Ralsalio.Bootstrapper
             {
                 try 
                 { 
+                    // Without the full UI, detection moves straight on to planning with the action
+                    // from the command. A negative detect status shuts the dispatcher down
+                    // instead.
                     if (Bootstrapper.Command.Display != Display.Full)
                     {
                         if (e.Status >= 0)
@@ -1301,7 +1291,7 @@ namespace Ralsalio.Bootstrapper
                     Finalise.ActionState = e.Status >= 0 ? ActionState.Success : ActionState.Fail;
                     if (Finalise.ActionState == ActionState.Fail)
                     {
-                        Finalise.Message = String.Format(FinaliseErrorMessage, Finalise.Description, e.Status.ToString());
+                        Finalise.Message = String.Format(FinaliseErrorMessage, e.Status.ToString());
                     }
                 }
             }
