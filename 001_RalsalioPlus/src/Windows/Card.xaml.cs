@@ -181,7 +181,7 @@ namespace Ralsalio.Plus.Windows
         {
             Ralsalio.Plus.Properties.Settings Settings = Ralsalio.Plus.Properties.Settings.Default;
 
-            if (CardControl != null)
+            if (CardControlViewModel != null)
             {
                 Settings.Card_PictureStripHeight = CardControlViewModel.PictureStripHeightSetting.Value;
                 Settings.Card_DetailsPaneWidth = CardControlViewModel.DetailsPaneWidthSetting.Value;

@@ -122,7 +122,7 @@ namespace Ralsalio.Plus.Windows
             // Only a null or string parameter is passed on; any other type is ignored.
             if (e.Parameter == null || e.Parameter is string)
             {
-                global::Ralsalio.Plus.Util.Help((string)e.Parameter);
+                global::Ralsalio.Util.Help((string)e.Parameter);
             }
         }
     }

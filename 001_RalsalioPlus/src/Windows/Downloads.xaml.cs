@@ -183,7 +183,7 @@ namespace Ralsalio.Plus.Windows
 
                                 var Item = new HistoricalItem()
                                 {
-                                    History = new Card.History(HistoryAdapter),
+                                    History = new Ralsalio.Card.History(HistoryAdapter),
                                     Card = CurrentCardRemote,
                                     IsAccessible = (LocalCard != null),
                                 };
@@ -199,7 +199,7 @@ namespace Ralsalio.Plus.Windows
                             {
                                 var Item = new HistoricalItem()
                                 {
-                                    History = new Card.History(HistoryAdapter),
+                                    History = new Ralsalio.Card.History(HistoryAdapter),
                                     Card = Index.RecentCard(SqlUtil.FieldString(HistoryAdapter.Reader["ShortCode"])),
                                     IsAccessible = (Index.CardVersion(SqlUtil.FieldString(HistoryAdapter.Reader["ShortCode"]), SqlUtil.FieldInt(HistoryAdapter.Reader["CardVersion"], 0).Value, new string[] { "ShortCode" }) != null),
                                 };
@@ -306,7 +306,7 @@ namespace Ralsalio.Plus.Windows
             // throwing.
             if (!File.Exists(Env.PlusPath))
             {
-                MessageBox.Show(String.Format("Can't find Ralsalio Plus ('{0}'). Is Plus installed?", Env.PlusPath), global::Ralsalio.Plus.Product.PlusR, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(String.Format("Can't find Ralsalio Plus ('{0}'). Is Plus installed?", Env.PlusPath), global::Ralsalio.Product.PlusR, MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return;
             }
