@@ -18,23 +18,26 @@ namespace Ralsalio.Plus.Properties
         }
 
         /// <summary>
-        /// Named-pipe service name of Plus (PlusService); the Agent's PlusClient dials the same.
+        /// Named-pipe service name of Plus (PlusService); the Agent's PlusClient dials the same (the
+        /// Agent's setting of this name shares the key and default).
         /// </summary>
-        [ApplicationScopedSetting]
-        [DefaultSettingValue("RalsalioPlusService")]
+        [UserScopedSetting]
+        [DefaultSettingValue("RalsalioPlus")]
         public string Plus_ServiceName
         {
             get { return (string)this["Plus_ServiceName"]; }
+            set { this["Plus_ServiceName"] = value; }
         }
 
         /// <summary>
         /// Named-pipe service name of the Agent (AgentService), which AppUtil.Agent dials.
         /// </summary>
-        [ApplicationScopedSetting]
-        [DefaultSettingValue("RalsalioAgentService")]
+        [UserScopedSetting]
+        [DefaultSettingValue("RalsalioAgent")]
         public string Agent_ServiceName
         {
             get { return (string)this["Agent_ServiceName"]; }
+            set { this["Agent_ServiceName"] = value; }
         }
 
         [UserScopedSetting]
