@@ -33,6 +33,10 @@ namespace Ralsalio.Plus
 
             Env.CheckFolders();
 
+            // The stored credentials decide the log-in state the windows show and whether Agent
+            // may be started.
+            Ralsalio.Settings.UserSettings.Load(SqlUtil.SharedDatabase);
+
             Assembly Assembly = typeof(App).Assembly;
             About.Current = new About()
             {
