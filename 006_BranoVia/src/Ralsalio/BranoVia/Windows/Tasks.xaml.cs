@@ -2,11 +2,8 @@ using MvvmFoundation.Wpf;
 using Hardcodet.Wpf.TaskbarNotification;
 using Ralsalio.BranoVia.Properties;
 using Ralsalio.Card;
-using Ralsalio.Configuration;
 using Ralsalio.Controls;
-using Ralsalio.Env;
 using Ralsalio.Ipc;
-using Ralsalio.Server;
 using Ralsalio.Settings;
 using Ralsalio.Web;
 using System.Windows.Controls.Ribbon;
@@ -25,6 +22,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using TaskStatus = Ralsalio.Card.TaskStatus;
+using Task = System.Threading.Tasks.Task;
 
 namespace Ralsalio.BranoVia.Windows
 {
@@ -114,7 +112,7 @@ namespace Ralsalio.BranoVia.Windows
         /// <summary>
         /// The plus client.
         /// </summary>
-        private PlusClient PlusClient = new PlusClient(Ralsalio.Env.Env.RalsalioPlusPath,
+        private PlusClient PlusClient = new PlusClient(Ralsalio.Env.RalsalioPlusPath,
             Properties.Settings.Default.Plus_ServiceName, Process.GetCurrentProcess().SessionId);
 
         #region Setup
@@ -312,7 +310,7 @@ namespace Ralsalio.BranoVia.Windows
             if (OpenIndex)
             {
                 CardsIndex = new CardsIndex();
-                CardsIndex.Open(Env.Env.CardsIndexFolder);
+                CardsIndex.Open(Env.CardsIndexFolder);
             }
 
             this.TasksControl.TasksRibbon.IncompleteItems = CardsIndex.Reminders(DateTime.Now);
@@ -424,7 +422,7 @@ namespace Ralsalio.BranoVia.Windows
         {
             using (CardsIndex CardsIndex = new CardsIndex())
             {
-                CardsIndex.Open(Env.Env.CardsIndexFolder);
+                CardsIndex.Open(Env.CardsIndexFolder);
 
                 IList<Ralsalio.Card.Base> Cards = null;
                 // Completed and Reminder have their own queries. Every other status, including
@@ -668,7 +666,7 @@ namespace Ralsalio.BranoVia.Windows
         private void Help_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (e.Parameter == null || e.Parameter is string)
-                Ralsalio.BranoVia.Util.Help((string)e.Parameter);
+                Ralsalio.Util.Help((string)e.Parameter);
         }
 
         private void LogIn_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -678,7 +676,7 @@ namespace Ralsalio.BranoVia.Windows
 
         private void Signup_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Ralsalio.Web.NetUtil.NavigateUrl(Ralsalio.Env.Env.UrlSignUp);
+            Ralsalio.NetUtil.NavigateUrl(Ralsalio.Env.UrlSignUp);
         }
 
         private void LogOut_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -762,12 +760,12 @@ namespace Ralsalio.BranoVia.Windows
                     break;
 
                 case "AccountManageMenu":
-                    Ralsalio.Web.NetUtil.NavigateUrl(Ralsalio.Env.Env.UrlMyAccount);
+                    Ralsalio.NetUtil.NavigateUrl(Ralsalio.Env.UrlMyAccount);
                     e.Handled = true;
                     break;
 
                 case "AccountSettingsMenu":
-                    Ralsalio.Web.NetUtil.NavigateUrl(Ralsalio.Env.Env.UrlMySettings);
+                    Ralsalio.NetUtil.NavigateUrl(Ralsalio.Env.UrlMySettings);
                     e.Handled = true;
                     break;
 
@@ -839,17 +837,17 @@ namespace Ralsalio.BranoVia.Windows
             {
                 Ralsalio.Card.Base Card = (e.Parameter as Ralsalio.Card.Base);
 
-                if (!System.IO.File.Exists(Ralsalio.Env.Env.PlusPath))
+                if (!System.IO.File.Exists(Ralsalio.Env.PlusPath))
                 {
                     MessageBox.Show(String.Format("Can't find {0} ('{1}'). Is Plus installed?",
-                        Product.Plus, Ralsalio.Env.Env.PlusPath), 
+                        Product.Plus, Ralsalio.Env.PlusPath), 
                         Product.AgentR, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
                 // The card's ShortCode is the only argument passed to the companion app. The
                 // process is started without waiting for it to exit.
-                ProcessStartInfo StartInfo = new ProcessStartInfo(Ralsalio.Env.Env.PlusPath, Card.ShortCode);
+                ProcessStartInfo StartInfo = new ProcessStartInfo(Ralsalio.Env.PlusPath, Card.ShortCode);
                 Process.Start(StartInfo);
 
                 this.TasksControl.Tasks.Refresh();
@@ -887,7 +885,7 @@ namespace Ralsalio.BranoVia.Windows
 
                     using (var CardsIndex = new CardsIndex())
                     {
-                        CardsIndex.Open(Env.Env.CardsIndexFolder);
+                        CardsIndex.Open(Env.CardsIndexFolder);
                         var Workflow = new Ralsalio.Actions.SaveMetaWorkflow(SqlUtil.SharedDatabase, CardsIndex);
                         Workflow.Build();
                         foreach (var ShortCode in ShortCodes)
@@ -897,7 +895,7 @@ namespace Ralsalio.BranoVia.Windows
                     
                     // tell Plus
                     PlusClient PlusClient = new PlusClient(
-                        Ralsalio.Env.Env.RalsalioPlusPath,
+                        Ralsalio.Env.RalsalioPlusPath,
                         Properties.Settings.Default.Plus_ServiceName,
                         Process.GetCurrentProcess().SessionId);
                     if (e.Parameter is List<string>)

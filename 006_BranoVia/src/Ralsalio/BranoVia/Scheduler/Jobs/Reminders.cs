@@ -20,7 +20,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
     /// Scheduled job that asks the cards index for reminders due now and flags the task window when
     /// any are found.
     /// </summary>
-    public class Reminders : Base
+    public class Reminders : Ralsalio.Scheduler.Jobs.Base
     {
         private Logger Log = LogManager.GetCurrentClassLogger();
 

@@ -7,7 +7,6 @@ using Quartz;
 using NLog;
 
 using Ralsalio.Actions.Items;
-using Ralsalio.Scanner;
 using Ralsalio.Scheduler.Jobs;
 
 namespace Ralsalio.BranoVia.Scheduler.Jobs
@@ -16,7 +15,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
     /// Scheduled job that indexes the images folder against the downloads index and queues a
     /// DeleteImages job when entries were added or deleted.
     /// </summary>
-    public class ScanDownloads : Base
+    public class ScanDownloads : Base, IStatefulJob
     {
         private Logger Log = LogManager.GetCurrentClassLogger();
 

@@ -16,7 +16,6 @@ using Ralsalio.Card;
 using Ralsalio.Scheduler.Jobs;
 using Ralsalio.Sql;
 using Ralsalio.Web;
-using Ralsalio.Web.Client;
 
 namespace Ralsalio.BranoVia.Scheduler.Jobs
 {
@@ -24,7 +23,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
     /// Scheduled job that verifies cards in batches, rating them when a web session is active. The
     /// remaining work list is carried between runs in the job data map.
     /// </summary>
-    public class Verify : Base
+    public class Verify : Ralsalio.Scheduler.Jobs.Base, IStatefulJob
     {
         private Logger Log = LogManager.GetCurrentClassLogger();
 

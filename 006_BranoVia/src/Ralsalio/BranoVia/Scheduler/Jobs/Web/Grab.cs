@@ -19,7 +19,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
     /// sets its rating. It is skipped when there is no active session or the subscription has
     /// expired.
     /// </summary>
-    public class Grab : Base
+    public class Grab : Base, IStatefulJob
     {
         private Logger Log = LogManager.GetCurrentClassLogger();
 

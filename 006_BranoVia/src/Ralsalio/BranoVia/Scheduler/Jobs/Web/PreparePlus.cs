@@ -9,7 +9,6 @@ using Quartz;
 using NLog;
 
 using Ralsalio.Actions;
-using Ralsalio.Common;
 using Ralsalio.Feedback;
 using Ralsalio.Settings;
 using Ralsalio.Sql;

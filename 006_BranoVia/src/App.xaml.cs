@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Microsoft.Shell;
+using NLog;
+using NLog.Config;
+using NLog.Layouts;
+using NLog.Targets;
+using Ralsalio.BranoVia.Windows;
+using Ralsalio.Settings;
+using Ralsalio.Web;
+using TaskStatus = Ralsalio.Card.TaskStatus;
+
+namespace Ralsalio.BranoVia
+{
+    /// <summary>
+    /// The Agent: a single-instance tray program. The hidden Tasks window is its main window and holds the tray
+    /// icon; it ends only through Shutdown (Tasks.Quit, AgentService.Exit). It signs in with the stored
+    /// credentials, runs the scheduled jobs of Env.AgentJobFilePath and serves Plus on the named pipe of
+    /// IAgentService.
+    /// </summary>
+    public partial class App : Application, ISingleInstanceApp
+    {
+        private static Logger Log = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// Argument that opens the Tasks window (sent by Plus).
+        /// </summary>
+        private const string TasksArgument = "Tasks";
+
+        /// <summary>
+        /// The Agent's scheduler; null until InitialiseScheduler.
+        /// </summary>
+        public static QuartzScheduler Scheduler { get; private set; }
+
+        private ServiceHost AgentHost;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            Env.CheckFolders();
+            ConfigureLogging();
+            About.Current = new About { AssemblyTitle = Product.AgentR, AssemblyCompany = Product.CompanyName, AssemblyVersion = typeof(App).Assembly.GetName().Version.ToString() };
+            Log.Info(string.Format("{0} started", Product.AgentR));
+
+            PlaceJobFile();
+
+            // The first window becomes MainWindow; it stays hidden and holds the tray icon
+            Tasks.CreateDefault();
+            Tasks.Default.BalloonTip_AgentStarted();
+
+            OpenHost();
+
+            if (e.Args.Contains(TasksArgument)) { Tasks.ShowDefault(TaskStatus.Any); }
+
+            // Sign in with the stored credentials, then run the jobs
+            Task.Factory.StartNew(() =>
+            {
+                UserSettings.Load(SqlUtil.SharedDatabase);
+                if (UserSettings.CredentialsSet && NetUtil.LogIn(SqlUtil.SharedDatabase, false))
+                {
+                    InitialiseScheduler();
+                    StartScheduler();
+                }
+                Dispatcher.Invoke(new Action(() => { if (Tasks.Default != null) { Tasks.Default.LoggedIn(Service.LoggedIn); } }));
+            });
+        }
+
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            if (Scheduler != null && Scheduler.Status != QuartzSchedulerStatus.Shutdown) { StopScheduler(false); }
+
+            if (AgentHost != null)
+            {
+                try { AgentHost.Close(); }
+                catch (Exception Ex) { Log.WarnException(Ex.Message, Ex); AgentHost.Abort(); }
+            }
+
+            SqlUtil.DisposeSharedDatabase();
+            Log.Info(string.Format("{0} stopped", Product.AgentR));
+        }
+
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            // The tray program keeps running; the error goes to the log
+            Log.ErrorException(e.Exception.Message, e.Exception);
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// A later launch: "Tasks" opens the Tasks window.
+        /// </summary>
+        public bool SignalExternalCommandLineArgs(IList<string> args)
+        {
+            if (args.Skip(1).Contains(TasksArgument)) { Tasks.ShowDefault(TaskStatus.Any); }
+            return true;
+        }
+
+        /// <summary>
+        /// A new scheduler holding the jobs of Env.AgentJobFilePath (a shut-down one cannot start again).
+        /// </summary>
+        public void InitialiseScheduler()
+        {
+            Scheduler = new QuartzScheduler(Env.RalsalioAgentPath, Env.AgentJobFilePath);
+        }
+
+        public void StartScheduler()
+        {
+            Scheduler.Start();
+        }
+
+        public void StopScheduler(bool WaitForJobs)
+        {
+            Scheduler.Stop(WaitForJobs);
+        }
+
+        /// <summary>
+        /// The job file shipped beside the Agent goes to Env.AgentJobFilePath when none is there.
+        /// </summary>
+        private static void PlaceJobFile()
+        {
+            string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml");
+            if (!File.Exists(Env.AgentJobFilePath) && File.Exists(Shipped))
+            {
+                File.Copy(Shipped, Env.AgentJobFilePath);
+            }
+        }
+
+        /// <summary>
+        /// The IAgentService host on the named pipe that Plus dials. Opened on this (UI) thread, so calls run on it.
+        /// </summary>
+        private void OpenHost()
+        {
+            try
+            {
+                var IpcSettings = new Ralsalio.Ipc.Settings(BranoVia.Properties.Settings.Default.Agent_ServiceName, Process.GetCurrentProcess().SessionId);
+                AgentHost = new ServiceHost(typeof(Ipc.AgentService));
+                AgentHost.AddServiceEndpoint(typeof(Ralsalio.Ipc.IAgentService), new NetNamedPipeBinding(), IpcSettings.NamedPipe);
+                AgentHost.Open();
+            }
+            catch (Exception Ex)
+            {
+                Log.ErrorException(string.Format("Cannot serve {0}: {1}", Env.RalsalioPlusPath, Ex.Message), Ex);
+            }
+        }
+
+        /// <summary>
+        /// Every log event goes to Env.MasterLogPath as one JSON object followed by a comma (the Log viewer reads
+        /// the file as "[" + text + "]"), with the fields the viewer shows and filters on.
+        /// </summary>
+        private static void ConfigureLogging()
+        {
+            var Json = new JsonLayout();
+            var Fields = new Dictionary<string, string>
+            {
+                { "Guid", "${guid}" },
+                { "Timestamp", "${date:format=o}" },
+                { "Application", Env.RalsalioAgentPath },
+                { "LogLevel", "${level:uppercase=true}" },
+                { "Logger", "${logger}" },
+                { "Source", "${callsite:methodName=false}" },
+                { "Method", "${callsite:className=false}" },
+                { "UserAction", "${event-properties:item=UserAction}" },
+                { "Message", "${message}" },
+                { "Exception", "${exception:format=tostring}" }
+            };
+            foreach (var Field in Fields) { Json.Attributes.Add(new JsonAttribute(Field.Key, Field.Value) { IncludeEmptyValue = true }); }
+
+            var Entry = new CompoundLayout();
+            Entry.Layouts.Add(Json);
+            Entry.Layouts.Add(new SimpleLayout(","));
+
+            var Config = new LoggingConfiguration();
+            var Master = new FileTarget("Master") { FileName = Env.MasterLogPath, Layout = Entry };
+            Config.AddTarget(Master);
+            Config.AddRule(LogLevel.Debug, LogLevel.Fatal, Master);
+            LogManager.Configuration = Config;
+        }
+    }
+}
