@@ -170,8 +170,8 @@ namespace Ralsalio.BranoVia.Windows
                     LogLevel.Visibility = Visibility.Visible;
 
                 }
-                // Tags hold the numeric level, e.g. "Info" has Tag 2, so index 2 maps to level 2.
-                // Parsing fails if the selected item has no tag.
+                // Tags hold the LogViewer level (ERROR 1 ... DEBUG 4, TRACE above), e.g. "Info" at
+                // index 2 has Tag 3: errors, warnings and info. Parsing fails if the item has no tag.
                 LogViewer.LogLevel = int.Parse((LogLevel.SelectedValue as ComboBoxItem).Tag.ToString()); // Just force this to set as the listboxitem tags do not seem to set the property.
             }
 

@@ -35,7 +35,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
         /// </summary>
         public static JobDetail Create(string Name, string Group, string DatabasePath, SecureString DatabaseKey, string CardsIndexFolder)
         {
-            var retValue = new JobDetail(Name, Group, typeof(global::Ralsalio.BranoVia.Scheduler.Jobs.Index));
+            var retValue = new JobDetail(Name, Group, typeof(Reminders));
 
             var data = new JobDataMap();
             data["DatabasePath"] = DatabasePath;

@@ -31,7 +31,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
 
         public static JobDetail Create(string Name, string Group, string ShortCode, Ralsalio.Web.Items.Action Action, string DatabasePath, SecureString DatabaseKey)
         {
-            var retValue = new JobDetail(Name, Group, typeof(global::Ralsalio.BranoVia.Scheduler.Jobs.Index));
+            var retValue = new JobDetail(Name, Group, typeof(Grab));
 
             var data = new JobDataMap();
             data["ShortCode"] = ShortCode;
@@ -116,10 +116,11 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
 
             try
             {
-                // Only these three actions grab a card; any other action leaves card null, so
-                // nothing below runs.
+                // Only these actions grab a card (UpdateList queues DownloadPending); any other
+                // action leaves card null, so nothing below runs.
                 switch (this.Action)
                 {
+                    case Ralsalio.Web.Items.Action.DownloadPending:
                     case Ralsalio.Web.Items.Action.Download:
                     case Ralsalio.Web.Items.Action.Bookmark:
                     case Ralsalio.Web.Items.Action.PromptUser:

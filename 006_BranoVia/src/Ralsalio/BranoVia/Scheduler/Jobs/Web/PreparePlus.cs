@@ -42,7 +42,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
         /// </summary>
         public static JobDetail Create( string Name, string Group, string DatabasePath, SecureString DatabaseKey, int ZendeskInterval )
         {
-            var retValue = new JobDetail(Name, Group, typeof(global::Ralsalio.BranoVia.Scheduler.Jobs.Index));
+            var retValue = new JobDetail(Name, Group, typeof(PreparePlus));
 
             var data = new JobDataMap();
             data["DatabasePath"] = DatabasePath;

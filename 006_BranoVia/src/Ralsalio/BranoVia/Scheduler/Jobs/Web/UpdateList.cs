@@ -42,7 +42,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
         public static JobDetail Create(string Name, string Group, string DatabasePath, SecureString DatabaseKey, bool? QueueChildren)
         {
             // Create job
-            JobDetail Job = new JobDetail(Name, Group, typeof(Jobs.Index));
+            JobDetail Job = new JobDetail(Name, Group, typeof(UpdateList));
 
             // Set data map
             JobDataMap Data = new JobDataMap();
@@ -197,11 +197,11 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs.Web
                         if (Ref.CardVersion > Stored.CardVersion ||
                            (Ref.CardVersion == Stored.CardVersion && 
                             (Ref.CardExpiry.HasValue || Stored.Audit.Expiry.HasValue) && 
-                            (int)(Ref.CardExpiry.Value - Stored.Audit.Expiry.Value).TotalDays != 0))
+                            (int)(Ref.CardExpiry.GetValueOrDefault() - Stored.Audit.Expiry.GetValueOrDefault()).TotalDays != 0))
                         {
                             // A newer version, or the same version with expiries differing by at
-                            // least a whole day, keeps the download pending; for example, expiries
-                            // 10 and 12 days out give a difference of 2 days.
+                            // least a whole day (or set on one side only), keeps the download pending;
+                            // for example, expiries 10 and 12 days out give a difference of 2 days.
                             continue;
                         }
 
