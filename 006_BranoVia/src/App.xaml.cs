@@ -58,12 +58,13 @@ namespace Ralsalio.BranoVia
 
             if (e.Args.Contains(TasksArgument)) { Tasks.ShowDefault(TaskStatus.Any); }
 
-            // Sign in with the stored credentials, then run the jobs
+            // With stored credentials: sign in, then run the jobs (as AgentService.LogIn does when Plus signs in)
             Task.Factory.StartNew(() =>
             {
                 UserSettings.Load(SqlUtil.SharedDatabase);
-                if (UserSettings.CredentialsSet && NetUtil.LogIn(SqlUtil.SharedDatabase, false))
+                if (UserSettings.CredentialsSet)
                 {
+                    NetUtil.LogIn(SqlUtil.SharedDatabase, false);
                     InitialiseScheduler();
                     StartScheduler();
                 }
