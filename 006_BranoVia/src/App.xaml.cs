@@ -146,7 +146,7 @@ namespace Ralsalio.BranoVia
             }
             catch (Exception Ex)
             {
-                Log.ErrorException(string.Format("Cannot serve {0}: {1}", Env.RalsalioPlusPath, Ex.Message), Ex);
+                Log.ErrorException(string.Format("Cannot open the {0} service: {1}", Env.RalsalioAgentPath, Ex.Message), Ex);
             }
         }
 
