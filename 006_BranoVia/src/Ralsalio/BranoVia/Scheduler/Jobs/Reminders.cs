@@ -20,7 +20,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
     /// Scheduled job that asks the cards index for reminders due now and flags the task window when
     /// any are found.
     /// </summary>
-    public class Reminders : Base
+    public class Reminders : Ralsalio.Scheduler.Jobs.Base
     {
         private Logger Log = LogManager.GetCurrentClassLogger();
 
@@ -35,7 +35,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
         /// </summary>
         public static JobDetail Create(string Name, string Group, string DatabasePath, SecureString DatabaseKey, string CardsIndexFolder)
         {
-            var retValue = new JobDetail(Name, Group, typeof(global::Ralsalio.BranoVia.Scheduler.Jobs.Index));
+            var retValue = new JobDetail(Name, Group, typeof(Reminders));
 
             var data = new JobDataMap();
             data["DatabasePath"] = DatabasePath;
