@@ -147,7 +147,7 @@ namespace Ralsalio.Actions
 
             // The preview images are tried first and only for the whole short code. They are
             // removed only when no version at all is referenced.
-            rc = rc && DeletePreviewImages(ShortCode);
+            rc = DeletePreviewImages(ShortCode) && rc;
 
             // Images sit in the card's folder "<ShortCode>_<serial>" (Base.SetImageMeta).
             String Folder = CardImage.ImageFolder(Env.ImagesFolder, String.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode)), false);
@@ -155,9 +155,9 @@ namespace Ralsalio.Actions
                 return rc;
 
             // Grabbed image names start with the short code and version, for example "ABC_v3_*".
-            rc = rc && DeleteImages(
+            rc = DeleteImages(
                 Folder,
-                String.Format("{0}_v{1}_*", ShortCode, CardVersion));
+                String.Format("{0}_v{1}_*", ShortCode, CardVersion)) && rc;
 
             return rc;
         }
@@ -168,7 +168,7 @@ namespace Ralsalio.Actions
 
             foreach (Download Download in DeletedDownloads)
             {
-                rc = rc && DeleteGrabbedImages(Download.ShortCode, Download.CardVersion);
+                rc = DeleteGrabbedImages(Download.ShortCode, Download.CardVersion) && rc;
             }
 
             return rc;
@@ -180,7 +180,7 @@ namespace Ralsalio.Actions
 
             foreach (Actions.Items.File File in DeletedFiles)
             {
-                rc = rc && DeleteGrabbedImages(File.ShortCode, File.CardVersion);
+                rc = DeleteGrabbedImages(File.ShortCode, File.CardVersion) && rc;
             }
 
             return rc;
@@ -192,7 +192,7 @@ namespace Ralsalio.Actions
 
             foreach (Attachment Attachment in DeletedAttachments)
             {
-                rc = rc && DeleteGrabbedImages(Attachment.ShortCode, Attachment.CardVersion);
+                rc = DeleteGrabbedImages(Attachment.ShortCode, Attachment.CardVersion) && rc;
             }
 
             return rc;
@@ -212,9 +212,9 @@ namespace Ralsalio.Actions
                 return rc;
 
             // Matches every preview file of the short code, for example "ABC_*".
-            rc = rc && DeleteImages(
+            rc = DeleteImages(
                 Folder,
-                String.Format("{0}_*", ShortCode));
+                String.Format("{0}_*", ShortCode)) && rc;
 
             return rc;
         }
@@ -225,7 +225,7 @@ namespace Ralsalio.Actions
 
             foreach (Download Download in DeletedDownloads)
             {
-                rc = rc && DeletePreviewImages(Download.ShortCode);
+                rc = DeletePreviewImages(Download.ShortCode) && rc;
             }
 
             return rc;
@@ -237,7 +237,7 @@ namespace Ralsalio.Actions
 
             foreach (Actions.Items.File File in DeletedFiles)
             {
-                rc = rc && DeletePreviewImages(File.ShortCode);
+                rc = DeletePreviewImages(File.ShortCode) && rc;
             }
 
             return rc;
@@ -249,7 +249,7 @@ namespace Ralsalio.Actions
 
             foreach (Attachment Attachment in DeletedAttachments)
             {
-                rc = rc && DeletePreviewImages(Attachment.ShortCode);
+                rc = DeletePreviewImages(Attachment.ShortCode) && rc;
             }
 
             return rc;
