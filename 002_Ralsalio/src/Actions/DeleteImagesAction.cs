@@ -145,8 +145,7 @@ namespace Ralsalio.Actions
             if (TotalInstances(ShortCode, CardVersion, false) != 0)
                 return rc;
 
-            // The preview images are tried first and only for the whole short code. They are
-            // removed only when no version at all is referenced.
+            // The preview images are tried first and for the whole short code.
             rc = DeletePreviewImages(ShortCode) && rc;
 
             // Images sit in the card's folder "<ShortCode>_<serial>" (Base.SetImageMeta).
@@ -202,11 +201,8 @@ namespace Ralsalio.Actions
         {
             bool rc = true;
 
-            // Previews are shared by all versions, so any remaining non-stub record for the short
-            // code keeps them.
-            if (TotalInstances(ShortCode, null, false) != 0)
-                return rc;
-
+            // Called once a card is added (held in full) or a version of it is deleted: in either
+            // case its preview images are no longer needed.
             String Folder = CardImage.ImageFolder(Env.ImagesFolder, String.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode)), true);
             if (!Directory.Exists(Folder))
                 return rc;
