@@ -22,7 +22,7 @@ namespace Ralsalio.Tests
         public SchedulerTests() { TestEnv.Init(); }
 
         /// <summary>The job file of a host: the image clean-up job and a chain that starts it, both 002 job classes.</summary>
-        private static string JobFile(string Folder)
+        private static string JobFile(string Folder, string Extra = "")
         {
             var downloads = Path.Combine(Folder, "Downloads");
             var attachments = Path.Combine(Folder, "Attachments");
@@ -58,6 +58,14 @@ namespace Ralsalio.Tests
       <durable>true</durable>
     </job-detail>
   </job>
+  <job>
+    <job-detail>
+      <name>Counter</name><group>Test</group>
+      <job-type>Ralsalio.Tests.CountingJob, Ralsalio.Tests</job-type>
+      <durable>true</durable>
+      <job-data-map><entry><key>Runs</key><value>0</value></entry></job-data-map>
+    </job-detail>
+  </job>{Extra}
 </quartz>";
             var path = Path.Combine(Folder, "Jobs.xml");
             File.WriteAllText(path, xml);
@@ -82,7 +90,7 @@ namespace Ralsalio.Tests
         }
 
         /// <summary>An image file where the card model stores it (Base.SetImageMeta / CardImage.ImageFile).</summary>
-        private static string MakeImage(string ShortCode, string FileId, bool IsPreview)
+        internal static string MakeImage(string ShortCode, string FileId, bool IsPreview)
         {
             var folderId = string.Format("{0}_{1}", ShortCode, Audit.GenerateSerial(ShortCode));
             Directory.CreateDirectory(CardImage.ImageFolder(Env.ImagesFolder, folderId, IsPreview));
@@ -151,6 +159,67 @@ namespace Ralsalio.Tests
             finally { scheduler.Stop(false); }
         }
 
+        // 1.x semantics the Agent's jobs rest on: a stateful job's data (first from the job file) is kept from one
+        // run to the next, and a second trigger waits until the running job ends.
+        [Fact]
+        public void StatefulJob_KeepsItsDataAcrossRuns_AndNeverRunsTwiceAtOnce()
+        {
+            var name = "State-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile(TestEnv.NewFolder("state")));
+            scheduler.Start();
+            try
+            {
+                scheduler.QueueJob("Counter", "Test", "Run1", "Test", new Dictionary<string, object>());
+                scheduler.QueueJob("Counter", "Test", "Run2", "Test", new Dictionary<string, object>());
+                Assert.True(WaitFor(() => scheduler.JobCount("Counter", "Test") == 1));
+                Thread.Sleep(300);
+                Assert.Equal(1, scheduler.JobCount("Counter", "Test"));
+
+                CountingJob.Gate.Release(2);
+
+                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("Counter", "Test").JobDataMap.Get("Runs"), 2)), "the second run did not see the first run's data");
+                Assert.Equal(1, CountingJob.MostAtOnce);
+            }
+            finally { scheduler.Stop(false); }
+        }
+
+        // A job file's simple trigger repeats at its interval; the add-in changes the interval as SynchroniseSettings
+        // does (clone the trigger, RescheduleJob) and the ribbon pauses and resumes jobs and triggers.
+        [Fact]
+        public void JobFileTrigger_Repeats_IsRescheduledPausedAndResumed()
+        {
+            var name = "Trigger-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile(TestEnv.NewFolder("trigger"), @"
+  <job>
+    <job-detail><name>Ticker</name><group>Test</group><job-type>Ralsalio.Tests.TickingJob, Ralsalio.Tests</job-type></job-detail>
+    <trigger><simple><name>TickerSchedule</name><group>Test</group><repeat-count>-1</repeat-count><repeat-interval>100</repeat-interval></simple></trigger>
+  </job>"));
+            scheduler.Start();
+            try
+            {
+                var ticks = TickingJob.Ticks;
+                Assert.True(WaitFor(() => TickingJob.Ticks >= ticks + 2), "the trigger did not repeat");
+
+                var raw = Raw(name);
+                var current = raw.GetTrigger("TickerSchedule", "Test") as SimpleTrigger;
+                Assert.Equal(TimeSpan.FromMilliseconds(100), current.RepeatInterval);
+                var changed = current.Clone() as SimpleTrigger;
+                changed.RepeatInterval = TimeSpan.FromMinutes(30);
+                raw.RescheduleJob(current.Name, current.Group, changed);
+                Assert.Equal(TimeSpan.FromMinutes(30), ((SimpleTrigger)raw.GetTrigger("TickerSchedule", "Test")).RepeatInterval);
+
+                scheduler.PauseTrigger("TickerSchedule", "Test");
+                Assert.Equal(TriggerState.Paused, raw.GetTriggerState("TickerSchedule", "Test"));
+                scheduler.ResumeTrigger("TickerSchedule", "Test");
+                Assert.Equal(TriggerState.Normal, raw.GetTriggerState("TickerSchedule", "Test"));
+                scheduler.PauseJob("Ticker", "Test");
+                Assert.Equal(TriggerState.Paused, raw.GetTriggerState("TickerSchedule", "Test"));
+                scheduler.ResumeJob("Ticker", "Test");
+                Assert.Equal(TriggerState.Normal, raw.GetTriggerState("TickerSchedule", "Test"));
+            }
+            finally { scheduler.Stop(false); }
+        }
+
         [Fact]
         public void QueueJob_RefusesDataForNonStatefulJobAndReusedTrigger_IgnoresUnknownJob()
         {
@@ -173,8 +242,11 @@ namespace Ralsalio.Tests
             Assert.Throws<InvalidOperationException>(() => QuartzScheduler.JobCount(null, "DeleteImages", "Ralsalio", null));
         }
 
+        // Rules of the DeleteImages job's action: a version still downloaded keeps its images; a deleted version loses
+        // its files and the card's previews; an added card's previews go; one failed delete does not stop the rest
+        // of the list.
         [Fact]
-        public void DeleteImagesAction_KeepsImagesOfCardsStillDownloaded()
+        public void DeleteImagesAction_KeepsHeldVersions_CleansPreviews_AndGoesOnAfterAFailure()
         {
             var folder = TestEnv.NewFolder("delimg");
             var downloads = new ScanIndex(Env.DownloadsSource);
@@ -186,27 +258,76 @@ namespace Ralsalio.Tests
                 downloads.BeginTransaction();
                 attachments.BeginTransaction();
                 downloads.Add(Env.DownloadsSource, "KEEP1", "", "", @"{""ralsaliocard"":{""shortcode"":""KEEP1"",""cardversion"":""2"",""type"":2,""cardid"":""KEEP1-2""}}", null, null);
+                downloads.Add(Env.DownloadsSource, "ADDED1", "", "", @"{""ralsaliocard"":{""shortcode"":""ADDED1"",""cardversion"":""1"",""type"":2,""cardid"":""ADDED1-1""}}", null, null);
                 attachments.Add(Env.AttachmentsSource, "STUB1", "", "", @"{""ralsaliocard"":{""shortcode"":""STUB1"",""cardversion"":""1"",""type"":2,""cardid"":""STUB1-1"",""stubcard"":true}}", null, null);
                 downloads.CommitTransaction();
                 attachments.CommitTransaction();
                 var keepV2 = MakeImage("KEEP1", "KEEP1_v2_0", false);
                 var keepV1 = MakeImage("KEEP1", "KEEP1_v1_0", false);
                 var keepPreview = MakeImage("KEEP1", "KEEP1_0", true);
+                var addedPreview = MakeImage("ADDED1", "ADDED1_0", true);
                 var stub = MakeImage("STUB1", "STUB1_v1_0", false);
+                var stuck = MakeImage("GONE2", "GONE2_v1_0", false);
+                Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(stuck), "sub"));   // the folder cannot be removed
+                var gone = MakeImage("GONE3", "GONE3_v1_0", false);
                 var action = new DeleteImagesAction(downloads, attachments);
 
                 Assert.True(action.DeleteGrabbedImages("KEEP1", 2));      // still downloaded
                 Assert.True(File.Exists(keepV2));
+                Assert.True(File.Exists(keepPreview));
 
-                Assert.True(action.DeleteGrabbedImages("KEEP1", 1));      // old version: its files go, the folder and previews stay
+                Assert.True(action.DeleteGrabbedImages("KEEP1", 1));      // old version: its files and the previews go, the folder stays
                 Assert.False(File.Exists(keepV1));
                 Assert.True(File.Exists(keepV2));
-                Assert.True(File.Exists(keepPreview));
+                Assert.False(File.Exists(keepPreview));
 
                 Assert.True(action.DeleteGrabbedImages("STUB1", 1));     // a stub record in the attachments keeps nothing
                 Assert.False(File.Exists(stub));
+
+                Assert.True(action.DeletePreviewImages(new List<Download> { new Download("ADDED1", 1, "ADDED1-1") }));
+                Assert.False(File.Exists(addedPreview));
+
+                Assert.False(action.DeleteGrabbedImages(new List<Download> { new Download("GONE2", 1, "GONE2-1"), new Download("GONE3", 1, "GONE3-1") }));
+                Assert.False(File.Exists(stuck));
+                Assert.False(File.Exists(gone));
             }
             finally { downloads.Close(); attachments.Close(); }
+        }
+    }
+
+    /// <summary>A stateful job of the test's job file: counts its runs in its job data and holds each run until released.</summary>
+    public class CountingJob : Ralsalio.Scheduler.Jobs.Base, IStatefulJob
+    {
+        public static readonly SemaphoreSlim Gate = new SemaphoreSlim(0);
+        public static int MostAtOnce;
+        private static int Running;
+        private int Runs;
+
+        public override void LoadData(JobExecutionContext Context) { Runs = Convert.ToInt32(Context.MergedJobDataMap.Get("Runs")); }
+        public override void SaveData(JobExecutionContext Context) { Context.JobDetail.JobDataMap["Runs"] = Runs; }
+
+        public override void Execute(JobExecutionContext Context)
+        {
+            Queue = false;
+            if (!Initialise(Context)) { return; }
+            MostAtOnce = Math.Max(MostAtOnce, Interlocked.Increment(ref Running));
+            Gate.Wait(15000);
+            Runs++;
+            Interlocked.Decrement(ref Running);
+            SaveData(Context);
+            base.Execute(Context);
+        }
+    }
+
+    /// <summary>A job of the test's job file that counts the times its trigger fires.</summary>
+    public class TickingJob : Ralsalio.Scheduler.Jobs.Base
+    {
+        public static int Ticks;
+
+        public override void Execute(JobExecutionContext Context)
+        {
+            Interlocked.Increment(ref Ticks);
+            base.Execute(Context);
         }
     }
 
