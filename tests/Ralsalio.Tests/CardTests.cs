@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Ralsalio.Card;
@@ -78,6 +79,31 @@ namespace Ralsalio.Tests
                 Assert.Equal("1", Stub.Star.StarId);
                 Assert.Equal("Welcome to Ralsalio/Image-0", Assert.Single(Stub.OriginalImages).Source);
             }
+        }
+
+        // Job: GenerateStubs writes a public stub file of the latest indexed version of each short code it finds.
+        [Fact]
+        public void GenerateStubs_WritesAPublicStubOfTheLatestIndexedCard()
+        {
+            using (var Index = new CardsIndex())
+            {
+                Index.Open(Env.CardsIndexFolder);
+                Index.BeginTransaction();
+                Index.Add(IndexTests.CardJson("GS01", 1, 2, "Stub Makers"), null, null, new Audit { IsLatest = false });
+                Index.Add(IndexTests.CardJson("GS01", 2, 2, "Stub Makers"), null, null, new Audit { IsLatest = true });
+                Index.CommitTransaction();
+            }
+            string Root = TestEnv.NewFolder("stubs");
+            var Written = new List<string>();
+
+            CardUtil.GenerateStubs(new[] { "GS01", "NONE" }, Root, (Card, File) => Written.Add(Card.CardId));
+
+            Assert.Equal(new[] { "GS01-2" }, Written);
+            string Stub = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(Root).Single());
+            Assert.Contains(Env.UrlCard + "GS01", Stub);
+            var Read = CardUtil.FirstCardFromString(Stub.Substring(Stub.IndexOf("*/") + 2));
+            Assert.True(Read.Audit.IsStub);
+            Assert.Equal(2, Read.CardVersion);
         }
 
         internal const string RealEstateDeck = @"{""ralsalio"":[{""ralsaliocard"":{

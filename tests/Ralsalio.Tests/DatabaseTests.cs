@@ -63,6 +63,63 @@ namespace Ralsalio.Tests
             Assert.Equal(3, new RalsalioDatabase(File, ProtectedKey("right-key")).UserVersion());
         }
 
+        // Job: when the server issues a new key (Service.SignIn with "encryptdatabase"), SqlUtil re-keys the open
+        // shared database with it; the installed welcome card stays.
+        [Fact]
+        public void SharedDatabase_IsReKeyedWhenTheServiceIssuesANewKey()
+        {
+            TestEnv.NewSharedDatabase();
+            var Welcome = WelcomeCard();
+            SqlUtil.SharedDatabase.DownloadsReplace(Welcome, Welcome.ToJsonDeck());
+            try
+            {
+                string Key = "issued-" + Guid.NewGuid().ToString("N");
+                typeof(Web.Service).GetProperty("EncryptDatabase").SetValue(null, true);
+                typeof(Web.Service).GetProperty("DatabaseKey").SetValue(null, ProtectedKey(Key));
+
+                Assert.True(SqlUtil.SharedDatabase.Encrypted);
+                Assert.Equal(1, SqlUtil.SharedDatabase.DownloadsCount("WELCOME"));
+                Assert.Equal(1, new RalsalioDatabase(Env.RalsalioDatabasePath, ProtectedKey(Key)).DownloadsCount("WELCOME"));
+                Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(Env.RalsalioDatabasePath, null).UserVersion());
+            }
+            finally
+            {
+                SqlUtil.DisposeSharedDatabase();
+            }
+        }
+
+        // Job: a previewed card is cached as AddPreviewWorkflow caches it (its linked cards that are not downloaded
+        // become previews too) and read back as a preview by LoadPreview and JsonFromDatabase.
+        [Fact]
+        public void Preview_CachedWithItsLinks_IsLoadedAsAPreview()
+        {
+            var Database = NewDatabase();
+            var Card = CardUtil.FirstCardFromString(CardTests.RealEstateDeck);
+            Card.LoadCardEx(Database);
+            Card.CardEx.Links.Add(WelcomeCard());
+            Card.CardEx.MarkAndExtractPreviews(Database);
+            string Json = Card.ToJsonDeck();
+            Database.PreviewsReplace(new Scanned(Card), Json);
+
+            var Preview = Assert.IsType<RealEstate>(CardUtil.LoadPreview("HOUSE1", Database));
+            Assert.True(Preview.Audit.IsPreview);
+            Assert.Equal(Json, CardUtil.JsonFromDatabase(Preview, Database));
+            Assert.Equal("Ralsalio", Assert.IsType<Business>(CardUtil.LoadPreview("WELCOME", Database)).CompanyName);
+            Assert.Null(CardUtil.LoadPreview("OTHER", Database));
+        }
+
+        // Job: the log database is created from its schema script and validates again.
+        [Fact]
+        public void LogDatabase_IsCreatedAtVersion1()
+        {
+            var Log = new LogDatabase(Path.Combine(TestEnv.NewFolder("log"), "Log.db"));
+
+            Assert.True(Log.ValidateSchema());
+
+            Assert.Equal(1, Log.UserVersion());
+            Assert.True(Log.ValidateSchema());
+        }
+
         [Fact]
         public void Download_StoredAndReadBack_GivesTheSameCard()
         {
