@@ -53,8 +53,9 @@ namespace Ralsalio.Tests
             return "{\"ralsalio\":[" + IndexTests.CardJson(ShortCode, Version, 2, Company, false, Created) + "]}";
         }
 
-        // ScanDownloads job: Downloads table → Downloads scan index.
-        private void ScanDownloads()
+        // ScanDownloads job: Downloads table → Downloads scan index; its Added and Deleted lists are the data of the
+        // DeleteImages job it queues.
+        private ScanDownloadsAction ScanDownloads()
         {
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             {
@@ -64,7 +65,13 @@ namespace Ralsalio.Tests
                 Action.Index(ImagesFolder, new[] { "Source", "Reference", "ShortCode", "CardId" });
                 DownloadsIndex.CommitTransaction();
                 DownloadsIndex.Close();
+                return Action;
             }
+        }
+
+        private static string Downloads(IList<Ralsalio.Actions.Items.Download> List)
+        {
+            return string.Join(" ", List.Select(Download => Download.ShortCode + "-" + Download.CardVersion));
         }
 
         // Catalogue job: scan indexes → Scanned table → Cards table.
@@ -102,11 +109,12 @@ namespace Ralsalio.Tests
             }
         }
 
-        private void RunAgent()
+        private ScanDownloadsAction RunAgent()
         {
-            ScanDownloads();
+            var Scan = ScanDownloads();
             Catalogue();
             IndexCards();
+            return Scan;
         }
 
         // Job: a downloaded card (stored as AddCardWorkflow.GenerateDownload stores it) reaches the cards index
@@ -136,13 +144,14 @@ namespace Ralsalio.Tests
 
         // Rule: later changes to the Downloads table reach the cards index through each action's Update, Add and
         // Delete branches: a re-issued version (same card id, new JSON) replaces the old document, a new version
-        // becomes the latest one, and a removed download leaves the index.
+        // becomes the latest one, and a removed download leaves the index. ScanDownloads hands the added and
+        // deleted downloads on to the DeleteImages job.
         [Fact]
         public void LaterDownloadsFlowThroughUpdateAddAndDelete()
         {
             var Grab = new GrabAction(Database);
             Grab.ReplaceDownload(Deck("PL02", 1, "Pipeline Traders"));
-            RunAgent();
+            Assert.Equal("PL02-1", Downloads(RunAgent().Added));
 
             Grab.ReplaceDownload(Deck("PL02", 1, "Renamed Traders", "2024-02-01T00:00:00"));
             RunAgent();
@@ -150,25 +159,61 @@ namespace Ralsalio.Tests
             Assert.Empty(Search("pipeline"));
 
             Grab.ReplaceDownload(Deck("PL02", 2, "Renamed Traders", "2024-03-01T00:00:00"));
-            RunAgent();
+            Assert.Equal("PL02-2", Downloads(RunAgent().Added));
             Assert.Equal("PL02-2", Assert.Single(Search("renamed")).CardId);
             Assert.Equal(new[] { "PL02-1", "PL02-2" }, AllCards().Select(Card => Card.CardId).OrderBy(Id => Id).ToArray());
 
             Database.DownloadsDelete("PL02");
-            RunAgent();
+            var Scan = RunAgent();
             Assert.Empty(AllCards());
+            Assert.Equal("", Downloads(Scan.Added));
+            Assert.Equal("PL02-1 PL02-2", string.Join(" ", Scan.Deleted.Select(Download => Download.ShortCode + "-" + Download.CardVersion).OrderBy(Key => Key)));
         }
 
-        // Rule: the catalogue reads each scan index by its Source keyword ("File System" has a space), keeps a
-        // Scanned row per source, and the Cards table merges them: a card in two sources is indexed once with
-        // both origins; a card only on disk is indexed as a file-system card. (ScanFilesAction/ScanFileAction
-        // call Base.Verify, which names WPF types, so the card files go in through ScanIndex.AddDeck as they do.)
+        // Job: edited Meta (tags and a task with a reminder) is saved by SaveMetaWorkflow as the Agent's task window
+        // does (Save, Build, Index by short code); the card is found by its tag and its reminder falls due in range.
+        [Fact]
+        public void SavedMetaIsReindexedAndItsReminderFound()
+        {
+            new GrabAction(Database).ReplaceDownload(Deck("SM01", 1, "Meta Savers"));
+            RunAgent();
+            var Card = Assert.Single(Search("meta"));
+            Card.PrepareMetaForEdit(Database);
+            Card.Meta.Tags.Add("golfer");
+            Card.Meta.TaskAction = "Book a round";
+            Card.Meta.TaskReminder = new DateTime(2030, 6, 1, 9, 30, 0);
+
+            using (var Cards = new CardsIndex())
+            {
+                Cards.Open(CardsFolder);
+                var Workflow = new SaveMetaWorkflow(Database, Cards);
+                Assert.True(Workflow.Save(Card.Meta));
+                Workflow.Build();
+                Assert.Equal("SM01", Assert.Single(Workflow.Index("SM01")).ShortCode);
+
+                Assert.Equal("SM01", Assert.Single(Cards.FullText("+Meta.Tags:golfer", (CardType)(-1), CardOwnership.Any, TaskStatus.Any, true)).ShortCode);
+                Assert.Empty(Cards.Reminders(new DateTime(2030, 6, 1, 9, 29, 0)));
+                Assert.Equal("Book a round", Assert.Single(Cards.Reminders(new DateTime(2030, 6, 1, 9, 30, 0))).Meta.TaskAction);
+            }
+            Assert.False(new SaveMetaWorkflow(Database, null).Save(Card.Meta));
+        }
+
+        // Job and rule: the file-system scan (ScanFilesAction) reads the .astr files of a folder and its subfolders
+        // into the Files scan index; the catalogue reads each scan index by its Source keyword ("File System" has a
+        // space), keeps a Scanned row per source, and the Cards table merges them: a card in two sources is indexed
+        // once with both origins; a card only on disk is indexed as a file-system card. (Base.Verify, which the scan
+        // runs on each card after adding it, names WPF's Application and fails under Mono: the scan's own result
+        // list stays empty here, so the cards are read from the index.)
         [Fact]
         public void CatalogueMergesDownloadsAndFileSystemSources()
         {
             new GrabAction(Database).ReplaceDownload(Deck("MS01", 1, "Merged Stores"));
             ScanDownloads();
-            string CardFile = Path.Combine(Folder, "Cards", "Sub", "Merged.astr");
+            string Scan = Path.Combine(Folder, "Scan");
+            Directory.CreateDirectory(Path.Combine(Scan, "Sub"));
+            File.WriteAllText(Path.Combine(Scan, "Merged.astr"), Deck("MS01", 1, "Merged Stores"));
+            File.WriteAllText(Path.Combine(Scan, "Sub", "Filed.astr"), Deck("FS01", 1, "Filed Cards"));
+            File.WriteAllText(Path.Combine(Scan, "Sub", "Notes.txt"), "not a card");
 
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             using (var FilesIndex = new ScanIndex(Env.FilesSource))
@@ -176,10 +221,11 @@ namespace Ralsalio.Tests
                 DownloadsIndex.Open(DownloadsFolder);
                 FilesIndex.Open(Path.Combine(Folder, "Files"));
                 FilesIndex.BeginTransaction();
-                FilesIndex.AddDeck(Env.FilesSource, CardFile, Deck("MS01", 1, "Merged Stores"), DateTime.Now, DateTime.Now, null);
-                FilesIndex.AddDeck(Env.FilesSource, CardFile + "2", Deck("FS01", 1, "Filed Cards"), DateTime.Now, DateTime.Now, null);
+                var Files = new ScanFilesAction(FilesIndex, Database, null, null);
+                Files.Index(ImagesFolder, new[] { "ShortCode" }, Scan);
                 FilesIndex.CommitTransaction();
-                Assert.Equal(2, FilesIndex.Cards("Source", "File\\ System").Count);
+                Assert.Null(Files.Folders);
+                Assert.Equal(new[] { "FS01", "MS01" }, FilesIndex.Cards("Source", "File\\ System").Select(Card => Card.ShortCode).OrderBy(Code => Code).ToArray());
 
                 var Action = new CatalogueAction(Database, new List<ScanIndex> { DownloadsIndex, FilesIndex }, null, null);
                 Action.Catalogue();
