@@ -133,11 +133,15 @@ namespace Ralsalio.Tests
             Assert.Equal(new[] { "BU02" }, Codes(Index.Completed()));
         }
 
-        // Rule: look-ups by short code pick the highest CardVersion; OwnCards finds cards by ownership.
+        // Rule: look-ups by short code pick the highest CardVersion; OwnCards finds cards by ownership; the distinct
+        // lists give one primary key per document (Verify's list) and the tags in use.
         [Fact]
-        public void VersionAndOwnershipLookups()
+        public void VersionOwnershipAndDistinctLookups()
         {
             Seed();
+            Assert.Equal(new[] { "BU01 BU01-1", "BU01 BU01-2", "LI01 LI01-1" }, Index.DistinctCards().Where(Key => Key.ShortCode == "BU01" || Key.ShortCode == "LI01").Select(Key => Key.ShortCode + " " + Key.CardId).OrderBy(Key => Key).ToArray());
+            Assert.Equal(9, Index.DistinctCards().Count);
+            Assert.Equal(new[] { "vip" }, Index.DistinctMetaTags());
 
             Assert.Equal(2, Index.RecentCard("BU01").CardVersion);
             Assert.Null(Index.RecentCard("XX99"));
@@ -167,6 +171,25 @@ namespace Ralsalio.Tests
             Assert.True(All.Single(Card => Card.ShortCode == "ST01").Audit.IsStub);
             Assert.Equal(1, Index.RecentCard("BU01").CardVersion);
             Assert.Equal(new[] { "BU01", "BU03", "BU04", "DV01", "IN01", "LI01", "ST01" }, Index.DistinctShortCodes().OrderBy(Code => Code).ToArray());
+        }
+
+        // Rule: a rolled-back transaction (the Agent's Index job on errors) leaves the index as the last commit,
+        // which was optimised first.
+        [Fact]
+        public void RolledBackTransactionLeavesTheLastCommit()
+        {
+            Index.BeginTransaction();
+            Index.Add(CardJson("RB01", 1, 2, "Kept Card"), null, null, AuditFor(true, CardOwnership.Collected));
+            Index.Optimise(true);
+            Index.CommitTransaction();
+
+            Index.BeginTransaction();
+            Index.DeleteCards("RB01");
+            Index.Add(CardJson("RB02", 1, 2, "Dropped Card"), null, null, AuditFor(true, CardOwnership.Collected));
+            Index.RollbackTransaction();
+
+            Assert.Equal("RB01-1", Assert.Single(Index.AllCards()).CardId);
+            Assert.False(Index.InTransaction);
         }
 
         // Job: a card the Agent indexes is found by the search box (one word → prefix search, Any filters,
