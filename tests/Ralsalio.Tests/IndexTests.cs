@@ -192,6 +192,28 @@ namespace Ralsalio.Tests
             Assert.False(Index.InTransaction);
         }
 
+        // Rule: each card type goes into a document and comes back with its own fields (the documents are what
+        // every search hands back).
+        [Theory]
+        [InlineData(CardTests.WelcomeDeckResource)]
+        [InlineData("RealEstate")]
+        [InlineData(@"""type"":3,""name"":{""contact_name"":{""firstname"":""Jo"",""lastname"":""Bloggs""}},""phone"":{""home"":""5550101"",""home_country_code"":""61""},""personals"":{""gender"":""f"",""interests"":[""golf""]}")]
+        [InlineData(@"""type"":4,""name"":{""name"":""Bike"",""title"":""For sale""},""price"":""100"",""pricetype"":""amount""")]
+        [InlineData(@"""type"":1,""name"":{""company_name"":""Shop""},""slogan"":""Open late"",""address"":{""address"":{""address_1"":""1 High St"",""city"":""Perth""}}")]
+        public void EachCardTypeComesBackFromItsDocument(string Source)
+        {
+            string Deck = Source == "RealEstate" ? CardTests.RealEstateDeck
+                : Source.StartsWith("Resources") ? WpfUtil.ReadResource(Source)
+                : @"{""ralsalio"":[{""ralsaliocard"":{""schemaversion"":""1.4"",""cardversion"":""2"",""shortcode"":""DOC1"",""cardid"":""DOC1-2"",""star"":{""id"":""DOC1"",""star_id"":""1""}," + Source + "}}]}";
+            var Card = CardUtil.FirstCardFromString(Deck);
+            AddAll(() => Index.Add(Card.ToJson(), null, null, Card.Audit));
+
+            var Read = Index.Card(Card.ShortCode, Card.CardId);
+
+            Assert.IsType(Card.GetType(), Read);
+            CardTests.AssertContains(Newtonsoft.Json.Linq.JObject.Parse(Card.ToJsonDeck()), Newtonsoft.Json.Linq.JObject.Parse(Read.ToJsonDeck()));
+        }
+
         // Job: a card the Agent indexes is found by the search box (one word → prefix search, Any filters,
         // latest only) and read back from the document with its card, CardEx and Meta parts.
         [Fact]
