@@ -11,8 +11,8 @@ using Xunit;
 namespace Ralsalio.Tests
 {
     /// <summary>
-    /// The encrypted SQLite database (J8-J10) and what is kept in it: CardEx (J4), Meta (J5), user
-    /// settings (J18), history rows (J7) and the upgrade actions of the shared database (J9, J10).
+    /// The encrypted SQLite database (J8-J10) and what is kept in it: CardEx (J4), Meta (J5), history
+    /// rows (J7) and the upgrade actions of the shared database (J9, J10).
     /// </summary>
     [Collection("SharedDatabase")]
     public class DatabaseTests
@@ -238,33 +238,6 @@ namespace Ralsalio.Tests
             Third.LoadMeta(Database);
             Assert.NotNull(Third.Meta.TaskCompleted);
             Assert.False(Third.Meta.IsTaskOverdue);
-        }
-
-        [Fact]
-        public void UserSettings_SavedAndLoaded_KeepsProtectedCredentialsAndKeys()
-        {
-            var Database = NewDatabase();
-            UserSettings.Set(Util.Protect(Util.ToSecureString("ann@example.com")), Util.Protect(Util.ToSecureString("s3cret")));
-            UserSettings.SubscriptionSettings = new SubscriptionSettings { PlusTrial = true, PlusVersion = "3.1" };
-            UserSettings.RegisterPublicKey(new PublicKey("1.4", Util.ToSecureString("KEY-1-4")));
-
-            Assert.Equal(SettingsErrorCode.Success, UserSettings.Save(Database));
-            UserSettings.Set(new SecureString(), new SecureString());
-            UserSettings.ClearSubscription();
-            Assert.Equal(SettingsErrorCode.Success, UserSettings.Load(Database));
-
-            Assert.True(UserSettings.CredentialsSet);
-            Assert.Equal("ann@example.com", Util.ToUnsecureString(Util.Unprotect(UserSettings.Username)));
-            Assert.Equal("s3cret", Util.ToUnsecureString(Util.Unprotect(UserSettings.Password)));
-            Assert.True(UserSettings.SubscriptionSettings.PlusTrial);
-            Assert.Equal("3.1", UserSettings.SubscriptionSettings.PlusVersion);
-            Assert.Equal("KEY-1-4", Util.ToUnsecureString(UserSettings.PublicKey("1.4").Key));
-            Assert.Null(UserSettings.PublicKey("9.9"));
-            using (Adapter Row = Database.UserSettings())
-            {
-                Assert.True(Row.Reader.Read());
-                Assert.NotEqual("s3cret", SqlUtil.FieldString(Row.Reader["Password"]));
-            }
         }
 
         [Fact]

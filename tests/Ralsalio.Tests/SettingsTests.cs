@@ -39,7 +39,7 @@ namespace Ralsalio.Tests
         }
 
         [Fact]
-        public void UserSettings_SaveAndLoad_KeepSubscriptionAndHelpDeskSettings()
+        public void UserSettings_SaveAndLoad_KeepCredentialsSubscriptionHelpDeskSettingsAndKeys()
         {
             var db = new RalsalioDatabase(Path.Combine(TestEnv.NewFolder("usersettings"), "Ralsalio.db"), null);
             Assert.True(db.ValidateSchema());
@@ -51,7 +51,9 @@ namespace Ralsalio.Tests
             UserSettings.Set(Util.Protect(Util.ToSecureString("user")), Util.Protect(Util.ToSecureString("pass")));
             UserSettings.SubscriptionSettings = new SubscriptionSettings { PlusTrial = true, PlusExpiry = expiry, PlusVersion = "1.2", OutlookExpiry = expiry.AddDays(40) };
             UserSettings.ZendeskSettings = zendesk;
+            UserSettings.RegisterPublicKey(new PublicKey("1.4", Util.ToSecureString("KEY-1-4")));
             Assert.Equal(SettingsErrorCode.Success, UserSettings.Save(db));
+            UserSettings.Set(new System.Security.SecureString(), new System.Security.SecureString());
             UserSettings.ClearSubscription();
             UserSettings.ZendeskSettings = null;
             Assert.Equal(SettingsErrorCode.Success, UserSettings.Load(db));
@@ -65,6 +67,14 @@ namespace Ralsalio.Tests
             Assert.Null(subscription.OutlookDaysRemaining);
             Assert.Null(subscription.Activated);
             Assert.Equal("user", Util.ToUnsecureString(Util.Unprotect(UserSettings.Username)));
+            Assert.Equal("pass", Util.ToUnsecureString(Util.Unprotect(UserSettings.Password)));
+            Assert.Equal("KEY-1-4", Util.ToUnsecureString(UserSettings.PublicKey("1.4").Key));
+            Assert.Null(UserSettings.PublicKey("9.9"));
+            using (var row = db.UserSettings())
+            {
+                Assert.True(row.Reader.Read());
+                Assert.NotEqual("pass", SqlUtil.FieldString(row.Reader["Password"]));
+            }
 
             var help = UserSettings.ZendeskSettings;
             Assert.True(help.CredentialsSet);
