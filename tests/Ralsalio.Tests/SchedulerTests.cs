@@ -129,6 +129,28 @@ namespace Ralsalio.Tests
             Assert.Equal(QuartzSchedulerStatus.Shutdown, scheduler.Status);
         }
 
+        // Job base: a job that fails on what its data (trigger data over job data) names records the error and the
+        // exception in its job data.
+        [Fact]
+        public void FailedJob_RecordsErrorAndLastExceptionInItsJobData()
+        {
+            var folder = TestEnv.NewFolder("failed");
+            var name = "Failed-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile(folder));
+            var notAFolder = Path.Combine(folder, "file");
+            File.WriteAllText(notAFolder, "");
+            scheduler.Start();
+            try
+            {
+                scheduler.QueueJob("DeleteImages", "Ralsalio", "Broken", "Ralsalio", new Dictionary<string, object>
+                    { { "DownloadsIndexFolder", notAFolder }, { "DeletedDownloads", new List<Download> { new Download("GONE4", 1, "GONE4-1") } } });
+
+                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), true)));
+                Assert.NotNull(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("LastException"));
+            }
+            finally { scheduler.Stop(true); }
+        }
+
         [Fact]
         public void SynchronousChain_StartsNextJobOnlyWhenNoListedJobRuns()
         {
