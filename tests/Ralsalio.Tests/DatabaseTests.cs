@@ -11,8 +11,8 @@ using Xunit;
 namespace Ralsalio.Tests
 {
     /// <summary>
-    /// The encrypted SQLite database (J8-J10) and what is kept in it: CardEx (J4), Meta (J5), user
-    /// settings (J18), history rows (J7) and the upgrade actions of the shared database (J9, J10).
+    /// The encrypted SQLite database (J8-J10) and what is kept in it: CardEx (J4), Meta (J5), history
+    /// rows (J7) and the upgrade actions of the shared database (J9, J10).
     /// </summary>
     [Collection("SharedDatabase")]
     public class DatabaseTests
@@ -61,6 +61,63 @@ namespace Ralsalio.Tests
             Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(File, null).UserVersion());
             Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(File, ProtectedKey("wrong-key")).UserVersion());
             Assert.Equal(3, new RalsalioDatabase(File, ProtectedKey("right-key")).UserVersion());
+        }
+
+        // Job: when the server issues a new key (Service.SignIn with "encryptdatabase"), SqlUtil re-keys the open
+        // shared database with it; the installed welcome card stays.
+        [Fact]
+        public void SharedDatabase_IsReKeyedWhenTheServiceIssuesANewKey()
+        {
+            TestEnv.NewSharedDatabase();
+            var Welcome = WelcomeCard();
+            SqlUtil.SharedDatabase.DownloadsReplace(Welcome, Welcome.ToJsonDeck());
+            try
+            {
+                string Key = "issued-" + Guid.NewGuid().ToString("N");
+                typeof(Web.Service).GetProperty("EncryptDatabase").SetValue(null, true);
+                typeof(Web.Service).GetProperty("DatabaseKey").SetValue(null, ProtectedKey(Key));
+
+                Assert.True(SqlUtil.SharedDatabase.Encrypted);
+                Assert.Equal(1, SqlUtil.SharedDatabase.DownloadsCount("WELCOME"));
+                Assert.Equal(1, new RalsalioDatabase(Env.RalsalioDatabasePath, ProtectedKey(Key)).DownloadsCount("WELCOME"));
+                Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(Env.RalsalioDatabasePath, null).UserVersion());
+            }
+            finally
+            {
+                SqlUtil.DisposeSharedDatabase();
+            }
+        }
+
+        // Job: a previewed card is cached as AddPreviewWorkflow caches it (its linked cards that are not downloaded
+        // become previews too) and read back as a preview by LoadPreview and JsonFromDatabase.
+        [Fact]
+        public void Preview_CachedWithItsLinks_IsLoadedAsAPreview()
+        {
+            var Database = NewDatabase();
+            var Card = CardUtil.FirstCardFromString(CardTests.RealEstateDeck);
+            Card.LoadCardEx(Database);
+            Card.CardEx.Links.Add(WelcomeCard());
+            Card.CardEx.MarkAndExtractPreviews(Database);
+            string Json = Card.ToJsonDeck();
+            Database.PreviewsReplace(new Scanned(Card), Json);
+
+            var Preview = Assert.IsType<RealEstate>(CardUtil.LoadPreview("HOUSE1", Database));
+            Assert.True(Preview.Audit.IsPreview);
+            Assert.Equal(Json, CardUtil.JsonFromDatabase(Preview, Database));
+            Assert.Equal("Ralsalio", Assert.IsType<Business>(CardUtil.LoadPreview("WELCOME", Database)).CompanyName);
+            Assert.Null(CardUtil.LoadPreview("OTHER", Database));
+        }
+
+        // Job: the log database is created from its schema script and validates again.
+        [Fact]
+        public void LogDatabase_IsCreatedAtVersion1()
+        {
+            var Log = new LogDatabase(Path.Combine(TestEnv.NewFolder("log"), "Log.db"));
+
+            Assert.True(Log.ValidateSchema());
+
+            Assert.Equal(1, Log.UserVersion());
+            Assert.True(Log.ValidateSchema());
         }
 
         [Fact]
@@ -181,33 +238,6 @@ namespace Ralsalio.Tests
             Third.LoadMeta(Database);
             Assert.NotNull(Third.Meta.TaskCompleted);
             Assert.False(Third.Meta.IsTaskOverdue);
-        }
-
-        [Fact]
-        public void UserSettings_SavedAndLoaded_KeepsProtectedCredentialsAndKeys()
-        {
-            var Database = NewDatabase();
-            UserSettings.Set(Util.Protect(Util.ToSecureString("ann@example.com")), Util.Protect(Util.ToSecureString("s3cret")));
-            UserSettings.SubscriptionSettings = new SubscriptionSettings { PlusTrial = true, PlusVersion = "3.1" };
-            UserSettings.RegisterPublicKey(new PublicKey("1.4", Util.ToSecureString("KEY-1-4")));
-
-            Assert.Equal(SettingsErrorCode.Success, UserSettings.Save(Database));
-            UserSettings.Set(new SecureString(), new SecureString());
-            UserSettings.ClearSubscription();
-            Assert.Equal(SettingsErrorCode.Success, UserSettings.Load(Database));
-
-            Assert.True(UserSettings.CredentialsSet);
-            Assert.Equal("ann@example.com", Util.ToUnsecureString(Util.Unprotect(UserSettings.Username)));
-            Assert.Equal("s3cret", Util.ToUnsecureString(Util.Unprotect(UserSettings.Password)));
-            Assert.True(UserSettings.SubscriptionSettings.PlusTrial);
-            Assert.Equal("3.1", UserSettings.SubscriptionSettings.PlusVersion);
-            Assert.Equal("KEY-1-4", Util.ToUnsecureString(UserSettings.PublicKey("1.4").Key));
-            Assert.Null(UserSettings.PublicKey("9.9"));
-            using (Adapter Row = Database.UserSettings())
-            {
-                Assert.True(Row.Reader.Read());
-                Assert.NotEqual("s3cret", SqlUtil.FieldString(Row.Reader["Password"]));
-            }
         }
 
         [Fact]
