@@ -38,7 +38,7 @@ namespace Ralsalio.Actions
             {
                 using (Ralsalio.Sql.Adapter adapter = Database.Downloads(ShortCode))
                 {
-                    if (adapter.Reader.HasRows)
+                    if (adapter.Reader.Read())
                     {
                         return SqlUtil.FieldInt(adapter.Reader["CardVersion"], null);
                     }
