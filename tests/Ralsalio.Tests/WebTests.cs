@@ -1,0 +1,322 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
+using Ralsalio.Actions;
+using Ralsalio.Card;
+using Ralsalio.Feedback;
+using Ralsalio.Settings;
+using Ralsalio.Sql;
+using Ralsalio.Stubs.Server;
+using Ralsalio.Web;
+using Xunit;
+
+namespace Ralsalio.Tests
+{
+    /// <summary>
+    /// The web and help-desk jobs end to end against the stand-in server (stubs/server), started here on a free loopback
+    /// port; Service.json in the test profile points the client at it. Image decoding (CardImage.Save) and Base.Verify
+    /// need WPF: the cards grabbed here carry no images, and the signature check of Base.Verify is made by hand.
+    /// </summary>
+    [Collection("SharedDatabase")]
+    public class WebTests
+    {
+        private const string Username = "test@ralsalio.example";
+        private const string Password = "test-password";
+        private static readonly StandInServer Server = StartServer();
+
+        private static StandInServer StartServer()
+        {
+            TestEnv.Init();
+            var Probe = new TcpListener(IPAddress.Loopback, 0);
+            Probe.Start();
+            int Port = ((IPEndPoint)Probe.LocalEndpoint).Port;
+            Probe.Stop();
+            var Started = new StandInServer(Port, StandInServer.DefaultDataFolder);
+            Started.Start();
+            File.WriteAllText(Env.ServiceSettingsPath.Replace('\\', '/'),
+                new JObject { { "Service", new JObject { { "Host", "127.0.0.1" }, { "Port", Port }, { "Protocol", "Http" } } } }.ToString());
+            return Started;
+        }
+
+        public WebTests()
+        {
+            TestEnv.Init();
+            Assert.NotNull(Server);
+        }
+
+        /// <summary>A new database holding the given credentials, as the log-in windows store them.</summary>
+        private static RalsalioDatabase NewDatabase(string User = Username, string Secret = Password)
+        {
+            var Database = new RalsalioDatabase(Path.Combine(TestEnv.NewFolder("web"), "Ralsalio.db"), Util.Protect(Util.ToSecureString("test-key")));
+            Assert.True(Database.ValidateSchema());
+            UserSettings.Load(Database);
+            UserSettings.Set(Util.Protect(Util.ToSecureString(User)), Util.Protect(Util.ToSecureString(Secret)));
+            UserSettings.Save(Database);
+            return Database;
+        }
+
+        private static RalsalioDatabase SignedIn()
+        {
+            var Database = NewDatabase();
+            Assert.True(NetUtil.LogIn(Database, true));
+            return Database;
+        }
+
+        /*************************************************************************/
+        [Fact]
+        public void LogIn_SignsIn_AndCopiesTheSubscription()
+        {
+            var Database = NewDatabase();
+
+            Assert.True(NetUtil.LogIn(Database, true));
+
+            Assert.True(Service.LoggedIn);
+            Assert.True(Service.SessionActive);
+            Assert.False(Service.PlusExpired);
+            Assert.True(Service.PlusTrial);
+            UserSettings.Load(Database);
+            Assert.Equal(new DateTime(2099, 12, 31), UserSettings.SubscriptionSettings.PlusExpiry);
+        }
+
+        [Fact]
+        public void SignIn_WrongPassword_IsRefused_AndDropsTheSession()
+        {
+            Assert.True(NetUtil.LogIn(NewDatabase(), true));
+
+            Assert.False(NetUtil.LogIn(NewDatabase(Username, "wrong"), true));
+
+            Assert.False(Service.LoggedIn);
+            Assert.False(Service.SessionActive);
+            Assert.True(Service.PlusExpired);
+        }
+
+        [Fact]
+        public void SignIn_WithDeviceId_GivesTheDatabaseKey_AndReKeysTheSharedDatabase()
+        {
+            TestEnv.NewSharedDatabase();
+            UserSettings.Set(Util.Protect(Util.ToSecureString(Username)), Util.Protect(Util.ToSecureString(Password)));
+            UserSettings.Save(SqlUtil.SharedDatabase);
+            // Installed already, so the check after the re-key (CardUtil.CheckWelcomeCard) finds it without WPF image decoding.
+            new GrabAction(SqlUtil.SharedDatabase).ReplaceDownload(WpfUtil.ReadResource(CardTests.WelcomeDeckResource));
+            string Device = Guid.NewGuid().ToString();
+            var Changes = new System.Collections.Generic.List<string>();
+            System.ComponentModel.PropertyChangedEventHandler Handler = (s, e) => Changes.Add(e.PropertyName);
+            Service.PropertyChanged += Handler;
+            try
+            {
+                Assert.True(Service.SignIn(UserSettings.Username, UserSettings.Password, Device));
+                SecureString Issued = Service.DatabaseKey;
+                Assert.True(Service.EncryptDatabase);
+                Assert.True(Service.DatabaseKeySet);
+                Assert.Contains("DatabaseKey", Changes);
+
+                Assert.True(Service.SignIn(UserSettings.Username, UserSettings.Password, Device));
+                Assert.False(Service.EncryptDatabase);
+                Assert.Equal(Util.ToUnsecureString(Util.Unprotect(Issued)), Util.ToUnsecureString(Util.Unprotect(Service.DatabaseKey)));
+            }
+            finally
+            {
+                Service.PropertyChanged -= Handler;
+                SqlUtil.DisposeSharedDatabase();
+            }
+            // The shared database now opens with the issued key only, the welcome card still in it.
+            var ReKeyed = new RalsalioDatabase(Env.RalsalioDatabasePath, Service.DatabaseKey);
+            using (Adapter Row = ReKeyed.Downloads("WELCOME")) { Assert.True(Row.Reader.Read()); }
+            ReKeyed.Dispose();
+            Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(Env.RalsalioDatabasePath, Util.Protect(Util.ToSecureString("test-key"))).ValidateSchema());
+        }
+
+        /*************************************************************************/
+        [Fact]
+        public void GrabAction_GrabsACardOfTheAccount_AndAnUnknownCodeGivesNothing()
+        {
+            var Database = SignedIn();
+            var Grab = new GrabAction(Database);
+
+            Base First = Grab.GrabCard("PER1", true);
+            Base Again = Grab.GrabCard("PER1", true);
+
+            Assert.Equal("PER1", First.ShortCode);
+            Assert.Equal(HistoryAction.Inserted, First.Audit.LastDownloadAction);
+            Assert.Equal(HistoryAction.Updated, Again.Audit.LastDownloadAction);
+            using (Adapter Row = Database.Downloads("PER1")) { Assert.True(Row.Reader.Read()); }
+            Assert.Null(Grab.GrabCard("NOSUCH", true));
+        }
+
+        [Fact]
+        public void AddPreviewWorkflow_DownloadsThePreview_AndCachesItWithItsLinks()
+        {
+            var Database = NewDatabase();
+            var Preview = new AddPreviewWorkflow();
+
+            Preview.DownloadCard("BIZ1", ImageQuality.Display);
+            Preview.SavePreview(Database);
+
+            Assert.True(Preview.Card.Audit.IsPreview);
+            Assert.Equal(new[] { "REL1" }, Preview.Card.CardEx.Links.Select(Link => Link.ShortCode));
+            using (Adapter Row = Database.Previews("BIZ1")) { Assert.True(Row.Reader.Read()); }
+            Assert.Throws<KeyCodeException>(() => Preview.DownloadCard("NOSUCH", ImageQuality.Display));
+        }
+
+        [Fact]
+        public void CheckRelatedAction_FetchesStubsOfNewerRelatedCards()
+        {
+            var Database = NewDatabase();
+            var Preview = new AddPreviewWorkflow();
+            Preview.DownloadCard("BIZ1", ImageQuality.Display);
+            Preview.SavePreview(Database);
+            var Action = new CheckRelatedAction(Database);
+
+            var References = Action.BuildReferences();
+            var Older = new[] { new Web.Items.Reference("REL1", 1, null, false, DateTime.Now) };
+
+            Assert.Equal(new[] { "REL1" }, References.Select(Reference => Reference.ShortCode));
+            Assert.Empty(Action.GetUpdatedStubs(References));
+            var Stubs = Action.GetUpdatedStubs(Older);
+            Assert.Equal("REL1", Stubs.Single().ShortCode);
+            Assert.True(Stubs.Single().Audit.IsStub);
+        }
+
+        [Fact]
+        public void GetAdsAction_PutsTheServersAdsIntoDueCards()
+        {
+            var Database = NewDatabase();
+            var Preview = new AddPreviewWorkflow();
+            Preview.DownloadCard("BIZ1", ImageQuality.Display);
+            Preview.SavePreview(Database);
+            Preview.Card.CardEx.AdsUpdated = DateTime.UtcNow.AddHours(-2);
+            Preview.Card.CardEx.Save(Database, true);
+
+            new GetAdsAction(Database).Execute();
+
+            Base Card = Preview.Card;
+            Card.CardEx = null;
+            Card.LoadCardEx(Database);
+            Assert.Equal(new[] { "AD1", "AD2" }, Card.CardEx.Ads);
+            Assert.Contains(Card.CardEx.Links, Link => Link.ShortCode == "AD2");
+        }
+
+        [Fact]
+        public void AdClickAndShowcase_AreSignedWithTheAuthCode_AndABadSignatureIsRefused()
+        {
+            int Clicks = Server.Clicks.Count;
+
+            new AdClickAction(null).Go("BIZ1", "AD1");
+            string Showcase = new ShowcaseAction(null).Search("Test");
+
+            Assert.Equal("BIZ1>AD1", Server.Clicks.Skip(Clicks).Single());
+            Assert.Equal("BIZ1", (string)JObject.Parse(Showcase)["businessshowcase"][0]["shortcode"]);
+            Assert.Equal("", Service.AdClick("0", "BIZ1", "AD2", "00", "11", "nobody"));
+            Assert.Equal(Clicks + 1, Server.Clicks.Count);
+        }
+
+        /*************************************************************************/
+        [Fact]
+        public void GetCertificatesAction_RegistersTheKeyThatVerifiesTheServedCards()
+        {
+            var Database = SignedIn();
+            Base Card = new GrabAction(Database).GrabCard("PER1", true);
+            Assert.Null(UserSettings.PublicKey(Card.Audit.SchemaVersion));
+
+            new GetCertificatesAction(Database).GetCertificates();
+            UserSettings.Load(Database);
+
+            // Base.Verify's check (it needs WPF for its UI refresh): SHA1withRSA over VerifiableJson(false, true).
+            var Key = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(Util.ToUnsecureString(UserSettings.PublicKey(Card.Audit.SchemaVersion).Key)));
+            Func<Base, bool> Verified = Checked =>
+            {
+                var Signer = SignerUtilities.GetSigner("SHA1WithRSAEncryption");
+                Signer.Init(false, Key);
+                byte[] Bytes = Encoding.UTF8.GetBytes(Checked.VerifiableJson(false, true));
+                Signer.BlockUpdate(Bytes, 0, Bytes.Length);
+                return Signer.VerifySignature(Convert.FromBase64String(Checked.Checksum));
+            };
+            Assert.True(Verified(Card));
+            Card.CardVersion++;
+            Assert.False(Verified(Card));
+        }
+
+        [Fact]
+        public void VerificationWorkflow_SetRating_SavesTheServersRating()
+        {
+            var Database = SignedIn();
+            Base Card = new GrabAction(Database).GrabCard("PER1", true);
+            Base Rated = CardUtil.FirstCardFromString(Service.GetPreview("BIZ1", ImageQuality.M));
+            Rated.Audit.IsPreview = false;
+
+            Assert.False(new VerificationWorkflow(Card, Database, null).SetRating());
+            Assert.True(new VerificationWorkflow(Rated, Database, null).SetRating());
+            Assert.False(new VerificationWorkflow(Rated, Database, null).SetRating());
+
+            Rated.CardEx = null;
+            Rated.LoadCardEx(Database);
+            Assert.True(Rated.CardEx.VerifiedPayment);
+            Assert.False(Rated.CardEx.VerifiedSms);
+        }
+
+        /*************************************************************************/
+        [Fact]
+        public void ZendeskWorkflow_PreparesTheHelpDesk_AndTicketsAreFiled()
+        {
+            var Database = NewDatabase();
+            var Zendesk = new RalsalioZendesk(null);
+
+            Assert.True(new ZendeskWorkflow(Database, Zendesk).PrepareZendesk());
+            UserSettings.Load(Database);
+            Assert.Equal(Server.Site, UserSettings.ZendeskSettings.Site);
+
+            var Request = new Request { Subject = "Card problem", Description = "Wrong phone", ApiCategory = Zendesk.ApiCategoryMatching("card"),
+                RalsalioProduct = Zendesk.RalsalioProductMatching("plus"), RalsalioVersion = Zendesk.RalsalioPlusVersionMatching("0.1.0") };
+            Base Card = CardUtil.FirstCardFromString(Service.GetPreview("BIZ1", ImageQuality.M));
+            int? Report = Zendesk.ReportCard(Card, Request, AppSource.Plus);
+            int? Crash = Zendesk.SendAnonymousReport(Request, new InvalidOperationException("boom"), AppSource.OutlookAddin);
+
+            Assert.Equal("card_problem", Request.ApiCategory);
+            Assert.NotNull(Report);
+            Assert.NotNull(Crash);
+            Assert.Equal(201, (int)Server.HelpDeskTickets[Report.Value]["group_id"]);
+            Assert.Contains("api_source_outlook", Server.HelpDeskTickets[Crash.Value]["tags"].Select(Tag => (string)Tag));
+        }
+
+        [Fact]
+        public void RemoveCardWorkflow_RemovesTheCardFromTheAccount()
+        {
+            TestEnv.NewSharedDatabase();
+            UserSettings.Set(Util.Protect(Util.ToSecureString(Username)), Util.Protect(Util.ToSecureString(Password)));
+            UserSettings.Save(SqlUtil.SharedDatabase);
+            SqlUtil.DisposeSharedDatabase();
+            var Database = SignedIn();
+            var Remove = new RemoveCardWorkflow("EST1");
+            Assert.Contains(Service.UpdatedList(new DateTime(1970, 1, 1)), Reference => Reference.ShortCode == "EST1");
+
+            Remove.Arm();
+            try { Remove.RemoveFromCloud(); }
+            finally { Remove.Disarm(); }
+
+            Assert.DoesNotContain(Service.UpdatedList(new DateTime(1970, 1, 1)), Reference => Reference.ShortCode == "EST1");
+            Assert.Null(new GrabAction(Database).GrabCard("EST1", true));
+        }
+
+        [Fact]
+        public void Directory_SearchesByWhatAndWhere_AndFindsTheCallersLocation()
+        {
+            var Found = Service.Search("plumber", "Testville", null, "1-10");
+            var Nowhere = Service.Search("plumber", "Atlantis", null, "1-10");
+            var Here = Service.FindMyLocation(null);
+
+            Assert.Equal("BIZ1", Found.Results.Single().ShortCode);
+            Assert.Equal("Testville", Found.Location);
+            Assert.Equal("", Nowhere.Location ?? "");
+            Assert.Empty(Nowhere.Results);
+            Assert.Equal("Testville", Here.City);
+            Assert.False(Here.GeoCode.IsEmpty);
+        }
+    }
+}
