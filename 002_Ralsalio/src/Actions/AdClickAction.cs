@@ -75,7 +75,7 @@ namespace Ralsalio.Actions
                 Util.ToUnsecureString(Cnonce),
                 Util.ToUnsecureString(User));
             // An empty reply is taken as a stale auth code. It is cleared and fetched again, then
-            // the call is retried once with the same cnonce and hash.
+            // the call is retried once with the same cnonce, signed with the new code.
             if (String.IsNullOrEmpty(AuthCode))
             {
                 Log.Debug("Re-requesting auth code");
@@ -83,6 +83,7 @@ namespace Ralsalio.Actions
 
                 if (!CheckAuthCode(UserId, Token))
                     return;
+                Hash = this.Hash(String.Format("{0}{1}", CardTo, CardFrom), Cnonce);
 
                 AuthCode = Service.AdClick(
                 UserId == null || UserId.Length == 0 ? "0" : Util.ToUnsecureString(UserId),

@@ -71,7 +71,7 @@ namespace Ralsalio.Actions
                 Util.ToUnsecureString(User),
                 out AuthCode);
             // The service hands the auth code back through an out parameter. An empty one clears
-            // the shared code and triggers one retry with the same cnonce and hash.
+            // the shared code and triggers one retry with the same cnonce, signed with the new code.
             if (String.IsNullOrEmpty(AuthCode))
             {
                 Log.Debug("Re-requesting auth code");
@@ -79,6 +79,7 @@ namespace Ralsalio.Actions
 
                 if (!CheckAuthCode(UserId, Token))
                     return null;
+                Hash = this.Hash(Category, Cnonce);
 
                 Showcase = Service.Showcase(
                     Category,
