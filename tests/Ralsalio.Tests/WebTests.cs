@@ -215,6 +215,18 @@ namespace Ralsalio.Tests
             Assert.Equal("BIZ1", (string)JObject.Parse(Showcase)["businessshowcase"][0]["shortcode"]);
             Assert.Equal("", Service.AdClick("0", "BIZ1", "AD2", "00", "11", "nobody"));
             Assert.Equal(Clicks + 1, Server.Clicks.Count);
+
+            // A code the server no longer knows: the action fetches a new one and signs the retry with it.
+            StaleAuthCode.Set("forgotten");
+            new AdClickAction(null).Go("BIZ1", "AD2");
+            StaleAuthCode.Set("forgotten");
+            Assert.NotEmpty(JObject.Parse(new ShowcaseAction(null).Search("Test"))["businessshowcase"]);
+            Assert.Equal("BIZ1>AD2", Server.Clicks.Last());
+        }
+
+        private class StaleAuthCode : CnonceAction
+        {
+            public static void Set(string Code) { AuthCode = Util.ToSecureString(Code); }
         }
 
         /*************************************************************************/
