@@ -45,7 +45,9 @@ namespace Ralsalio.Stubs.Server
             Directory = Server.ReadData("directory.json");
             foreach (string File in System.IO.Directory.GetFiles(Path.Combine(Server.DataFolder, "cards"), "*.json"))
             {
-                Cards[Path.GetFileNameWithoutExtension(File)] = Server.ReadData(Path.Combine("cards", Path.GetFileName(File)));
+                JObject Card = Server.ReadData(Path.Combine("cards", Path.GetFileName(File)));
+                Card.Remove("about");
+                Cards[Path.GetFileNameWithoutExtension(File)] = Card;
             }
             var Generator = new RsaKeyPairGenerator();
             Generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));

@@ -98,6 +98,23 @@ namespace Ralsalio.Tests
         }
 
         [Fact]
+        public void ExpiredSubscription_StopsAddingAndGrabbingCards()
+        {
+            TestEnv.NewSharedDatabase();
+            UserSettings.Set(Util.Protect(Util.ToSecureString("expired@ralsalio.example")), Util.Protect(Util.ToSecureString(Password)));
+            UserSettings.Save(SqlUtil.SharedDatabase);
+            SqlUtil.DisposeSharedDatabase();
+            var Add = new AddCardWorkflow("BIZ1", null);
+
+            Add.Arm();
+            try { Assert.Throws<SubscriptionException>(() => Add.SignIn()); }
+            finally { Add.Disarm(); }
+
+            Assert.True(Service.SessionActive);
+            Assert.Throws<SubscriptionException>(() => Service.GrabCard("BIZ1", ImageQuality.XL));
+        }
+
+        [Fact]
         public void SignIn_WithDeviceId_GivesTheDatabaseKey_AndReKeysTheSharedDatabase()
         {
             TestEnv.NewSharedDatabase();
@@ -240,19 +257,23 @@ namespace Ralsalio.Tests
             new GetCertificatesAction(Database).GetCertificates();
             UserSettings.Load(Database);
 
-            // Base.Verify's check (it needs WPF for its UI refresh): SHA1withRSA over VerifiableJson(false, true).
+            // Base.Verify's checks (it needs WPF for its UI refresh): SHA1withRSA over VerifiableJson(false, true) and
+            // over the base64 of each image's bytes.
             var Key = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(Util.ToUnsecureString(UserSettings.PublicKey(Card.Audit.SchemaVersion).Key)));
-            Func<Base, bool> Verified = Checked =>
+            Func<string, string, bool> Verified = (Text, Checksum) =>
             {
                 var Signer = SignerUtilities.GetSigner("SHA1WithRSAEncryption");
                 Signer.Init(false, Key);
-                byte[] Bytes = Encoding.UTF8.GetBytes(Checked.VerifiableJson(false, true));
+                byte[] Bytes = Encoding.UTF8.GetBytes(Text);
                 Signer.BlockUpdate(Bytes, 0, Bytes.Length);
-                return Signer.VerifySignature(Convert.FromBase64String(Checked.Checksum));
+                return Signer.VerifySignature(Convert.FromBase64String(Checksum));
             };
-            Assert.True(Verified(Card));
+            Base Shown = CardUtil.FirstCardFromString(Service.GetPreview("BIZ1", ImageQuality.M));
+            Assert.True(Verified(Card.VerifiableJson(false, true), Card.Checksum));
+            Assert.True(Verified(Shown.VerifiableJson(false, true), Shown.Checksum));
+            Assert.True(Verified(Service.GetJpeg(Shown.Images[0].Source), Shown.Images[0].Checksum));
             Card.CardVersion++;
-            Assert.False(Verified(Card));
+            Assert.False(Verified(Card.VerifiableJson(false, true), Card.Checksum));
         }
 
         [Fact]
