@@ -80,7 +80,7 @@ namespace Ralsalio.Tests
             Assert.True(Service.LoggedIn);
             Assert.True(Service.SessionActive);
             Assert.False(Service.PlusExpired);
-            Assert.True(Service.PlusTrial);
+            Assert.True(Service.OutlookTrial);
             UserSettings.Load(Database);
             Assert.Equal(new DateTime(2099, 12, 31), UserSettings.SubscriptionSettings.PlusExpiry);
         }
@@ -199,6 +199,14 @@ namespace Ralsalio.Tests
             var Stubs = Action.GetUpdatedStubs(Older);
             Assert.Equal("REL1", Stubs.Single().ShortCode);
             Assert.True(Stubs.Single().Audit.IsStub);
+            Assert.Empty(Action.GetMissingStubs());
+
+            Action.UpdateCardEx(Stubs);
+            Base Card = Preview.Card;
+            Card.CardEx = null;
+            Card.LoadCardEx(Database);
+            Assert.NotNull(Card.CardEx.RelatedUpdated);
+            Assert.Equal(new[] { "REL1" }, Card.CardEx.Links.Select(Link => Link.ShortCode));
         }
 
         [Fact]
