@@ -42,7 +42,20 @@ namespace Ralsalio.Tests
             Started.Start();
             File.WriteAllText(Env.ServiceSettingsPath.Replace('\\', '/'),
                 new JObject { { "Service", new JObject { { "Host", "127.0.0.1" }, { "Port", Port }, { "Protocol", "Http" } } } }.ToString());
+            // The first database key re-keys the open shared database and then reinstalls the welcome card, decoding its
+            // images with WPF: with the card installed beforehand, that step finds it, and later sign-ins send no device id.
+            if (!Service.DatabaseKeySet)
+            {
+                NewSharedDatabase(Username);
+                WelcomeCard(SqlUtil.SharedDatabase);
+                Assert.True(Service.SignIn(UserSettings.Username, UserSettings.Password, Env.DeviceId.ToString()));
+            }
             return Started;
+        }
+
+        private static void WelcomeCard(RalsalioDatabase Database)
+        {
+            new GrabAction(Database).ReplaceDownload(WpfUtil.ReadResource(CardTests.WelcomeDeckResource));
         }
 
         public WebTests()
@@ -60,6 +73,14 @@ namespace Ralsalio.Tests
             UserSettings.Set(Util.Protect(Util.ToSecureString(User)), Util.Protect(Util.ToSecureString(Secret)));
             UserSettings.Save(Database);
             return Database;
+        }
+
+        /// <summary>A new shared database holding the credentials, for the workflows that open it themselves.</summary>
+        private static void NewSharedDatabase(string User)
+        {
+            TestEnv.NewSharedDatabase();
+            UserSettings.Set(Util.Protect(Util.ToSecureString(User)), Util.Protect(Util.ToSecureString(Password)));
+            UserSettings.Save(SqlUtil.SharedDatabase);
         }
 
         private static RalsalioDatabase SignedIn()
@@ -100,9 +121,7 @@ namespace Ralsalio.Tests
         [Fact]
         public void ExpiredSubscription_StopsAddingAndGrabbingCards()
         {
-            TestEnv.NewSharedDatabase();
-            UserSettings.Set(Util.Protect(Util.ToSecureString("expired@ralsalio.example")), Util.Protect(Util.ToSecureString(Password)));
-            UserSettings.Save(SqlUtil.SharedDatabase);
+            NewSharedDatabase("expired@ralsalio.example");
             SqlUtil.DisposeSharedDatabase();
             var Add = new AddCardWorkflow("BIZ1", null);
 
@@ -117,11 +136,8 @@ namespace Ralsalio.Tests
         [Fact]
         public void SignIn_WithDeviceId_GivesTheDatabaseKey_AndReKeysTheSharedDatabase()
         {
-            TestEnv.NewSharedDatabase();
-            UserSettings.Set(Util.Protect(Util.ToSecureString(Username)), Util.Protect(Util.ToSecureString(Password)));
-            UserSettings.Save(SqlUtil.SharedDatabase);
-            // Installed already, so the check after the re-key (CardUtil.CheckWelcomeCard) finds it without WPF image decoding.
-            new GrabAction(SqlUtil.SharedDatabase).ReplaceDownload(WpfUtil.ReadResource(CardTests.WelcomeDeckResource));
+            NewSharedDatabase(Username);
+            WelcomeCard(SqlUtil.SharedDatabase);
             string Device = Guid.NewGuid().ToString();
             var Changes = new System.Collections.Generic.List<string>();
             System.ComponentModel.PropertyChangedEventHandler Handler = (s, e) => Changes.Add(e.PropertyName);
@@ -329,9 +345,7 @@ namespace Ralsalio.Tests
         [Fact]
         public void RemoveCardWorkflow_RemovesTheCardFromTheAccount()
         {
-            TestEnv.NewSharedDatabase();
-            UserSettings.Set(Util.Protect(Util.ToSecureString(Username)), Util.Protect(Util.ToSecureString(Password)));
-            UserSettings.Save(SqlUtil.SharedDatabase);
+            NewSharedDatabase(Username);
             SqlUtil.DisposeSharedDatabase();
             var Database = SignedIn();
             var Remove = new RemoveCardWorkflow("EST1");
