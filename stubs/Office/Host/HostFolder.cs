@@ -20,6 +20,7 @@ namespace Stubs.Office
         internal readonly List<HostFolder> Children = new List<HostFolder>();
         internal readonly List<ItemBase> ItemList = new List<ItemBase>();
         readonly UserDefinedProperties userDefinedProperties;
+        readonly Views views;
         internal ItemsEvents_ItemAddEventHandler ItemAddHandlers;
         internal ItemsEvents_ItemChangeEventHandler ItemChangeHandlers;
         internal ItemsEvents_ItemRemoveEventHandler ItemRemoveHandlers;
@@ -34,6 +35,18 @@ namespace Stubs.Office
             DefaultFolderKind = kind;
             EntryID = Guid.NewGuid().ToString("N").ToUpperInvariant();
             userDefinedProperties = new UserDefinedProperties(host, this);
+            views = new Views(host, this);
+            views.List.Add(new TableView(host, this, "List", DefaultColumns(itemType)));
+        }
+
+        static string[] DefaultColumns(OlItemType itemType)
+        {
+            switch (itemType)
+            {
+                case OlItemType.olContactItem: return new[] { "Icon", "Attachment", "Flag Status", "Full Name", "Company", "File As", "Business Phone", "Business Fax", "Home Phone", "Mobile Phone", "Categories" };
+                case OlItemType.olMailItem: return new[] { "Importance", "Icon", "Attachment", "From", "Subject", "Received", "Size", "Categories" };
+                default: return new[] { "Icon", "Subject", "Categories" };
+            }
         }
 
         /// <summary>This folder and every folder under it.</summary>
@@ -69,6 +82,8 @@ namespace Stubs.Office
         public Folders Folders { get { return new Folders(host, this); } }
         public Items Items { get { return new Items(host, this, null); } }
         public UserDefinedProperties UserDefinedProperties { get { return userDefinedProperties; } }
+        public Views Views { get { return views; } }
+        public View CurrentView { get { return views[1]; } }
 
         public void Delete() { host.DeleteFolder(this); }
         public void MoveTo(MAPIFolder DestinationFolder) { host.MoveFolder(this, (HostFolder)DestinationFolder); }

@@ -430,7 +430,8 @@ namespace Stubs.Office
                 inspector.IsOpen = true;
             }
             Raise(NewInspectorHandlers, h => h(inspector));
-            Ribbon.LoadFor(inspector);
+            try { Ribbon.LoadFor(inspector); }
+            catch (Exception ex) { RecordError(ex); }
             if (item != null)
             {
                 item.RaiseBeforeRead();

@@ -29,6 +29,9 @@ namespace Microsoft.Office.Interop.Outlook
         Folders Folders { get; }
         Items Items { get; }
         UserDefinedProperties UserDefinedProperties { get; }
+        /// <summary>The folder's views; the first one is shown.</summary>
+        Views Views { get; }
+        View CurrentView { get; }
         /// <summary>Removes the folder, its subfolders and their items.</summary>
         void Delete();
         void MoveTo(MAPIFolder DestinationFolder);
