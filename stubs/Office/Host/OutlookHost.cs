@@ -550,13 +550,26 @@ namespace Stubs.Office
         /// <summary>Finds the add-in class (derived from AddInBase) in the assembly and starts it.</summary>
         public AddInBase StartAddIn(Assembly assembly)
         {
-            var type = assembly.GetTypes().Single(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
+            var type = LoadableTypes(assembly).Single(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
             return StartAddIn(type);
+        }
+
+        /// <summary>The assembly's types that load (under Mono the WPF ones do not).</summary>
+        static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
 
         void RegisterFormRegionFactories(Assembly assembly)
         {
-            foreach (var type in assembly.GetTypes().Where(t => typeof(IFormRegionFactory).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface))
+            foreach (var type in LoadableTypes(assembly).Where(t => typeof(IFormRegionFactory).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface))
             {
                 try
                 {
