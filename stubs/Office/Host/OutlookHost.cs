@@ -550,7 +550,7 @@ namespace Stubs.Office
         /// <summary>Finds the add-in class (derived from AddInBase) in the assembly and starts it.</summary>
         public AddInBase StartAddIn(Assembly assembly)
         {
-            var type = LoadableTypes(assembly).Single(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
+            var type = LoadableTypes(assembly).Single(t => IsClassOf<AddInBase>(t));
             return StartAddIn(type);
         }
 
@@ -567,9 +567,22 @@ namespace Stubs.Office
             }
         }
 
+        /// <summary>Whether t is a concrete class of T (false for a type that does not load).</summary>
+        static bool IsClassOf<T>(Type t)
+        {
+            try
+            {
+                return typeof(T).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         void RegisterFormRegionFactories(Assembly assembly)
         {
-            foreach (var type in LoadableTypes(assembly).Where(t => typeof(IFormRegionFactory).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface))
+            foreach (var type in LoadableTypes(assembly).Where(t => IsClassOf<IFormRegionFactory>(t)).ToList())
             {
                 try
                 {
