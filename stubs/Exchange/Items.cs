@@ -322,8 +322,19 @@ namespace Microsoft.Exchange.WebServices.Data
             Loaded();
         }
 
-        public static new Contact Bind(ExchangeService service, ItemId id) { return (Contact)Item.Bind(service, id); }
-        public static new Contact Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return (Contact)Item.Bind(service, id, propertySet); }
+        public static new Contact Bind(ExchangeService service, ItemId id) { return Bind(service, id, PropertySet.FirstClassProperties); }
+
+        /// <summary>The mailbox's contact with that id (ServiceLocalException when the item is not a contact).</summary>
+        public static new Contact Bind(ExchangeService service, ItemId id, PropertySet propertySet)
+        {
+            var item = Item.Bind(service, id, propertySet);
+            var contact = item as Contact;
+            if (contact == null)
+            {
+                throw new ServiceLocalException(string.Format("The item type returned by the service ({0}) isn't compatible with the requested item type (Contact).", item.ItemClass));
+            }
+            return contact;
+        }
 
         internal override void Loaded()
         {
