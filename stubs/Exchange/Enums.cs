@@ -21,5 +21,4 @@ namespace Microsoft.Exchange.WebServices.Data
     public enum Sensitivity { Normal, Personal, Private, Confidential }
     public enum SyncFolderItemsScope { NormalItems, NormalAndAssociatedItems }
     public enum ChangeType { Create, Update, Delete, ReadFlagChange }
-    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
 }

@@ -27,13 +27,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public string DisplayName { get; private set; }
         public string FolderClass { get; private set; }
 
-        public static Folder Bind(ExchangeService service, FolderId id)
-        {
-            var mailbox = service.Mailbox;
-            var uniqueId = id.Resolve(mailbox);
-            lock (mailbox.SyncRoot) return new Folder(service, mailbox.Folders[uniqueId]);
-        }
-
         public FindItemsResults<Item> FindItems(ItemView view) { return Service.FindItems(Id, view); }
 
         internal object GetValue(PropertyDefinitionBase property)
@@ -76,7 +69,6 @@ namespace Microsoft.Exchange.WebServices.Data
     public class Item
     {
         internal Dictionary<string, object> Values = new Dictionary<string, object>();
-        readonly HashSet<ExtendedPropertyDefinition> removedExtended = new HashSet<ExtendedPropertyDefinition>();
 
         /// <summary>A new item, stored by Save.</summary>
         public Item(ExchangeService service)
@@ -151,14 +143,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public void SetExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition, object value)
         {
-            removedExtended.Remove(extendedPropertyDefinition);
             ExtendedProperties.Set(extendedPropertyDefinition, value);
-        }
-
-        public bool RemoveExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition)
-        {
-            removedExtended.Add(extendedPropertyDefinition);
-            return ExtendedProperties.List.RemoveAll(p => p.PropertyDefinition.Equals(extendedPropertyDefinition)) > 0;
         }
 
         public void Save(WellKnownFolderName parentFolderName) { Save(new FolderId(parentFolderName)); }
@@ -191,18 +176,6 @@ namespace Microsoft.Exchange.WebServices.Data
             mailbox.Log(stored.UniqueId, stored.FolderId, ChangeType.Update);
         }
 
-        public void Delete(DeleteMode deleteMode)
-        {
-            var mailbox = Service.Mailbox;
-            StoredItem stored;
-            lock (mailbox.SyncRoot)
-            {
-                if (Id == null || !mailbox.Items.TryGetValue(Id.UniqueId, out stored)) throw new ServiceResponseException("The specified object was not found in the store.");
-                mailbox.Items.Remove(Id.UniqueId);
-            }
-            mailbox.Log(stored.UniqueId, stored.FolderId, ChangeType.Delete);
-        }
-
         void Write(StoredItem stored)
         {
             var mailbox = Service.Mailbox;
@@ -211,7 +184,6 @@ namespace Microsoft.Exchange.WebServices.Data
                 foreach (var value in Values) stored.Values[value.Key] = Copy(value.Value);
                 stored.ItemClass = ItemClass ?? stored.ItemClass;
                 foreach (var property in ExtendedProperties) stored.Extended[property.PropertyDefinition] = property.Value;
-                foreach (var definition in removedExtended) stored.Extended.Remove(definition);
             }
         }
     }
@@ -271,8 +243,6 @@ namespace Microsoft.Exchange.WebServices.Data
             set { Entries[key] = value; }
         }
 
-        public bool TryGetValue(PhysicalAddressKey key, out PhysicalAddressEntry entry) { return Entries.TryGetValue(key, out entry); }
-
         public object Clone()
         {
             return new PhysicalAddressDictionary { Entries = Entries.ToDictionary(e => e.Key, e => (PhysicalAddressEntry)e.Value.Clone()) };
@@ -290,7 +260,6 @@ namespace Microsoft.Exchange.WebServices.Data
             set { Entries[key] = value; }
         }
 
-        public bool TryGetValue(PhoneNumberKey key, out string phoneNumber) { return Entries.TryGetValue(key, out phoneNumber); }
         public object Clone() { return new PhoneNumberDictionary { Entries = new Dictionary<PhoneNumberKey, string>(Entries) }; }
     }
 
@@ -304,8 +273,6 @@ namespace Microsoft.Exchange.WebServices.Data
             get { return Entries[key]; }
             set { Entries[key] = value; }
         }
-
-        public bool TryGetValue(EmailAddressKey key, out EmailAddress emailAddress) { return Entries.TryGetValue(key, out emailAddress); }
 
         public object Clone()
         {

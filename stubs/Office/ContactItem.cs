@@ -44,8 +44,6 @@ namespace Microsoft.Office.Interop.Outlook
         void Save();
         /// <summary>Moves the item to Deleted Items; an item already there is removed for good.</summary>
         void Delete();
-        object Move(MAPIFolder DestFldr);
-        object Copy();
         /// <summary>Opens the item in an inspector, which becomes the active one.</summary>
         void Display(object Modal = null);
         /// <summary>Closes the item's inspector.</summary>
@@ -121,9 +119,6 @@ namespace Microsoft.Office.Interop.Outlook
         string User4 { get; set; }
         DateTime Birthday { get; set; }
         DateTime Anniversary { get; set; }
-        bool HasPicture { get; }
-        void AddPicture(string Path);
-        void RemovePicture();
     }
 
     public interface MailItem : _ItemCommon
@@ -140,7 +135,7 @@ namespace Microsoft.Office.Interop.Outlook
         DateTime SentOn { get; }
         bool Sent { get; }
         bool UnRead { get; set; }
-        /// <summary>Raises Send and the application's ItemSend, then files the mail in Sent Items.</summary>
+        /// <summary>Raises Send, then files the mail in Sent Items.</summary>
         void Send();
     }
 }

@@ -1,8 +1,7 @@
-// Stand-in for the MSHTML interop assembly (namespace mshtml): an HTML document (HTMLDocument with
-// IHTMLDocument2/IHTMLDocument3), its elements (IHTMLElement, IHTMLImgElement) and element
-// collections (IHTMLElementCollection), as a plain in-memory document model: write/close parse
-// HTML, outerHTML/innerHTML read and replace parts of it, and execCommand("InsertImage") inserts an
-// image at the insertion point (the end of the body unless moved).
+// Stand-in for the MSHTML interop assembly (namespace mshtml): an HTML document (HTMLDocument,
+// IHTMLDocument2), its elements (IHTMLElement) and element collections (IHTMLElementCollection), as
+// a plain in-memory document model: write/close parse HTML, outerHTML/innerHTML read and replace
+// parts of it, and execCommand("InsertImage") adds an image at the end of the body.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,26 +20,12 @@ namespace mshtml
     public interface IHTMLElement
     {
         string tagName { get; }
-        string id { get; set; }
-        string className { get; set; }
         string innerHTML { get; set; }
         /// <summary>The element as HTML; setting it replaces the element (an empty string removes it).</summary>
         string outerHTML { get; set; }
-        string innerText { get; set; }
         IHTMLElement parentElement { get; }
-        /// <summary>The element's child elements (an IHTMLElementCollection).</summary>
-        object children { get; }
-        /// <summary>Every element under this one (an IHTMLElementCollection).</summary>
-        object all { get; }
         object getAttribute(string strAttributeName, int lFlags = 0);
         void setAttribute(string strAttributeName, object AttributeValue, int lFlags = 1);
-        bool removeAttribute(string strAttributeName, int lFlags = 1);
-    }
-
-    public interface IHTMLImgElement
-    {
-        string src { get; set; }
-        string alt { get; set; }
     }
 
     public interface IHTMLDocument2
@@ -49,11 +34,8 @@ namespace mshtml
         /// <summary>The img elements, in document order (an IHTMLElementCollection).</summary>
         IHTMLElementCollection images { get; }
         IHTMLElementCollection all { get; }
-        IHTMLElementCollection links { get; }
-        string title { get; set; }
         /// <summary>"On" when the document is edited; kept as set.</summary>
         string designMode { get; set; }
-        IHTMLElement createElement(string eTag);
         /// <summary>Adds HTML text; close() parses everything written as the new document.</summary>
         void write(params object[] psarray);
         void close();
@@ -61,20 +43,11 @@ namespace mshtml
         bool execCommand(string cmdID, bool showUI = false, object value = null);
     }
 
-    public interface IHTMLDocument3
-    {
-        IHTMLElement documentElement { get; }
-        IHTMLElement getElementById(string v);
-        IHTMLElementCollection getElementsByTagName(string v);
-    }
-
-    public class HTMLDocument : IHTMLDocument2, IHTMLDocument3
+    public class HTMLDocument : IHTMLDocument2
     {
         readonly object sync = new object();
         readonly StringBuilder written = new StringBuilder();
         HtmlElement root;
-        HtmlElement caretParent;
-        int caretIndex = -1;
 
         public HTMLDocument() { Load("<html><head></head><body></body></html>"); }
 
@@ -99,8 +72,6 @@ namespace mshtml
                     htmlElement.Append(body);
                 }
             }
-            caretParent = body;
-            caretIndex = -1;
         }
 
         static HtmlElement Find(HtmlElement from, string tag)
@@ -109,43 +80,9 @@ namespace mshtml
         }
 
         public IHTMLElement body { get { lock (sync) return Find(root, "body"); } }
-        public IHTMLElement documentElement { get { lock (sync) return Find(root, "html"); } }
         public IHTMLElementCollection images { get { lock (sync) return new HtmlElementCollection(root.Descendants().Where(e => e.Tag == "img")); } }
         public IHTMLElementCollection all { get { lock (sync) return new HtmlElementCollection(root.Descendants()); } }
-        public IHTMLElementCollection links { get { lock (sync) return new HtmlElementCollection(root.Descendants().Where(e => e.Tag == "a" && e.GetAttribute("href") != null)); } }
         public string designMode { get; set; } = "Inherit";
-
-        public string title
-        {
-            get { lock (sync) { var t = Find(root, "title"); return t == null ? "" : t.innerText; } }
-            set
-            {
-                lock (sync)
-                {
-                    var t = Find(root, "title");
-                    if (t == null)
-                    {
-                        var head = Find(root, "head");
-                        if (head == null) return;
-                        t = new HtmlElement("title");
-                        head.Append(t);
-                    }
-                    t.innerText = value;
-                }
-            }
-        }
-
-        public IHTMLElement createElement(string eTag) { return new HtmlElement(eTag.ToLowerInvariant()); }
-
-        public IHTMLElement getElementById(string v)
-        {
-            lock (sync) return root.Descendants().FirstOrDefault(e => string.Equals(e.GetAttribute("id"), v, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public IHTMLElementCollection getElementsByTagName(string v)
-        {
-            lock (sync) return new HtmlElementCollection(root.Descendants().Where(e => v == "*" || string.Equals(e.Tag, v, StringComparison.OrdinalIgnoreCase)));
-        }
 
         public void write(params object[] psarray)
         {
@@ -164,16 +101,6 @@ namespace mshtml
             }
         }
 
-        /// <summary>Puts the insertion point inside element, after its child number index (-1: at its end).</summary>
-        public void MoveInsertionPoint(IHTMLElement element, int index = -1)
-        {
-            lock (sync)
-            {
-                caretParent = (HtmlElement)element;
-                caretIndex = index;
-            }
-        }
-
         public bool execCommand(string cmdID, bool showUI = false, object value = null)
         {
             switch ((cmdID ?? "").ToLowerInvariant())
@@ -181,23 +108,10 @@ namespace mshtml
                 case "insertimage":
                     var image = new HtmlElement("img");
                     image.SetAttribute("src", Convert.ToString(value));
-                    Insert(image);
-                    return true;
-                case "inserthorizontalrule":
-                    Insert(new HtmlElement("hr"));
+                    lock (sync) Find(root, "body").Append(image);
                     return true;
                 default:
                     return false;
-            }
-        }
-
-        void Insert(HtmlElement element)
-        {
-            lock (sync)
-            {
-                if (caretParent == null || !root.Descendants().Contains(caretParent)) { caretParent = Find(root, "body"); caretIndex = -1; }
-                if (caretIndex < 0 || caretIndex > caretParent.Children.Count) caretParent.Append(element);
-                else caretParent.Insert(caretIndex++, element);
             }
         }
     }

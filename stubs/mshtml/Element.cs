@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text;
 
 namespace mshtml
@@ -19,12 +18,11 @@ namespace mshtml
     internal class HtmlRaw : HtmlNode
     {
         public string Text;
-        public bool IsText;
-        public HtmlRaw(string text, bool isText) { Text = text; IsText = isText; }
+        public HtmlRaw(string text) { Text = text; }
         public override void Write(StringBuilder sb) { sb.Append(Text); }
     }
 
-    internal class HtmlElement : HtmlNode, IHTMLElement, IHTMLImgElement
+    internal class HtmlElement : HtmlNode, IHTMLElement
     {
         static readonly HashSet<string> VoidTags = new HashSet<string> { "area", "base", "br", "col", "hr", "img", "input", "link", "meta", "param", "source", "wbr" };
         static readonly HashSet<string> RawTextTags = new HashSet<string> { "script", "style" };
@@ -94,11 +92,7 @@ namespace mshtml
         // IHTMLElement
 
         public string tagName { get { return Tag.ToUpperInvariant(); } }
-        public string id { get { return GetAttribute("id"); } set { SetAttribute("id", value); } }
-        public string className { get { return GetAttribute("class"); } set { SetAttribute("class", value); } }
         public IHTMLElement parentElement { get { return Parent == null || Parent.Tag == "#root" ? null : Parent; } }
-        public object children { get { return new HtmlElementCollection(Children.OfType<HtmlElement>()); } }
-        public object all { get { return new HtmlElementCollection(Descendants()); } }
 
         public string innerHTML
         {
@@ -125,45 +119,8 @@ namespace mshtml
             }
         }
 
-        public string innerText
-        {
-            get
-            {
-                var sb = new StringBuilder();
-                foreach (var text in TextNodes()) sb.Append(WebUtility.HtmlDecode(text.Text));
-                return sb.ToString();
-            }
-            set
-            {
-                foreach (var child in Children) child.Parent = null;
-                Children.Clear();
-                Append(new HtmlRaw(WebUtility.HtmlEncode(value ?? ""), true));
-            }
-        }
-
-        IEnumerable<HtmlRaw> TextNodes()
-        {
-            foreach (var child in Children)
-            {
-                var raw = child as HtmlRaw;
-                if (raw != null && raw.IsText) yield return raw;
-                var element = child as HtmlElement;
-                if (element != null && !RawTextTags.Contains(element.Tag)) foreach (var t in element.TextNodes()) yield return t;
-            }
-        }
-
         public object getAttribute(string strAttributeName, int lFlags = 0) { return GetAttribute(strAttributeName); }
         public void setAttribute(string strAttributeName, object AttributeValue, int lFlags = 1) { SetAttribute(strAttributeName, Convert.ToString(AttributeValue)); }
-
-        public bool removeAttribute(string strAttributeName, int lFlags = 1)
-        {
-            return attributes.RemoveAll(a => string.Equals(a.Key, strAttributeName, StringComparison.OrdinalIgnoreCase)) > 0;
-        }
-
-        // IHTMLImgElement
-
-        public string src { get { return GetAttribute("src"); } set { SetAttribute("src", value); } }
-        public string alt { get { return GetAttribute("alt"); } set { SetAttribute("alt", value); } }
 
         /// <summary>Parses HTML into the children of a "#root" element.</summary>
         public static HtmlElement Parse(string html)
@@ -176,28 +133,28 @@ namespace mshtml
             {
                 int lt = html.IndexOf('<', i);
                 if (lt < 0) lt = html.Length;
-                if (lt > i) open.Peek().Append(new HtmlRaw(html.Substring(i, lt - i), true));
+                if (lt > i) open.Peek().Append(new HtmlRaw(html.Substring(i, lt - i)));
                 i = lt;
                 if (i >= html.Length) break;
                 if (string.CompareOrdinal(html, i, "<!--", 0, 4) == 0)
                 {
                     int end = html.IndexOf("-->", i + 4, StringComparison.Ordinal);
                     end = end < 0 ? html.Length : end + 3;
-                    open.Peek().Append(new HtmlRaw(html.Substring(i, end - i), false));
+                    open.Peek().Append(new HtmlRaw(html.Substring(i, end - i)));
                     i = end;
                     continue;
                 }
                 int gt = html.IndexOf('>', i);
                 if (gt < 0)
                 {
-                    open.Peek().Append(new HtmlRaw(html.Substring(i), true));
+                    open.Peek().Append(new HtmlRaw(html.Substring(i)));
                     break;
                 }
                 string inside = html.Substring(i + 1, gt - i - 1);
                 i = gt + 1;
                 if (inside.StartsWith("!") || inside.StartsWith("?"))
                 {
-                    open.Peek().Append(new HtmlRaw("<" + inside + ">", false));
+                    open.Peek().Append(new HtmlRaw("<" + inside + ">"));
                 }
                 else if (inside.StartsWith("/"))
                 {
@@ -218,7 +175,7 @@ namespace mshtml
                     {
                         int close = html.IndexOf("</" + element.Tag, i, StringComparison.OrdinalIgnoreCase);
                         if (close < 0) close = html.Length;
-                        if (close > i) element.Append(new HtmlRaw(html.Substring(i, close - i), false));
+                        if (close > i) element.Append(new HtmlRaw(html.Substring(i, close - i)));
                         int closeEnd = close < html.Length ? html.IndexOf('>', close) : -1;
                         i = closeEnd < 0 ? html.Length : closeEnd + 1;
                     }

@@ -21,9 +21,6 @@ namespace Stubs.Office
         internal readonly List<ItemBase> ItemList = new List<ItemBase>();
         readonly UserDefinedProperties userDefinedProperties;
         readonly Views views;
-        internal ItemsEvents_ItemAddEventHandler ItemAddHandlers;
-        internal ItemsEvents_ItemChangeEventHandler ItemChangeHandlers;
-        internal ItemsEvents_ItemRemoveEventHandler ItemRemoveHandlers;
 
         internal HostFolder(OutlookHost host, Store store, HostFolder parent, string name, OlItemType itemType, OlDefaultFolders? kind)
         {
@@ -35,7 +32,7 @@ namespace Stubs.Office
             DefaultFolderKind = kind;
             EntryID = Guid.NewGuid().ToString("N").ToUpperInvariant();
             userDefinedProperties = new UserDefinedProperties(host, this);
-            views = new Views(host, this);
+            views = new Views(host);
             views.List.Add(new TableView(host, this, "List", DefaultColumns(itemType)));
         }
 
@@ -86,14 +83,6 @@ namespace Stubs.Office
         public View CurrentView { get { return views[1]; } }
 
         public void Delete() { host.DeleteFolder(this); }
-        public void MoveTo(MAPIFolder DestinationFolder) { host.MoveFolder(this, (HostFolder)DestinationFolder); }
-
-        public void Display()
-        {
-            var explorer = host.ActiveExplorer;
-            if (explorer == null) host.OpenExplorer(this);
-            else explorer.CurrentFolder = this;
-        }
 
         public override string ToString() { return FolderPath; }
     }

@@ -19,14 +19,14 @@ namespace Stubs.Office
     internal abstract class ItemBase : _ItemCommon, IPropertyStore
     {
         internal readonly OutlookHost Host;
-        Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, object> schemaProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, object> schemaProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         internal HostFolder Folder;
         internal string Id;
         DateTime created, modified;
         bool saved = true;
-        UserProperties userProperties;
-        Attachments attachments;
+        readonly UserProperties userProperties;
+        readonly Attachments attachments;
 
         protected ItemBase(OutlookHost host, string messageClass)
         {
@@ -87,40 +87,6 @@ namespace Stubs.Office
                 modified = now;
                 saved = true;
             }
-        }
-
-        /// <summary>A copy of the item's values and parts, not yet saved.</summary>
-        internal ItemBase CloneUnsaved()
-        {
-            var copy = (ItemBase)MemberwiseClone();
-            lock (Host.SyncRoot)
-            {
-                copy.InitClone(this);
-            }
-            return copy;
-        }
-
-        void InitClone(ItemBase source)
-        {
-            values = new Dictionary<string, object>(source.values, StringComparer.OrdinalIgnoreCase);
-            schemaProperties = new Dictionary<string, object>(source.schemaProperties, StringComparer.OrdinalIgnoreCase);
-            userProperties = new UserProperties(this);
-            foreach (var p in source.userProperties.List) userProperties.List.Add(new UserProperty(userProperties, p.Name, p.Type, p.Value));
-            attachments = new Attachments(this);
-            foreach (var a in source.attachments.List) attachments.List.Add(new Attachment(attachments, a.FileName, a.Data, a.Type, a.Position, a.DisplayName));
-            Folder = null;
-            Id = null;
-            created = default(DateTime);
-            ClearEvents();
-            CloneParts(source);
-        }
-
-        protected virtual void CloneParts(ItemBase source) { }
-
-        void ClearEvents()
-        {
-            Write = null; PropertyChange = null; CustomPropertyChange = null; BeforeRead = null; Read = null;
-            openHandlers = null; closeHandlers = null; sendHandlers = null; CustomAction = null; BeforeDelete = null;
         }
 
         public Application Application { get { return Host.Application; } }
@@ -195,15 +161,6 @@ namespace Stubs.Office
             bool cancel = false;
             Host.Raise(BeforeDelete, h => h(this, ref cancel));
             if (!cancel) Host.DeleteItem(this);
-        }
-
-        public object Move(MAPIFolder DestFldr) { Host.StoreItem(this, (HostFolder)DestFldr); return this; }
-
-        public object Copy()
-        {
-            var copy = CloneUnsaved();
-            Host.StoreItem(copy, Folder);
-            return copy;
         }
 
         public void Display(object Modal = null) { Host.InspectorFor(this, true).Display(Modal); }
@@ -434,36 +391,16 @@ namespace Stubs.Office
         public string User4 { get { return GetString("User4"); } set { Set("User4", value); } }
         public DateTime Birthday { get { var d = Get<DateTime>("Birthday"); return d == default(DateTime) ? OutlookHost.NoDate : d; } set { Set("Birthday", value); } }
         public DateTime Anniversary { get { var d = Get<DateTime>("Anniversary"); return d == default(DateTime) ? OutlookHost.NoDate : d; } set { Set("Anniversary", value); } }
-
-        public bool HasPicture { get { return Attachments.Cast<Attachment>().Any(a => a.FileName == "ContactPicture.jpg"); } }
-
-        /// <summary>Attaches the picture as ContactPicture.jpg (replacing an earlier one).</summary>
-        public void AddPicture(string Path)
-        {
-            RemovePicture();
-            Attachments.AddData("ContactPicture.jpg", System.IO.File.ReadAllBytes(Path), OlAttachmentType.olByValue, 0, null);
-        }
-
-        public void RemovePicture()
-        {
-            foreach (var picture in Attachments.Cast<Attachment>().Where(a => a.FileName == "ContactPicture.jpg").ToList()) picture.Delete();
-        }
     }
 
     /// <summary>An Outlook message.</summary>
     internal class HostMail : ItemBase, MailItem
     {
-        Recipients recipients;
+        readonly Recipients recipients;
 
         internal HostMail(OutlookHost host) : base(host, "IPM.Note")
         {
             recipients = new Recipients(this);
-        }
-
-        protected override void CloneParts(ItemBase source)
-        {
-            recipients = new Recipients(this);
-            foreach (var r in ((HostMail)source).recipients.List) recipients.List.Add(new Recipient(recipients, r.Name, r.Type));
         }
 
         public override OlObjectClass Class { get { return OlObjectClass.olMail; } }
@@ -496,7 +433,6 @@ namespace Stubs.Office
         {
             if (Sent) throw new COMException("The item has been moved or deleted.", unchecked((int)0x8004010A));
             if (!RaiseSend()) return;
-            if (!Host.RaiseItemSend(this)) return;
             Host.SendMail(this);
         }
     }

@@ -41,11 +41,6 @@ namespace Stubs.Office
         Inspector activeInspector;
         bool running = true;
 
-        internal ApplicationEvents_11_ItemSendEventHandler ItemSendHandlers;
-        internal ApplicationEvents_11_NewMailExEventHandler NewMailExHandlers;
-        internal ApplicationEvents_11_StartupEventHandler StartupHandlers;
-        internal ApplicationEvents_11_QuitEventHandler QuitHandlers;
-        internal ExplorersEvents_NewExplorerEventHandler NewExplorerHandlers;
         internal InspectorsEvents_NewInspectorEventHandler NewInspectorHandlers;
 
         class FactoryRegistration
@@ -201,10 +196,7 @@ namespace Stubs.Office
             return contact;
         }
 
-        /// <summary>
-        /// A received mail in folder (default: Inbox) with a copy of each file attached; a mail
-        /// arriving in an Inbox raises NewMailEx.
-        /// </summary>
+        /// <summary>A received mail in folder (default: Inbox) with a copy of each file attached.</summary>
         public MailItem AddMail(string subject, string senderEmailAddress, MAPIFolder folder = null, params string[] attachmentFiles)
         {
             var mail = (HostMail)CreateItem(OlItemType.olMailItem, null);
@@ -218,9 +210,7 @@ namespace Stubs.Office
             mail.SentOn = now;
             mail.ReceivedTime = now;
             mail.UnRead = true;
-            var target = (HostFolder)(folder ?? Inbox);
-            StoreItem(mail, target);
-            if (target.DefaultFolderKind == OlDefaultFolders.olFolderInbox) Raise(NewMailExHandlers, h => h(mail.EntryID));
+            StoreItem(mail, (HostFolder)(folder ?? Inbox));
             return mail;
         }
 
@@ -241,26 +231,20 @@ namespace Stubs.Office
         /// <summary>Stores the item in folder (its own folder, else the default one of its kind), giving it an EntryID.</summary>
         internal void StoreItem(ItemBase item, HostFolder folder)
         {
-            HostFolder from, to;
-            bool added;
             lock (SyncRoot)
             {
-                from = item.Id == null ? null : item.Folder;
-                to = folder ?? item.Folder ?? (HostFolder)DefaultStore.GetDefaultFolder(item is HostContact ? OlDefaultFolders.olFolderContacts : OlDefaultFolders.olFolderDrafts);
+                var from = item.Id == null ? null : item.Folder;
+                var to = folder ?? item.Folder ?? (HostFolder)DefaultStore.GetDefaultFolder(item is HostContact ? OlDefaultFolders.olFolderContacts : OlDefaultFolders.olFolderDrafts);
                 if (item.Id == null)
                 {
                     item.Id = "00000000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
                     itemsById[item.Id] = item;
                 }
                 if (from != null && from != to) from.ItemList.Remove(item);
-                added = !to.ItemList.Contains(item);
-                if (added) to.ItemList.Add(item);
+                if (!to.ItemList.Contains(item)) to.ItemList.Add(item);
                 item.Folder = to;
             }
             item.Stored(DateTime.Now);
-            if (from != null && from != to) Raise(from.ItemRemoveHandlers, h => h());
-            if (added) Raise(to.ItemAddHandlers, h => h(item));
-            else Raise(to.ItemChangeHandlers, h => h(item));
         }
 
         /// <summary>Moves the item to Deleted Items; an item already there (or in no folder) is removed for good.</summary>
@@ -280,7 +264,6 @@ namespace Stubs.Office
                 }
             }
             if (deleted != null) StoreItem(item, deleted);
-            else if (folder != null) Raise(folder.ItemRemoveHandlers, h => h());
         }
 
         internal void SendMail(HostMail mail)
@@ -293,13 +276,6 @@ namespace Stubs.Office
             if (inspector != null) CloseInspector(inspector, OlInspectorClose.olDiscard);
         }
 
-        internal bool RaiseItemSend(object item)
-        {
-            bool cancel = false;
-            Raise(ItemSendHandlers, h => h(item, ref cancel));
-            return !cancel;
-        }
-
         internal ItemBase FindItem(string entryId)
         {
             lock (SyncRoot)
@@ -307,11 +283,6 @@ namespace Stubs.Office
                 ItemBase item;
                 return entryId != null && itemsById.TryGetValue(entryId, out item) ? item : null;
             }
-        }
-
-        internal HostFolder FindFolder(string entryId)
-        {
-            lock (SyncRoot) return StoreList.SelectMany(s => s.Root.AllFolders()).FirstOrDefault(f => f.EntryID == entryId);
         }
 
         internal void DeleteFolder(HostFolder folder)
@@ -331,21 +302,6 @@ namespace Stubs.Office
                     }
                 }
                 folder.ParentFolder.Children.Remove(folder);
-            }
-        }
-
-        internal void MoveFolder(HostFolder folder, HostFolder destination)
-        {
-            lock (SyncRoot)
-            {
-                if (folder.ParentFolder == null || folder.AllFolders().Contains(destination))
-                {
-                    throw new COMException("Cannot move the folder there.", unchecked((int)0x80004005));
-                }
-                folder.ParentFolder.Children.Remove(folder);
-                destination.Children.Add(folder);
-                folder.ParentFolder = destination;
-                foreach (var f in folder.AllFolders()) f.OwnerStore = destination.OwnerStore;
             }
         }
 
@@ -373,15 +329,6 @@ namespace Stubs.Office
         public IList<IFormRegion> FormRegionsOf(Inspector inspector)
         {
             lock (SyncRoot) return inspector.FormRegions.ToList();
-        }
-
-        internal Explorer OpenExplorer(MAPIFolder folder)
-        {
-            var explorer = new Explorer(this, folder);
-            lock (SyncRoot) ExplorerList.Add(explorer);
-            Raise(NewExplorerHandlers, h => h(explorer));
-            explorer.Activate();
-            return explorer;
         }
 
         internal void ActivateExplorer(Explorer explorer)
@@ -529,7 +476,6 @@ namespace Stubs.Office
             }
             addIn.HostInitialize();
             addIn.HostFinishInitialization();
-            Raise(StartupHandlers, h => h());
             RegisterFormRegionFactories(addIn.GetType().Assembly);
             Ribbon.Attach(addIn.HostCreateRibbon());
             if (ActiveExplorer != null) Ribbon.Load(OutlookRibbon.ExplorerRibbonId);
@@ -602,7 +548,7 @@ namespace Stubs.Office
 
         /// <summary>
         /// Closes Outlook: the inspectors close (saving), the explorers close, the add-in gets
-        /// Shutdown, Quit is raised; `new Application()` no longer attaches to this host.
+        /// Shutdown; `new Application()` no longer attaches to this host.
         /// </summary>
         public void Quit()
         {
@@ -618,7 +564,6 @@ namespace Stubs.Office
                 try { AddIn.HostShutdown(); }
                 catch (Exception ex) { RecordError(ex); }
             }
-            Raise(QuitHandlers, h => h());
             System.Threading.Interlocked.CompareExchange(ref current, null, this);
         }
 

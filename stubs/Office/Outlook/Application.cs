@@ -11,7 +11,7 @@ using Stubs.Office;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public class Application : ApplicationEvents_11_Event
+    public class Application
     {
         internal readonly OutlookHost Host;
 
@@ -52,32 +52,8 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>A new, unsaved item (contacts and mails are the kinds this stand-in keeps).</summary>
         public object CreateItem(OlItemType ItemType) { return Host.CreateItem(ItemType, null); }
 
-        /// <summary>Closes the inspectors and explorers, shuts the add-in down and raises Quit.</summary>
+        /// <summary>Closes the inspectors and explorers and shuts the add-in down.</summary>
         public void Quit() { Host.Quit(); }
-
-        public event ApplicationEvents_11_ItemSendEventHandler ItemSend
-        {
-            add { lock (Host.SyncRoot) Host.ItemSendHandlers += value; }
-            remove { lock (Host.SyncRoot) Host.ItemSendHandlers -= value; }
-        }
-
-        public event ApplicationEvents_11_NewMailExEventHandler NewMailEx
-        {
-            add { lock (Host.SyncRoot) Host.NewMailExHandlers += value; }
-            remove { lock (Host.SyncRoot) Host.NewMailExHandlers -= value; }
-        }
-
-        public event ApplicationEvents_11_StartupEventHandler Startup
-        {
-            add { lock (Host.SyncRoot) Host.StartupHandlers += value; }
-            remove { lock (Host.SyncRoot) Host.StartupHandlers -= value; }
-        }
-
-        event ApplicationEvents_11_QuitEventHandler ApplicationEvents_11_Event.Quit
-        {
-            add { lock (Host.SyncRoot) Host.QuitHandlers += value; }
-            remove { lock (Host.SyncRoot) Host.QuitHandlers -= value; }
-        }
     }
 
     public class NameSpace
@@ -90,16 +66,11 @@ namespace Microsoft.Office.Interop.Outlook
         public string Type { get { return "MAPI"; } }
         public string CurrentProfileName { get { return host.ProfileName; } }
         public Store DefaultStore { get { return host.DefaultStore; } }
-        public Stores Stores { get { return new Stores(host); } }
         public Accounts Accounts { get { return new Accounts(host); } }
         public Categories Categories { get { return host.Categories; } }
 
         /// <summary>The root folders of the stores.</summary>
         public Folders Folders { get { return new Folders(host, null); } }
-
-        /// <summary>Outlook is always logged on to its one profile: nothing to do.</summary>
-        public void Logon(object Profile = null, object Password = null, object ShowDialog = null, object NewSession = null) { }
-        public void Logoff() { }
 
         public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType) { return host.DefaultStore.GetDefaultFolder(FolderType); }
 
@@ -112,16 +83,6 @@ namespace Microsoft.Office.Interop.Outlook
                 throw new COMException("The operation failed. An object could not be found.", unchecked((int)0x80040115));
             }
             return item;
-        }
-
-        public MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null)
-        {
-            var folder = host.FindFolder(EntryIDFolder);
-            if (folder == null)
-            {
-                throw new COMException("The operation failed. An object could not be found.", unchecked((int)0x80040115));
-            }
-            return folder;
         }
     }
 
@@ -144,7 +105,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string FilePath { get; private set; }
         public string StoreID { get; private set; }
         public OlExchangeStoreType ExchangeStoreType { get; private set; }
-        public bool IsDataFileStore { get { return ExchangeStoreType == OlExchangeStoreType.olNotExchange; } }
         public NameSpace Session { get { return Host.Session; } }
 
         public MAPIFolder GetRootFolder() { return Root; }
@@ -162,18 +122,6 @@ namespace Microsoft.Office.Interop.Outlook
                 return folder;
             }
         }
-    }
-
-    public class Stores : IEnumerable
-    {
-        readonly OutlookHost host;
-        internal Stores(OutlookHost host) { this.host = host; }
-
-        List<Store> Snapshot() { lock (host.SyncRoot) return host.StoreList.ToList(); }
-        public int Count { get { return Snapshot().Count; } }
-        /// <summary>1-based index, or the store's display name.</summary>
-        public Store this[object Index] { get { return OutlookHost.Pick(Snapshot(), Index, s => s.DisplayName); } }
-        public IEnumerator GetEnumerator() { return Snapshot().GetEnumerator(); }
     }
 
     public class Account
@@ -271,20 +219,6 @@ namespace Microsoft.Office.Interop.Outlook
             host.Raise(SelectionChange, h => h());
         }
 
-        public void RemoveFromSelection(object Item)
-        {
-            lock (host.SyncRoot) selection.Remove(Item);
-            host.Raise(SelectionChange, h => h());
-        }
-
-        public bool IsItemSelectableInView(object Item)
-        {
-            var item = Item as ItemBase;
-            lock (host.SyncRoot) return item != null && item.Folder != null && item.Folder == currentFolder;
-        }
-
-        public void Display() { Activate(); }
-
         public void Activate()
         {
             host.ActivateExplorer(this);
@@ -323,15 +257,6 @@ namespace Microsoft.Office.Interop.Outlook
         public int Count { get { return Snapshot().Count; } }
         public Explorer this[object Index] { get { return OutlookHost.Pick(Snapshot(), Index, null); } }
         public IEnumerator GetEnumerator() { return Snapshot().GetEnumerator(); }
-
-        /// <summary>Opens a new explorer on the folder (raises NewExplorer).</summary>
-        public Explorer Add(object Folder, object DisplayMode = null) { return host.OpenExplorer((MAPIFolder)Folder); }
-
-        public event ExplorersEvents_NewExplorerEventHandler NewExplorer
-        {
-            add { lock (host.SyncRoot) host.NewExplorerHandlers += value; }
-            remove { lock (host.SyncRoot) host.NewExplorerHandlers -= value; }
-        }
     }
 
     public class Inspector : InspectorEvents_10_Event
@@ -383,28 +308,11 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Closes the window: the item's Close event (cancelable), save or discard, FormRegionClosed, Close.</summary>
         public void Close(OlInspectorClose SaveMode) { host.CloseInspector(this, SaveMode); }
 
-        /// <summary>Moves the window (raises BeforeMove, which may cancel it); true when it moved.</summary>
-        public bool Move()
-        {
-            bool cancel = false;
-            host.Raise(BeforeMove, h => h(ref cancel));
-            return !cancel;
-        }
-
-        /// <summary>Resizes the window (raises BeforeSize, which may cancel it); true when it was resized.</summary>
-        public bool Resize()
-        {
-            bool cancel = false;
-            host.Raise(BeforeSize, h => h(ref cancel));
-            return !cancel;
-        }
-
-        /// <summary>Shows another page of the form (raises PageChange, whose handler may pick another page).</summary>
-        public string SetCurrentFormPage(string PageName)
+        /// <summary>Shows another page of the form (raises PageChange).</summary>
+        public void SetCurrentFormPage(string PageName)
         {
             string page = PageName;
             host.Raise(PageChange, h => h(ref page));
-            return page;
         }
 
         internal void RaiseDeactivate() { host.Raise(Deactivate, h => h()); }
@@ -439,9 +347,6 @@ namespace Microsoft.Office.Interop.Outlook
         public int Count { get { return Snapshot().Count; } }
         public Inspector this[object Index] { get { return OutlookHost.Pick(Snapshot(), Index, null); } }
         public IEnumerator GetEnumerator() { return Snapshot().GetEnumerator(); }
-
-        /// <summary>An inspector for the item, not shown until Display (which raises NewInspector).</summary>
-        public Inspector Add(object Item) { return new Inspector(host, Item); }
 
         public event InspectorsEvents_NewInspectorEventHandler NewInspector
         {

@@ -1,6 +1,6 @@
 // Stand-in for the event interfaces and delegates of the Outlook interop assembly
 // (Microsoft.Office.Interop.Outlook): item events (ItemEvents_10), inspector events
-// (InspectorEvents_10), the Inspectors/Explorers collection events and the application events.
+// (InspectorEvents_10), explorer events and the Inspectors collection's NewInspector.
 // As in Outlook, an item or inspector has a Close method and a Close event, so the events are
 // reached through the event interface.
 namespace Microsoft.Office.Interop.Outlook
@@ -78,23 +78,4 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
-    public delegate void ExplorersEvents_NewExplorerEventHandler(Explorer Explorer);
-
-    public delegate void ApplicationEvents_11_ItemSendEventHandler(object Item, ref bool Cancel);
-    public delegate void ApplicationEvents_11_NewMailExEventHandler(string EntryIDCollection);
-    public delegate void ApplicationEvents_11_QuitEventHandler();
-    public delegate void ApplicationEvents_11_StartupEventHandler();
-
-    /// <summary>The events of the application.</summary>
-    public interface ApplicationEvents_11_Event
-    {
-        event ApplicationEvents_11_ItemSendEventHandler ItemSend;
-        event ApplicationEvents_11_NewMailExEventHandler NewMailEx;
-        event ApplicationEvents_11_QuitEventHandler Quit;
-        event ApplicationEvents_11_StartupEventHandler Startup;
-    }
-
-    public delegate void ItemsEvents_ItemAddEventHandler(object Item);
-    public delegate void ItemsEvents_ItemChangeEventHandler(object Item);
-    public delegate void ItemsEvents_ItemRemoveEventHandler();
 }

@@ -34,9 +34,6 @@ namespace Microsoft.Office.Interop.Outlook
         View CurrentView { get; }
         /// <summary>Removes the folder, its subfolders and their items.</summary>
         void Delete();
-        void MoveTo(MAPIFolder DestinationFolder);
-        /// <summary>Shows the folder in the active explorer.</summary>
-        void Display();
     }
 
     public interface Folder : MAPIFolder
@@ -90,13 +87,6 @@ namespace Microsoft.Office.Interop.Outlook
         readonly OutlookHost host;
         readonly HostFolder folder;
         readonly ItemFilter filter;
-        string sortProperty;
-        bool sortDescending;
-        List<ItemBase> cursorList;
-        int cursor;
-        ItemFilter findFilter;
-        List<ItemBase> findList;
-        int findCursor;
 
         internal Items(OutlookHost host, HostFolder folder, ItemFilter filter)
         {
@@ -110,17 +100,11 @@ namespace Microsoft.Office.Interop.Outlook
             List<ItemBase> list;
             lock (host.SyncRoot) list = folder.ItemList.ToList();
             if (filter != null) list = list.Where(filter.Matches).ToList();
-            if (sortProperty != null)
-            {
-                list = (sortDescending ? list.OrderByDescending(i => i.SortKey(sortProperty), Comparer<object>.Create(ItemFilter.Compare))
-                                       : list.OrderBy(i => i.SortKey(sortProperty), Comparer<object>.Create(ItemFilter.Compare))).ToList();
-            }
             return list;
         }
 
         public object Parent { get { return folder; } }
         public int Count { get { return Snapshot().Count; } }
-        public bool IncludeRecurrences { get; set; }
 
         /// <summary>1-based index, or the subject of an item.</summary>
         public object this[object Index] { get { return OutlookHost.Pick(Snapshot(), Index, i => i.Subject); } }
@@ -147,65 +131,6 @@ namespace Microsoft.Office.Interop.Outlook
         public Items Restrict(string Filter)
         {
             return new Items(host, folder, ItemFilter.And(filter, ItemFilter.Parse(Filter)));
-        }
-
-        public object Find(string Filter)
-        {
-            findFilter = ItemFilter.Parse(Filter);
-            findList = Snapshot().Where(findFilter.Matches).ToList();
-            findCursor = 0;
-            return FindNext();
-        }
-
-        public object FindNext()
-        {
-            if (findList == null || findCursor >= findList.Count) return null;
-            return findList[findCursor++];
-        }
-
-        public object GetFirst()
-        {
-            cursorList = Snapshot();
-            cursor = 0;
-            return GetNext();
-        }
-
-        public object GetNext()
-        {
-            if (cursorList == null || cursor >= cursorList.Count) return null;
-            return cursorList[cursor++];
-        }
-
-        public object GetLast()
-        {
-            cursorList = Snapshot();
-            cursor = cursorList.Count;
-            return cursorList.Count == 0 ? null : cursorList[cursorList.Count - 1];
-        }
-
-        /// <summary>Sorts by a property given as "[Name]" or "Name".</summary>
-        public void Sort(string Property, object Descending = null)
-        {
-            sortProperty = Property.Trim().TrimStart('[').TrimEnd(']');
-            sortDescending = Descending is bool && (bool)Descending;
-        }
-
-        public event ItemsEvents_ItemAddEventHandler ItemAdd
-        {
-            add { lock (host.SyncRoot) folder.ItemAddHandlers += value; }
-            remove { lock (host.SyncRoot) folder.ItemAddHandlers -= value; }
-        }
-
-        public event ItemsEvents_ItemChangeEventHandler ItemChange
-        {
-            add { lock (host.SyncRoot) folder.ItemChangeHandlers += value; }
-            remove { lock (host.SyncRoot) folder.ItemChangeHandlers -= value; }
-        }
-
-        public event ItemsEvents_ItemRemoveEventHandler ItemRemove
-        {
-            add { lock (host.SyncRoot) folder.ItemRemoveHandlers += value; }
-            remove { lock (host.SyncRoot) folder.ItemRemoveHandlers -= value; }
         }
     }
 
@@ -341,15 +266,6 @@ namespace Microsoft.Office.Interop.Outlook
                     ShortcutKey is OlCategoryShortcutKey ? (OlCategoryShortcutKey)ShortcutKey : OlCategoryShortcutKey.olCategoryShortcutKeyNone);
                 List.Add(category);
                 return category;
-            }
-        }
-
-        public void Remove(object Index)
-        {
-            var category = this[Index];
-            if (category != null)
-            {
-                lock (host.SyncRoot) List.Remove(category);
             }
         }
     }

@@ -102,30 +102,13 @@ namespace Microsoft.Office.Interop.Outlook
     public class Views : IEnumerable
     {
         readonly OutlookHost host;
-        readonly object parent;
         internal readonly List<View> List = new List<View>();
 
-        internal Views(OutlookHost host, object parent)
-        {
-            this.host = host;
-            this.parent = parent;
-        }
+        internal Views(OutlookHost host) { this.host = host; }
 
         List<View> Snapshot() { lock (host.SyncRoot) return List.ToList(); }
         public int Count { get { return Snapshot().Count; } }
         public View this[object Index] { get { return OutlookHost.Pick(Snapshot(), Index, v => v.Name); } }
         public IEnumerator GetEnumerator() { return Snapshot().GetEnumerator(); }
-
-        /// <summary>A new table view with no columns (the stand-in makes table views only).</summary>
-        public View Add(string Name, OlViewType ViewType, object SaveOption = null)
-        {
-            if (ViewType != OlViewType.olTableView)
-            {
-                throw new System.Runtime.InteropServices.COMException("This stand-in Outlook makes table views only.", unchecked((int)0x80070057));
-            }
-            var view = new TableView(host, parent, Name, new string[0]);
-            lock (host.SyncRoot) List.Add(view);
-            return view;
-        }
     }
 }
