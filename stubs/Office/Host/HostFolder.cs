@@ -1,6 +1,6 @@
 // Stand-in for an Outlook folder (Microsoft.Office.Interop.Outlook.Folder / MAPIFolder) and for
 // Outlook's search filters: the in-memory folder of the stand-in Outlook host, and the parser and
-// matcher of the filters Items.Restrict/Find take ("@SQL=" DASL and [Property] comparisons).
+// matcher of the filters Items.Restrict takes ("@SQL=" DASL and [Property] comparisons).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,7 +87,7 @@ namespace Stubs.Office
         public override string ToString() { return FolderPath; }
     }
 
-    /// <summary>A parsed Restrict/Find filter.</summary>
+    /// <summary>A parsed Restrict filter.</summary>
     internal abstract class ItemFilter
     {
         internal abstract bool Matches(ItemBase item);
@@ -271,7 +271,7 @@ namespace Stubs.Office
                 }
                 else
                 {
-                    value = item.SortKey(property);
+                    value = item.ValueOf(property);
                 }
                 string text = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
                 string pattern = Convert.ToString(literal, CultureInfo.InvariantCulture);

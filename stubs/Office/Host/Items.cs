@@ -214,8 +214,8 @@ namespace Stubs.Office
             }
         }
 
-        /// <summary>The value a [Name] filter or a sort reads: a public property, else a user property.</summary>
-        internal object SortKey(string name)
+        /// <summary>The value a [Name] filter reads: a public property, else a user property.</summary>
+        internal object ValueOf(string name)
         {
             var property = GetType().GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
             if (property != null && property.GetIndexParameters().Length == 0) return property.GetValue(this, null);

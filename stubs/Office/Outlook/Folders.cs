@@ -1,5 +1,5 @@
 // Stand-in for the Outlook interop folder types (Microsoft.Office.Interop.Outlook): MAPIFolder and
-// Folder (one object is both), Folders, Items (1-based, with Restrict/Find on DASL "@SQL=" and
+// Folder (one object is both), Folders, Items (1-based, with Restrict on DASL "@SQL=" and
 // [Property] filters), UserDefinedProperties (the folder's own fields) and the category list.
 using System;
 using System.Collections;
