@@ -1,6 +1,6 @@
 // Stand-in for Outlook's item store: the in-memory contacts and mails behind the interop interfaces
 // ContactItem and MailItem (Microsoft.Office.Interop.Outlook). Values live in a property bag; Save,
-// Delete, Move and Display go through the stand-in Outlook host.
+// Delete and Display go through the stand-in Outlook host.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -41,16 +41,10 @@ namespace Microsoft.Office.Tools
         /// <summary>The add-in's ribbon, asked for once after Startup (null: no ribbon).</summary>
         protected virtual IRibbonExtensibility CreateRibbonExtensibilityObject() { return null; }
 
-        /// <summary>An object the add-in offers to Office for a service id (none by default).</summary>
-        protected virtual object RequestService(Guid serviceGuid) { return null; }
-
         internal void HostInitialize() { Initialize(); }
         internal void HostFinishInitialization() { FinishInitialization(); }
         internal void HostShutdown() { OnShutdown(); }
-        internal IRibbonExtensibility HostCreateRibbon()
-        {
-            return CreateRibbonExtensibilityObject() ?? RequestService(typeof(IRibbonExtensibility).GUID) as IRibbonExtensibility;
-        }
+        internal IRibbonExtensibility HostCreateRibbon() { return CreateRibbonExtensibilityObject(); }
     }
 }
 
@@ -68,18 +62,8 @@ namespace Microsoft.Office.Tools.Outlook
 
         protected OutlookAddInBase() { }
 
-        protected OutlookAddInBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
-        {
-            AddInFactory = factory;
-            ServiceProvider = serviceProvider;
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
-        }
-
-        public Factory AddInFactory { get; private set; }
-        public IServiceProvider ServiceProvider { get; private set; }
-        public string PrimaryCookie { get; private set; }
-        public string Identifier { get; private set; }
+        /// <summary>The constructor an add-in's generated code calls (the stand-in host needs none of its values).</summary>
+        protected OutlookAddInBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier) { }
 
         /// <summary>The Outlook the add-in runs in (set before Initialize).</summary>
         public Microsoft.Office.Interop.Outlook.Application Application { get; internal set; }

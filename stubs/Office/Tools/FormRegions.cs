@@ -33,10 +33,7 @@ namespace Microsoft.Office.Tools.Outlook
         public FormRegionType FormRegionType { get; set; }
         public FormRegionManifestIcons Icons { get; private set; }
         public bool ShowReadingPane { get; set; }
-        public bool ShowInspectorRead { get; set; } = true;
-        public bool ShowInspectorCompose { get; set; } = true;
         public string Title { get; set; }
-        public string Description { get; set; }
     }
 
     public interface IFormRegion
@@ -71,26 +68,17 @@ namespace Microsoft.Office.Tools.Outlook
     {
         protected FormRegionBase(Factory factory, Microsoft.Office.Interop.Outlook.FormRegion formRegion)
         {
-            AddInFactory = factory;
             OutlookFormRegion = formRegion;
         }
 
-        public Factory AddInFactory { get; private set; }
         public Microsoft.Office.Interop.Outlook.FormRegion OutlookFormRegion { get; private set; }
         /// <summary>The item the inspector shows.</summary>
         public object OutlookItem { get { return OutlookFormRegion == null ? null : OutlookFormRegion.Item; } }
 
-        /// <summary>Raised before the region is shown (Load follows).</summary>
-        public event EventHandler FormRegionShowing;
         /// <summary>Raised when the inspector holding the region closes.</summary>
         public event EventHandler FormRegionClosed;
 
-        internal void HostShow()
-        {
-            var handler = FormRegionShowing;
-            if (handler != null) handler(this, EventArgs.Empty);
-            OnLoad(EventArgs.Empty);
-        }
+        internal void HostShow() { OnLoad(EventArgs.Empty); }
 
         internal void HostClose()
         {
