@@ -11,21 +11,16 @@ namespace Ralsalio.Outlook
     using System.Windows.Controls;
     using System.Windows.Media;
     using Ralsalio.Controls;
-    using Ralsalio.Windows.Controls.Ribbon;
     using MvvmFoundation.Wpf;
     using System.Windows.Input;
     using System.Timers;
     using System.Collections.Generic;
     using Ralsalio.Card;
-    using Ralsalio.Progress;
     using System.Reflection;
     using System.Threading;
-    using Ralsalio.Card.Data;
-    using Ralsalio.Card.Attachment;
     using NLog;
     using Microsoft.Exchange.WebServices.Data;
     using Ralsalio.Outlook.WPF;
-    using Ralsalio.Collections.Specialized;
 
     partial class FormRegion2
     {

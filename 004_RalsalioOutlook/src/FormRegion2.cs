@@ -7,11 +7,7 @@ namespace Ralsalio.Outlook
     using System.Windows.Forms;
 
     using Ralsalio.Card;
-    using Ralsalio.Collections.Specialized;
     using Ralsalio.Controls;
-    using Ralsalio.Outlook.Queues;
-    using Ralsalio.Progress;
-    using Ralsalio.Windows.Controls.Ribbon;
 
     using Microsoft.Office.Interop.Outlook;
     using Microsoft.Office.Tools.Outlook;
@@ -20,19 +16,16 @@ namespace Ralsalio.Outlook
     using MvvmFoundation.Wpf;
 
     using NLog;
-    using Ralsalio.Outlook.Controls;
 
     using Ralsalio.Outlook.WPF;
-    using Ralsalio.Card.Data;
-    using Ralsalio.Card.Attachment;
     using System.Timers;
 
     [System.ComponentModel.ToolboxItem(false)]
     internal partial class FormRegion2 : Microsoft.Office.Tools.Outlook.FormRegionBase
     {
 
-        public FormRegion2(Factory factory, Microsoft.Office.Interop.Outlook.FormDescription formDescription)
-            : base(factory, formDescription)
+        public FormRegion2(Factory factory, Microsoft.Office.Interop.Outlook.FormRegion formRegion)
+            : base(factory, formRegion)
         {
             // Log and erh are set before InitializeComponent because every handler it wires,
             // including this Load handler, reports failures through them.
@@ -52,12 +45,13 @@ namespace Ralsalio.Outlook
             {
                 // For any other item type contactItem stays null, and the write and close paths
                 // skip their contact work.
-                if (this.Item is ContactItem)
+                if (this.OutlookItem is ContactItem)
                 {
-                    contactItem = this.Item as ContactItem;
+                    contactItem = this.OutlookItem as ContactItem;
 
 
                 }
+                LoadRegion();
             }
             catch (System.Exception ex)
             {

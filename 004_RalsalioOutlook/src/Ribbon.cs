@@ -1478,7 +1478,7 @@ namespace Ralsalio.Outlook {
         /// <param name="folderPath"></param>
         private void AddSignatureMenuName(string folderPath) {
             // Two passes: first list every "<name> [Ralsalio].htm", then keep only the names whose
-            // "<name> [Ralsalio]_files" folder holds at least one .ralsalio file. An .htm with no
+            // "<name> [Ralsalio]_files" folder holds at least one card file (Env.FileExtension). An .htm with no
             // such folder adds nothing.
             List<string> folderNames = new List<string>();
             string[] files = Directory.GetFiles(folderPath, "* [Ralsalio].htm");
@@ -1492,7 +1492,7 @@ namespace Ralsalio.Outlook {
             foreach (string folderName in folderNames) {
                 string[] dirs = Directory.GetDirectories(folderPath, folderName + " [Ralsalio]_files");
                 foreach (string dir in dirs) {
-                    //check there's *.ralsalio file
+                    //check there's a card file
                     string checkingSignatureName = dir.Split(Path.DirectorySeparatorChar).Last();
                     checkingSignatureName = checkingSignatureName.Replace(" [Ralsalio]_files", "");
 
@@ -1501,9 +1501,9 @@ namespace Ralsalio.Outlook {
                     foreach (string fileInRalsalioFolder in filesInRalsalioFolder) {
                         string strExtension = Path.GetExtension(fileInRalsalioFolder);
 
-                        // Compares the extension exactly, so ".RALSALIO" is not matched. break
+                        // Compares the extension exactly, so ".ASTR" is not matched. break
                         // stops after the first hit so each signature is added once.
-                        if (strExtension == ".ralsalio") {
+                        if (strExtension == "." + Env.FileExtension) {
                             // Adds to the shared field menu rather than returning a list, so
                             // callers must clear menu before calling this.
                             menu.Add(checkingSignatureName);
@@ -2090,7 +2090,7 @@ namespace Ralsalio.Outlook {
             }
             else {
                 if (!System.IO.File.Exists(Env.PlusPath)) {
-                    System.Windows.Forms.MessageBox.Show(string.Format(@"Can't find {0} ('{1}'). Is Plus installed?", Product.Ralsalio, Env.PlusPath), Product.OutlookAddInR, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    System.Windows.Forms.MessageBox.Show(string.Format(@"Can't find {0} ('{1}'). Is Plus installed?", Product.Plus, Env.PlusPath), Product.OutlookAddInR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
 

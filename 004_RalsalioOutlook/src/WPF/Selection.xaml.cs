@@ -23,7 +23,7 @@ namespace Ralsalio.Outlook.WPF
 
         private void LoadSettings()
         {
-            var s = Settings.Default;
+            var s = Properties.Settings.Default;
             // A stored value of -1 means "never saved", so the XAML default size is kept.
             if (s.Selection_Width != -1) Width = s.Selection_Width;
             if (s.Selection_Height != -1) Height = s.Selection_Height;
@@ -39,7 +39,7 @@ namespace Ralsalio.Outlook.WPF
 
         private void SaveSettings()
         {
-            var s = Settings.Default;
+            var s = Properties.Settings.Default;
             // Width and Height are saved even when maximised, so they hold the maximised size on
             // the next open.
             s.Selection_Width = Width;

@@ -4,19 +4,10 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using adxd = Ralsalio.DataExtractDevices;
 using Application = System.Windows.Forms.Application;
-using adx = Ralsalio.DataExtract;
-using adxs = Ralsalio.DataExtractSettings;
 
-using acpo = Ralsalio.Corporate.PhoneOptions;
 
-using acpnud = Ralsalio.Corporate.PhoneNumberUpdate;
-using adxcar = Ralsalio.DataExtractCardAvailabilityRule;
-using acig = Ralsalio.Corporate.IncludeGALDetails;
-using ap = Ralsalio.Process;
 
-using afo = Ralsalio.FileOptions;
 using Ralsalio.Controls;
 using Ralsalio.Outlook.WPF;
 using Ralsalio.Outlook.Properties;

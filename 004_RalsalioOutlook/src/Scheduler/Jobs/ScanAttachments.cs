@@ -17,6 +17,7 @@ using Ralsalio.Sql;
 using Ralsalio.Card;
 using Attachment = Ralsalio.Actions.Items.Attachment;
 using Exception = System.Exception;
+using File = System.IO.File;
 
 
 namespace Ralsalio.Outlook.Scheduler.Jobs

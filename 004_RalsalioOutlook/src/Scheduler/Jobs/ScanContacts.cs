@@ -4,8 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Ralsalio;
 using Ralsalio.Actions.Items;
-using Ralsalio.Card.Validate;
-using Ralsalio.Types;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.Search;

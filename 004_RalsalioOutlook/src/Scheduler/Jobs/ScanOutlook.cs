@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Outlook = Microsoft.Office.Interop.Outlook;
-
 using NLog;
 using Quartz;
 using System.Runtime.InteropServices;
 
 namespace Ralsalio.Outlook.Scheduler.Jobs
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
     public class ScanOutlook : Ralsalio.Scheduler.Jobs.Base, IDisposable
     {
         protected Outlook.Folder OutlookFolder = null;

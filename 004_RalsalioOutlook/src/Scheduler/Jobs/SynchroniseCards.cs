@@ -43,7 +43,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
 
                 // The setting is read at each run, so turning it off takes effect from the next
                 // scheduled run without rescheduling.
-                if (Settings.Default.Sync_Automatically)
+                if (Properties.Settings.Default.Sync_Automatically)
                 {
                     var Sync = new UpdateCard();
                     Sync.AutoSynchronisation();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace Ralsalio.Outlook.Scheduler.Jobs
 {
-    using Ralsalio.Outlook.Job;
     using Ralsalio.Scheduler;
     using Ralsalio.Scheduler.Jobs;
 #endregion
@@ -28,7 +27,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
 
         public override void Execute(Quartz.JobExecutionContext Context)
         {
-            Ralsalio.Outlook.Job.UpdateCard c;
+            UpdateCard c;
             Queue = false;
             if (!Initialise(Context))
             {
@@ -52,7 +51,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
                     tn.RepeatInterval = TimeSpan.FromMinutes(Ralsalio.Outlook.Properties.Settings.Default.Sync_Interval);
                     Context.Scheduler.RescheduleJob(t.Name, t.Group, tn);
                 }
-            c = new Ralsalio.Outlook.Job.UpdateCard();
+            c = new UpdateCard();
             c.CheckChangesForSettings();
             c = default(UpdateCard);
             }
