@@ -6,7 +6,6 @@ using Ralsalio.Card;
 using Ralsalio.Controls;
 using System.Drawing.Imaging;
 using System.Windows.Interop;
-using Microsoft.Office.Tools.Ribbon;
 using System.Threading;
 using System.Diagnostics;
 using System.Timers;

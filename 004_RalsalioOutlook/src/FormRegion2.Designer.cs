@@ -7,7 +7,6 @@ namespace Ralsalio.Outlook
     using System.Runtime.InteropServices;
     using Microsoft.Office.Interop.Outlook;
     using Microsoft.Office.Tools.Outlook;
-    using Microsoft.Office.Tools.Outlook.Formulas;
     using System.Windows.Controls;
     using System.Windows.Media;
     using Ralsalio.Controls;

@@ -11,7 +11,6 @@ namespace Ralsalio.Outlook
 
     using Microsoft.Office.Interop.Outlook;
     using Microsoft.Office.Tools.Outlook;
-    using Microsoft.Office.Tools.Outlook.Formulas;
 
     using MvvmFoundation.Wpf;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Office.Tools.Outlook;
 using Microsoft.Office.Tools;
 using Microsoft.Win32;

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Forms;
-using Outlook = Microsoft.Office.Interop.Outlook;
-using Tools = Microsoft.Office.Tools.Outlook;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+    using Tools = Microsoft.Office.Tools.Outlook;
+
     /// <summary>
     /// The card of a card contact: the card of its "Card Num" in the cards index.
     /// </summary>

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using NLog;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
     /// <summary>
     /// Mail and folder helpers of the ribbon, the form regions and the Synchronise window.
     /// </summary>

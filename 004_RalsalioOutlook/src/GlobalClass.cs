@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using NLog;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
     /// <summary>
     /// State shared by the ribbon, the form regions and the signature editor, set up by ThisAddIn at start.
     /// </summary>

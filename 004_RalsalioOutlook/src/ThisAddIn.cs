@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Exchange.WebServices.Data;
 using NLog;
-using Outlook = Microsoft.Office.Interop.Outlook;
-using Office = Microsoft.Office.Core;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+    using Office = Microsoft.Office.Core;
+
     /// <summary>
     /// The add-in: Outlook starts it (Startup) and stops it (Shutdown), and asks it for the ribbon.
     /// </summary>

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using Ralsalio.Card;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
     /// <summary>
     /// Synchronises the cards of the cards index with the card contacts of the "&lt;Ralsalio&gt; Contacts" folder: a
     /// latest card that can be a contact and has none is added, a contact whose card has a newer version is updated

@@ -1,8 +1,9 @@
 using System.ComponentModel;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Ralsalio.Outlook
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
     /// <summary>
     /// One row of the Synchronise window: a card to add to Outlook, a contact to update from its card, or a contact to delete.
     /// </summary>
