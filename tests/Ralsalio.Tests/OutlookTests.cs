@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Quartz;
+using Quartz.Impl;
+using Ralsalio.Card;
+using Ralsalio.Outlook;
+using Stubs.Office;
+using Xunit;
+
+namespace Ralsalio.Tests
+{
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
+    /// <summary>
+    /// Outlook's part, played by the stand-in Outlook: it holds a few contacts and mails, starts the add-in (ThisAddIn) as
+    /// Outlook does, calls its ribbon and runs its synchronisation jobs through the add-in's scheduler.
+    /// </summary>
+    public class OutlookFixture : IDisposable
+    {
+        public readonly OutlookHost Host;
+        public readonly string Signatures;
+
+        public OutlookFixture()
+        {
+            TestEnv.Init();
+            TestEnv.NewSharedDatabase();
+
+            // a business card downloaded into the cards index: one that can be a contact
+            using (var index = new CardsIndex())
+            {
+                index.Open(Env.CardsIndexFolder);
+                index.BeginTransaction();
+                index.Add(IndexTests.CardJson("OL01", 1, 2, "Outlook Widgets"), null, null, new Audit { IsLatest = true, FromDownload = true, CardOwnership = CardOwnership.Collected });
+                index.CommitTransaction();
+            }
+
+            Signatures = TestEnv.NewFolder("signatures");
+            GlobalClass.SignatureFolder = Signatures;
+
+            Host = new OutlookHost();
+            Host.AddContact("Ann Smith", "ann@example.com");
+            Host.AddContact("Bob Jones", "bob@example.com");
+            Host.AddMail("Hello", "bob@example.com");
+            try
+            {
+                Host.StartAddIn(typeof(ThisAddIn));
+            }
+            catch (ReflectionTypeLoadException)
+            {
+                // Mono cannot load the add-in's WPF types, so the stand-in stops after Startup, before it lists the
+                // form-region factories and loads the ribbon: the tests call the add-in's ribbon themselves.
+            }
+            Ribbon = new Ribbon(Host.Application);
+        }
+
+        public readonly Ribbon Ribbon;
+
+        public void Dispose()
+        {
+            Host.Quit();
+        }
+    }
+
+    public class OutlookTests : IClassFixture<OutlookFixture>
+    {
+        private readonly OutlookFixture Fixture;
+        private Ribbon Ribbon { get { return Fixture.Ribbon; } }
+
+        /// <summary>A ribbon control as Office hands it to a callback, shown in the active explorer.</summary>
+        private class Control : Microsoft.Office.Core.IRibbonControl
+        {
+            public Control(string Id, object Context) { this.Id = Id; this.Context = Context; }
+            public string Id { get; private set; }
+            public object Context { get; private set; }
+            public string Tag { get { return ""; } }
+        }
+
+        private Control For(string Id) { return new Control(Id, Fixture.Host.Explorer); }
+
+        public OutlookTests(OutlookFixture Fixture) { this.Fixture = Fixture; }
+
+        /// <summary>The add-in's scheduler as Quartz holds it (the factory hands back the named one).</summary>
+        private static IScheduler Scheduler()
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Product.OutlookAddIn } }).GetScheduler();
+        }
+
+        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        [Fact]
+        public void Ribbon_ChoosesItsXmlAndAnswersCallbacks()
+        {
+            // Startup opened the database, so the card ribbons are given (from the embedded XML files)
+            Assert.Contains("onAction=\"AutoUpdateSetting\"", Ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
+            Assert.Contains("onAction=\"forwardRalsalioCard\"", Ribbon.GetCustomUI("Microsoft.Outlook.Contact"));
+            Assert.Contains("id=\"signature10\"", Ribbon.GetCustomUI("Microsoft.Outlook.Mail.Compose"));
+            Assert.Null(Ribbon.GetCustomUI("Microsoft.Outlook.Mail.Read"));
+            Assert.NotNull(Ribbon.GetImage(For("RalsalioPlus")));
+
+            // a card signature (its files folder holds a card file) is offered in the compose ribbon's menu
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio].htm"), "<html><body>Ann</body></html>");
+            Directory.CreateDirectory(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files"));
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files", "Ann 1_1." + Env.FileExtension), "{}");
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Plain [Ralsalio].htm"), "<html></html>");
+            Assert.Equal("Work", Ribbon.GetLabelForSignature(For("signature1")));
+            Assert.True(Ribbon.GetVisibleForSignature(For("signature1")));
+            Assert.False(Ribbon.GetVisibleForSignature(For("signature2")));
+        }
+
+        [Fact]
+        public void SynchroniseSettings_AppliesTheIntervalChosenInTheRibbon()
+        {
+            Ribbon.ChangeAutoUpdateSetting(For("ralsalio_interval"), "Every 5 minutes");
+            Assert.Equal("Every 5 minutes", Ribbon.GetIntervalText(For("contacts_interval")));
+
+            ThisAddIn.Scheduler.QueueJob("SynchroniseSettings", "Synchronise", "Test-Settings", "Synchronise", new Dictionary<string, object>());
+            Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(5)),
+                "the synchronisation schedule did not take the new interval");
+        }
+
+        [Fact]
+        public void SynchroniseCards_AddsTheCardAsAContactWhenAutomatic()
+        {
+            Ribbon.AutoUpdateSetting(For("ralsalio_autosetting"), true);
+            Assert.True(Ribbon.GetAutoButtonPressed(For("contacts_autosetting")));
+
+            ThisAddIn.Scheduler.QueueJob("SynchroniseCards", "Synchronise", "Test-Cards", "Synchronise", new Dictionary<string, object>());
+            Outlook.ContactItem contact = null;
+            Assert.True(WaitFor(() =>
+            {
+                var folder = Fixture.Host.Contacts.Folders.Cast<Outlook.Folder>().FirstOrDefault(f => f.Name == Product.Ralsalio + " Contacts");
+                contact = folder == null ? null : folder.Items.OfType<Outlook.ContactItem>().FirstOrDefault();
+                return contact != null;
+            }), "no card contact was made");
+
+            Assert.Equal("IPM.Contact.Ralsalio.BusinessCard", contact.MessageClass);
+            Assert.Equal("Outlook Widgets", contact.CompanyName);
+            Assert.Equal("OL01", contact.UserProperties.Find("ShortCode").Value);
+            Assert.Equal("OL01-1", contact.UserProperties.Find("Card Num").Value);
+        }
+    }
+}
