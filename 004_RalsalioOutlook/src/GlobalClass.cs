@@ -27,8 +27,8 @@ namespace Ralsalio.Outlook
         /// <summary>Outlook's "no date" (4501-01-01): a task date earlier than this is set.</summary>
         public static readonly DateTime OutlookMinDate = new DateTime(4501, 1, 1);
 
-        /// <summary>Outlook's signatures folder (%APPDATA%\Microsoft\Signatures).</summary>
-        public static string SignatureFolder = string.Format(@"{0}\Microsoft\Signatures", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+        /// <summary>The folder of the card signatures (Env.SignaturesFolder).</summary>
+        public static string SignatureFolder = Env.SignaturesFolder;
         /// <summary>Names of the card signatures, for the signature editor's chooser.</summary>
         public static List<string> SignatureList = new List<string>();
         /// <summary>Name of the signature being edited.</summary>

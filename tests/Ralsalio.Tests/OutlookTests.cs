@@ -125,11 +125,14 @@ namespace Ralsalio.Tests
         [Fact]
         public void SynchroniseSettings_AppliesTheIntervalChosenInTheRibbon()
         {
-            Ribbon.ChangeAutoUpdateSetting(For("ralsalio_interval"), "Every 5 minutes");
-            Assert.Equal("Every 5 minutes", Ribbon.GetIntervalText(For("contacts_interval")));
+            // an interval the schedule does not have yet
+            var minutes = ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval.TotalMinutes == 5 ? 30 : 5;
+            var text = string.Format("Every {0} minutes", minutes);
+            Ribbon.ChangeAutoUpdateSetting(For("ralsalio_interval"), text);
+            Assert.Equal(text, Ribbon.GetIntervalText(For("contacts_interval")));
 
             ThisAddIn.Scheduler.QueueJob("SynchroniseSettings", "Synchronise", "Test-Settings", "Synchronise", new Dictionary<string, object>());
-            Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(5)),
+            Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(minutes)),
                 "the synchronisation schedule did not take the new interval");
         }
 
