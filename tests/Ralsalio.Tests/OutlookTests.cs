@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Quartz;
 using Quartz.Impl;
@@ -47,19 +46,8 @@ namespace Ralsalio.Tests
             Host.AddContact("Ann Smith", "ann@example.com");
             Host.AddContact("Bob Jones", "bob@example.com");
             Host.AddMail("Hello", "bob@example.com");
-            try
-            {
-                Host.StartAddIn(typeof(ThisAddIn));
-            }
-            catch (ReflectionTypeLoadException)
-            {
-                // Mono cannot load the add-in's WPF types, so the stand-in stops after Startup, before it lists the
-                // form-region factories and loads the ribbon: the tests call the add-in's ribbon themselves.
-            }
-            Ribbon = new Ribbon(Host.Application);
+            Host.StartAddIn(typeof(ThisAddIn));
         }
-
-        public readonly Ribbon Ribbon;
 
         public void Dispose()
         {
@@ -70,18 +58,8 @@ namespace Ralsalio.Tests
     public class OutlookTests : IClassFixture<OutlookFixture>
     {
         private readonly OutlookFixture Fixture;
-        private Ribbon Ribbon { get { return Fixture.Ribbon; } }
-
-        /// <summary>A ribbon control as Office hands it to a callback, shown in the active explorer.</summary>
-        private class Control : Microsoft.Office.Core.IRibbonControl
-        {
-            public Control(string Id, object Context) { this.Id = Id; this.Context = Context; }
-            public string Id { get; private set; }
-            public object Context { get; private set; }
-            public string Tag { get { return ""; } }
-        }
-
-        private Control For(string Id) { return new Control(Id, Fixture.Host.Explorer); }
+        /// <summary>Office's side of the add-in's ribbon: it loads the customUI and calls the callbacks it names.</summary>
+        private OutlookRibbon Ribbon { get { return Fixture.Host.Ribbon; } }
 
         public OutlookTests(OutlookFixture Fixture) { this.Fixture = Fixture; }
 
@@ -105,21 +83,22 @@ namespace Ralsalio.Tests
         [Fact]
         public void Ribbon_ChoosesItsXmlAndAnswersCallbacks()
         {
-            // Startup opened the database, so the card ribbons are given (from the embedded XML files)
-            Assert.Contains("onAction=\"AutoUpdateSetting\"", Ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
-            Assert.Contains("onAction=\"forwardRalsalioCard\"", Ribbon.GetCustomUI("Microsoft.Outlook.Contact"));
-            Assert.Contains("id=\"signature10\"", Ribbon.GetCustomUI("Microsoft.Outlook.Mail.Compose"));
-            Assert.Null(Ribbon.GetCustomUI("Microsoft.Outlook.Mail.Read"));
-            Assert.NotNull(Ribbon.GetImage(For("RalsalioPlus")));
+            // Startup opened the database, so the card ribbons are given (from the embedded XML files); the explorer's
+            // was loaded at start
+            Assert.Contains("ralsalio_autosetting", Ribbon.ControlIds(OutlookRibbon.ExplorerRibbonId));
+            Assert.Contains("forwardRalsalioCard", Ribbon.Load(OutlookRibbon.ContactRibbonId));
+            Assert.Contains("signature10", Ribbon.Load(OutlookRibbon.MailComposeRibbonId));
+            Assert.Null(Ribbon.Load(OutlookRibbon.MailReadRibbonId));
+            Assert.NotNull(Ribbon.GetImage("RalsalioPlus"));
 
             // a card signature (its files folder holds a card file) is offered in the compose ribbon's menu
             File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio].htm"), "<html><body>Ann</body></html>");
             Directory.CreateDirectory(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files"));
             File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files", "Ann 1_1." + Env.FileExtension), "{}");
             File.WriteAllText(Path.Combine(Fixture.Signatures, "Plain [Ralsalio].htm"), "<html></html>");
-            Assert.Equal("Work", Ribbon.GetLabelForSignature(For("signature1")));
-            Assert.True(Ribbon.GetVisibleForSignature(For("signature1")));
-            Assert.False(Ribbon.GetVisibleForSignature(For("signature2")));
+            Assert.Equal("Work", Ribbon.GetLabel("signature1"));
+            Assert.True(Ribbon.IsVisible("signature1"));
+            Assert.False(Ribbon.IsVisible("signature2"));
         }
 
         [Fact]
@@ -128,8 +107,9 @@ namespace Ralsalio.Tests
             // an interval the schedule does not have yet
             var minutes = ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval.TotalMinutes == 5 ? 30 : 5;
             var text = string.Format("Every {0} minutes", minutes);
-            Ribbon.ChangeAutoUpdateSetting(For("ralsalio_interval"), text);
-            Assert.Equal(text, Ribbon.GetIntervalText(For("contacts_interval")));
+            Ribbon.Change("ralsalio_interval", text);
+            Assert.Equal(text, Ribbon.GetText("contacts_interval"));
+            Assert.Contains("*", Ribbon.Invalidated);
 
             ThisAddIn.Scheduler.QueueJob("SynchroniseSettings", "Synchronise", "Test-Settings", "Synchronise", new Dictionary<string, object>());
             Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(minutes)),
@@ -139,8 +119,8 @@ namespace Ralsalio.Tests
         [Fact]
         public void SynchroniseCards_AddsTheCardAsAContactWhenAutomatic()
         {
-            Ribbon.AutoUpdateSetting(For("ralsalio_autosetting"), true);
-            Assert.True(Ribbon.GetAutoButtonPressed(For("contacts_autosetting")));
+            Ribbon.Toggle("ralsalio_autosetting", true);
+            Assert.True(Ribbon.IsPressed("contacts_autosetting"));
 
             ThisAddIn.Scheduler.QueueJob("SynchroniseCards", "Synchronise", "Test-Cards", "Synchronise", new Dictionary<string, object>());
             Outlook.ContactItem contact = null;
