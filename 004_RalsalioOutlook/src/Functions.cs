@@ -62,14 +62,16 @@ namespace Ralsalio.Outlook
             {
                 foreach (string FileName in Directory.GetFiles(FilesFolder))
                 {
-                    string Relative = string.Format("{0} [Ralsalio]_files/{1}", signatureName, Path.GetFileName(FileName));
-                    if (Path.GetExtension(FileName) == ".png")
+                    if (Path.GetExtension(FileName) == "." + Env.FileExtension)
                     {
-                        Html = Html.Replace(Relative, ContentId(Mail, FileName)).Replace(Relative.Replace('/', '\\'), ContentId(Mail, FileName));
+                        Mail.Attachments.Add(FileName, Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
                     }
                     else
                     {
-                        Mail.Attachments.Add(FileName, Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
+                        // an image of the signature, referred to by its path relative to the signatures folder
+                        string Relative = string.Format("{0} [Ralsalio]_files/{1}", signatureName, Path.GetFileName(FileName));
+                        string Cid = ContentId(Mail, FileName);
+                        Html = Html.Replace(Relative, Cid).Replace(Uri.EscapeUriString(Relative), Cid).Replace(Relative.Replace('/', '\\'), Cid);
                     }
                 }
             }

@@ -253,7 +253,11 @@ namespace Ralsalio.Outlook
             Func<string, string, string> Differs = (Current, Value) => (Value ?? "") == (Current ?? "") ? null : (Value ?? "");
 
             Set("FileAs", Differs(Contact.FileAs, Card.NameDisplay), v => Contact.FileAs = v);
-            Set("Sensitivity", Contact.Sensitivity == Outlook.OlSensitivity.olPrivate ? null : "", v => Contact.Sensitivity = Outlook.OlSensitivity.olPrivate);
+            if (Contact.Sensitivity != Outlook.OlSensitivity.olPrivate)
+            {
+                Contact.Sensitivity = Outlook.OlSensitivity.olPrivate;
+                Changed += ",Sensitivity";
+            }
 
             if (Card is Listing)
             {

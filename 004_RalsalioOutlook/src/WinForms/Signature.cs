@@ -131,7 +131,7 @@ namespace Ralsalio.Outlook.WinForms
 
             string Html = Editor.Document.Body.InnerHtml ?? "";
             string Folder = new Uri(GlobalClass.SignatureFolder + "\\").AbsoluteUri;
-            Html = Html.Replace(Folder, "").Replace(Uri.EscapeUriString(Folder), "");
+            Html = Html.Replace(Folder, "").Replace(Uri.UnescapeDataString(Folder), "");
             File.WriteAllText(HtmPath(GlobalClass.SItem), string.Format("<html><body>{0}</body></html>", Html));
         }
 
