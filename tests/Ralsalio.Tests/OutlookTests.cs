@@ -127,13 +127,12 @@ namespace Ralsalio.Tests
             Assert.True(WaitFor(() =>
             {
                 var folder = Fixture.Host.Contacts.Folders.Cast<Outlook.Folder>().FirstOrDefault(f => f.Name == Product.Ralsalio + " Contacts");
-                contact = folder == null ? null : folder.Items.OfType<Outlook.ContactItem>().FirstOrDefault();
+                contact = folder == null ? null : folder.Items.OfType<Outlook.ContactItem>().FirstOrDefault(c => c.UserProperties.Find("ShortCode") != null && Equals(c.UserProperties.Find("ShortCode").Value, "OL01"));
                 return contact != null;
             }), "no card contact was made");
 
             Assert.Equal("IPM.Contact.Ralsalio.BusinessCard", contact.MessageClass);
             Assert.Equal("Outlook Widgets", contact.CompanyName);
-            Assert.Equal("OL01", contact.UserProperties.Find("ShortCode").Value);
             Assert.Equal("OL01-1", contact.UserProperties.Find("Card Num").Value);
         }
     }
