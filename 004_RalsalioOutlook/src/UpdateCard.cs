@@ -18,7 +18,7 @@ namespace Ralsalio.Outlook
         private Logger Log = LogManager.GetCurrentClassLogger();
 
         /// <summary>Message class of a card contact, by card type.</summary>
-        public static string MessageClass(CardType CardType)
+        private static string MessageClass(CardType CardType)
         {
             switch (CardType)
             {
@@ -103,7 +103,6 @@ namespace Ralsalio.Outlook
                             AddCardItemToOutlook(Card, Root);
                         }
                     }
-                    Item.Processed = true;
                 }
                 Index.Close();
             }
