@@ -1,6 +1,6 @@
 // Stand-in for an Outlook folder (Microsoft.Office.Interop.Outlook.Folder / MAPIFolder) and for
 // Outlook's search filters: the in-memory folder of the stand-in Outlook host, and the parser and
-// matcher of the filters Items.Restrict/Find take ("@SQL=" DASL and [Property] comparisons).
+// matcher of the filters Items.Restrict takes ("@SQL=" DASL and [Property] comparisons).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,9 +21,6 @@ namespace Stubs.Office
         internal readonly List<ItemBase> ItemList = new List<ItemBase>();
         readonly UserDefinedProperties userDefinedProperties;
         readonly Views views;
-        internal ItemsEvents_ItemAddEventHandler ItemAddHandlers;
-        internal ItemsEvents_ItemChangeEventHandler ItemChangeHandlers;
-        internal ItemsEvents_ItemRemoveEventHandler ItemRemoveHandlers;
 
         internal HostFolder(OutlookHost host, Store store, HostFolder parent, string name, OlItemType itemType, OlDefaultFolders? kind)
         {
@@ -35,7 +32,7 @@ namespace Stubs.Office
             DefaultFolderKind = kind;
             EntryID = Guid.NewGuid().ToString("N").ToUpperInvariant();
             userDefinedProperties = new UserDefinedProperties(host, this);
-            views = new Views(host, this);
+            views = new Views(host);
             views.List.Add(new TableView(host, this, "List", DefaultColumns(itemType)));
         }
 
@@ -86,19 +83,11 @@ namespace Stubs.Office
         public View CurrentView { get { return views[1]; } }
 
         public void Delete() { host.DeleteFolder(this); }
-        public void MoveTo(MAPIFolder DestinationFolder) { host.MoveFolder(this, (HostFolder)DestinationFolder); }
-
-        public void Display()
-        {
-            var explorer = host.ActiveExplorer;
-            if (explorer == null) host.OpenExplorer(this);
-            else explorer.CurrentFolder = this;
-        }
 
         public override string ToString() { return FolderPath; }
     }
 
-    /// <summary>A parsed Restrict/Find filter.</summary>
+    /// <summary>A parsed Restrict filter.</summary>
     internal abstract class ItemFilter
     {
         internal abstract bool Matches(ItemBase item);
@@ -282,7 +271,7 @@ namespace Stubs.Office
                 }
                 else
                 {
-                    value = item.SortKey(property);
+                    value = item.ValueOf(property);
                 }
                 string text = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
                 string pattern = Convert.ToString(literal, CultureInfo.InvariantCulture);
