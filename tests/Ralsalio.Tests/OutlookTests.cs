@@ -91,7 +91,7 @@ namespace Ralsalio.Tests
             Assert.Null(Ribbon.Load(OutlookRibbon.MailReadRibbonId));
             Assert.NotNull(Ribbon.GetImage("RalsalioPlus"));
 
-            // a card signature (its files folder holds a card file) is offered in the compose ribbon's menu
+            // a card signature (its files folder holds a card file) is offered in the compose ribbon's menu...
             File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio].htm"), "<html><body>Ann</body></html>");
             Directory.CreateDirectory(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files"));
             File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files", "Ann 1_1." + Env.FileExtension), "{}");
@@ -99,6 +99,13 @@ namespace Ralsalio.Tests
             Assert.Equal("Work", Ribbon.GetLabel("signature1"));
             Assert.True(Ribbon.IsVisible("signature1"));
             Assert.False(Ribbon.IsVisible("signature2"));
+
+            // and clicked in a new mail, the signature goes into its body with its card attached
+            var mail = (Outlook.MailItem)Fixture.Host.Application.CreateItem(Outlook.OlItemType.olMailItem);
+            mail.Display(false);
+            Ribbon.Click("signature1");
+            Assert.Contains("Ann", mail.HTMLBody);
+            Assert.Equal("Ann 1_1." + Env.FileExtension, mail.Attachments.Cast<Outlook.Attachment>().Single().FileName);
         }
 
         [Fact]
