@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Quartz;
+using Quartz.Impl;
+using Ralsalio.Card;
+using Ralsalio.Outlook;
+using Stubs.Office;
+using Xunit;
+
+namespace Ralsalio.Tests
+{
+    using Outlook = Microsoft.Office.Interop.Outlook;
+
+    /// <summary>
+    /// Outlook's part, played by the stand-in Outlook: it holds a few contacts and mails, starts the add-in (ThisAddIn) as
+    /// Outlook does, calls its ribbon and runs its synchronisation jobs through the add-in's scheduler.
+    /// </summary>
+    public class OutlookFixture : IDisposable
+    {
+        public readonly OutlookHost Host;
+        public readonly string Signatures;
+
+        public OutlookFixture()
+        {
+            TestEnv.Init();
+            TestEnv.NewSharedDatabase();
+
+            // a business card downloaded into the cards index: one that can be a contact
+            using (var index = new CardsIndex())
+            {
+                index.Open(Env.CardsIndexFolder);
+                index.BeginTransaction();
+                index.Add(IndexTests.CardJson("OL01", 1, 2, "Outlook Widgets"), null, null, new Audit { IsLatest = true, FromDownload = true, CardOwnership = CardOwnership.Collected });
+                index.CommitTransaction();
+            }
+
+            Signatures = TestEnv.NewFolder("signatures");
+            GlobalClass.SignatureFolder = Signatures;
+
+            Host = new OutlookHost();
+            Host.AddContact("Ann Smith", "ann@example.com");
+            Host.AddContact("Bob Jones", "bob@example.com");
+            Host.AddMail("Hello", "bob@example.com");
+            Host.StartAddIn(typeof(ThisAddIn));
+        }
+
+        public void Dispose()
+        {
+            Host.Quit();
+        }
+    }
+
+    public class OutlookTests : IClassFixture<OutlookFixture>
+    {
+        private readonly OutlookFixture Fixture;
+        /// <summary>Office's side of the add-in's ribbon: it loads the customUI and calls the callbacks it names.</summary>
+        private OutlookRibbon Ribbon { get { return Fixture.Host.Ribbon; } }
+
+        public OutlookTests(OutlookFixture Fixture) { this.Fixture = Fixture; }
+
+        /// <summary>The add-in's scheduler as Quartz holds it (the factory hands back the named one).</summary>
+        private static IScheduler Scheduler()
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Product.OutlookAddIn } }).GetScheduler();
+        }
+
+        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        [Fact]
+        public void Ribbon_ChoosesItsXmlAndAnswersCallbacks()
+        {
+            // Startup opened the database, so the card ribbons are given (from the embedded XML files); the explorer's
+            // was loaded at start
+            Assert.Contains("ralsalio_autosetting", Ribbon.ControlIds(OutlookRibbon.ExplorerRibbonId));
+            Assert.Contains("forwardRalsalioCard", Ribbon.Load(OutlookRibbon.ContactRibbonId));
+            Assert.Contains("signature10", Ribbon.Load(OutlookRibbon.MailComposeRibbonId));
+            Assert.Null(Ribbon.Load(OutlookRibbon.MailReadRibbonId));
+            Assert.NotNull(Ribbon.GetImage("RalsalioPlus"));
+
+            // a card signature (its files folder holds a card file) is offered in the compose ribbon's menu...
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio].htm"), "<html><body>Ann</body></html>");
+            Directory.CreateDirectory(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files"));
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Work [Ralsalio]_files", "Ann 1_1." + Env.FileExtension), "{}");
+            File.WriteAllText(Path.Combine(Fixture.Signatures, "Plain [Ralsalio].htm"), "<html></html>");
+            Assert.Equal("Work", Ribbon.GetLabel("signature1"));
+            Assert.True(Ribbon.IsVisible("signature1"));
+            Assert.False(Ribbon.IsVisible("signature2"));
+
+            // and clicked in a new mail, the signature goes into its body with its card attached
+            var mail = (Outlook.MailItem)Fixture.Host.Application.CreateItem(Outlook.OlItemType.olMailItem);
+            mail.Display(false);
+            Ribbon.Click("signature1");
+            Assert.Contains("Ann", mail.HTMLBody);
+            Assert.Equal("Ann 1_1." + Env.FileExtension, mail.Attachments.Cast<Outlook.Attachment>().Single().FileName);
+        }
+
+        [Fact]
+        public void SynchroniseSettings_AppliesTheIntervalChosenInTheRibbon()
+        {
+            // an interval the schedule does not have yet
+            var minutes = ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval.TotalMinutes == 5 ? 30 : 5;
+            var text = string.Format("Every {0} minutes", minutes);
+            Ribbon.Change("ralsalio_interval", text);
+            Assert.Equal(text, Ribbon.GetText("contacts_interval"));
+            Assert.Contains("*", Ribbon.Invalidated);
+
+            ThisAddIn.Scheduler.QueueJob("SynchroniseSettings", "Synchronise", "Test-Settings", "Synchronise", new Dictionary<string, object>());
+            Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(minutes)),
+                "the synchronisation schedule did not take the new interval");
+        }
+
+        [Fact]
+        public void SynchroniseCards_AddsTheCardAsAContactWhenAutomatic()
+        {
+            Ribbon.Toggle("ralsalio_autosetting", true);
+            Assert.True(Ribbon.IsPressed("contacts_autosetting"));
+
+            ThisAddIn.Scheduler.QueueJob("SynchroniseCards", "Synchronise", "Test-Cards", "Synchronise", new Dictionary<string, object>());
+            Outlook.ContactItem contact = null;
+            Assert.True(WaitFor(() =>
+            {
+                var folder = Fixture.Host.Contacts.Folders.Cast<Outlook.Folder>().FirstOrDefault(f => f.Name == Product.Ralsalio + " Contacts");
+                contact = folder == null ? null : folder.Items.OfType<Outlook.ContactItem>().FirstOrDefault(c => c.UserProperties.Find("ShortCode") != null && Equals(c.UserProperties.Find("ShortCode").Value, "OL01"));
+                return contact != null;
+            }), "no card contact was made");
+
+            Assert.Equal("IPM.Contact.Ralsalio.BusinessCard", contact.MessageClass);
+            Assert.Equal("Outlook Widgets", contact.CompanyName);
+            Assert.Equal("OL01-1", contact.UserProperties.Find("Card Num").Value);
+        }
+    }
+}
