@@ -55,7 +55,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
             this.DatabasePath = data.GetString("DatabasePath");
             this.DatabaseKey = data.Get("DatabaseKey") as SecureString;
 
-            // Null on the first run or after the list was used up; Execute then rebuilds it from
+            // Null on the first run, empty after the list was used up; Execute then rebuilds it from
             // every distinct card.
             this.References = data["References"] as List<CardsIndex.PrimaryKey>;
 
@@ -131,7 +131,7 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
             {
                 this.SetErrors(false);
 
-                if (this.References == null)
+                if (this.References == null || this.References.Count == 0)
                 {
                     this.References = this.CardsIndex.DistinctCards();
                 }
