@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Quartz;
 using Quartz.Impl;
+using Ralsalio.Actions;
+using Ralsalio.Card;
+using Ralsalio.Sql;
 using Xunit;
 
 namespace Ralsalio.Tests
@@ -16,10 +22,49 @@ namespace Ralsalio.Tests
     {
         public AgentTests() { TestEnv.Init(); }
 
+        private static string JobFile { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml"); } }
+
+        /// <summary>The scheduler QuartzScheduler made under this name (the factory hands back the named one).</summary>
+        private static IScheduler Raw(string Name)
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
+        }
+
+        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 15000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
+                Thread.Sleep(25);
+            }
+            return true;
+        }
+
+        /// <summary>A job's data as its last run saved it (the stateful jobs keep it).</summary>
+        private static JobDataMap Saved(string Scheduler, string Job)
+        {
+            return Raw(Scheduler).GetJobDetail(Job, "Ralsalio").JobDataMap;
+        }
+
+        private static bool Ran(string Scheduler, string Job)
+        {
+            return Saved(Scheduler, Job).Get("Errors") != null;
+        }
+
+        private static IList<Base> Search(string Text)
+        {
+            using (var Cards = new CardsIndex())
+            {
+                Cards.Open(Env.CardsIndexFolder);
+                return Cards.FullText(Text, (CardType)(-1), CardOwnership.Any, TaskStatus.Any, true);
+            }
+        }
+
         [Fact]
         public void ShippedAgentJobs_LoadWithEveryJobTypeTriggerAndChainResolved()
         {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml");
+            var path = JobFile;
             var file = XDocument.Load(path);
             var name = "Agent-" + Guid.NewGuid().ToString("N");
             var scheduler = new QuartzScheduler(name, path);
@@ -29,7 +74,7 @@ namespace Ralsalio.Tests
             scheduler.Pause();
             try
             {
-                var raw = new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", name } }).GetScheduler();
+                var raw = Raw(name);
                 Func<XElement, string, string> text = (e, n) => e.Elements().Single(c => c.Name.LocalName == n).Value;
 
                 var jobs = file.Descendants().Where(e => e.Name.LocalName == "job-detail").ToList();
@@ -56,6 +101,74 @@ namespace Ralsalio.Tests
             }
             finally { scheduler.Stop(true); }
             Assert.Equal(QuartzSchedulerStatus.Shutdown, scheduler.Status);
+        }
+
+        // Job: the Agent started on its job file runs "Start" at once; the chain it declares (ScanDownloads ->
+        // Catalogue -> Index -> Verify, DeleteImages queued by ScanDownloads) takes a downloaded card from the
+        // Downloads table of the profile's database into the profile's cards index, where the search finds it.
+        [Fact]
+        public void AgentChain_FromStartJob_TakesDownloadIntoCardsIndex()
+        {
+            TestEnv.NewSharedDatabase();
+            Assert.NotNull(new GrabAction(SqlUtil.SharedDatabase).ReplaceDownload("{\"ralsalio\":[" + IndexTests.CardJson("AG01", 1, 2, "Agentive Chains") + "]}"));
+
+            var name = "Agent-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile);
+            scheduler.Start();
+            try
+            {
+                Assert.True(WaitFor(() => Ran(name, "Verify")), "the chain did not reach Verify");
+                foreach (var Job in new[] { "ScanDownloads", "Catalogue", "Index", "Verify", "DeleteImages" })
+                {
+                    Assert.True(Ran(name, Job), Job + " did not run");
+                    Assert.Null(Saved(name, Job).Get("LastException"));
+                    Assert.Equal(false, Saved(name, Job).Get("Errors"));
+                }
+            }
+            finally { scheduler.Stop(true); }
+
+            var Card = Assert.Single(Search("agentive"));
+            Assert.Equal("AG01-1", Card.CardId);
+            Assert.True(Card.Audit.FromDownload);
+        }
+
+        // Job: Verify takes the cards of the cards index in batches of Env.VerifyCountThreshold, carries the rest to
+        // its next run in its job data, and starts again from the whole index once the list is used up. (Each card
+        // reaches Card.Base.Verify, whose body names the WPF Application: under Mono that call fails and the job
+        // logs it and goes on, so the signature check itself is not run here.)
+        [Fact]
+        public void Verify_CarriesRemainingCardsToNextRunAndStartsOverWhenDone()
+        {
+            var folder = TestEnv.NewFolder("verify");
+            using (var Cards = new CardsIndex())
+            {
+                Cards.Open(folder);
+                Cards.BeginTransaction();
+                for (var i = 0; i <= Env.VerifyCountThreshold; i++)
+                { Cards.Add(IndexTests.CardJson("VF" + i.ToString("00"), 1, 2, "Verified Goods"), null, null, new Audit { IsLatest = true, FromDownload = true }); }
+                Cards.CommitTransaction();
+                Cards.Close();
+            }
+
+            var name = "Agent-" + Guid.NewGuid().ToString("N");
+            var scheduler = new QuartzScheduler(name, JobFile);
+            scheduler.Start();
+            try
+            {
+                // the start-up chain ends with Verify over the profile's index; then run it as the chain queues it
+                Assert.True(WaitFor(() => Ran(name, "Verify")), "the start-up chain did not reach Verify");
+                Func<int, int> Run = n =>
+                {
+                    scheduler.QueueJob("Verify", "Ralsalio", "Index-Verify-Trigger-" + n, "Ralsalio", new Dictionary<string, object> { { "CardsIndexFolder", folder } });
+                    Assert.True(WaitFor(() => Raw(name).GetTrigger("Index-Verify-Trigger-" + n, "Ralsalio") == null && scheduler.JobCount("Verify", "Ralsalio") == 0));
+                    Assert.Equal(false, Saved(name, "Verify").Get("Errors"));
+                    return ((IList<CardsIndex.PrimaryKey>)Saved(name, "Verify").Get("References")).Count;
+                };
+                Assert.Equal(1, Run(1));
+                Assert.Equal(0, Run(2));
+                Assert.Equal(1, Run(3));
+            }
+            finally { scheduler.Stop(true); }
         }
     }
 }
