@@ -16,7 +16,7 @@ namespace Ralsalio.Actions {
 	/// </summary>
 	public class ScanDownloadsAction {
 		private Logger Log = LogManager.GetCurrentClassLogger();
-		private string[] Fields = new string[] { "ShortCode", "CardId", "Star.Id", "Star.StarId", "Audit.JsonCreated", "Audit.UserVersion" };
+		private string[] Fields = new string[] { "ShortCode", "CardVersion", "CardId", "Star.Id", "Star.StarId", "Audit.JsonCreated", "Audit.UserVersion" };
 		private RalsalioDatabase Database { get; set; }
 		private ScanIndex DownloadsIndex { get; set; }
 		public IList<Download> Downloads { get; set; }
