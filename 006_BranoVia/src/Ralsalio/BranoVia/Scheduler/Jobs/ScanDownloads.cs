@@ -138,6 +138,11 @@ namespace Ralsalio.BranoVia.Scheduler.Jobs
                 this.DownloadsIndex.BeginTransaction();
 
                 Action.Index(this.ImagesFolder, new string[] { "Source", "Reference", "ShortCode", "CardId" });
+
+                // Committed before DeleteImages is queued: that job runs at once and keeps the
+                // images of every card the index still holds.
+                this.DownloadsIndex.Optimise(true);
+                this.DownloadsIndex.CommitTransaction();
                 if (Action.Added.Count > 0 || Action.Deleted.Count > 0)
                 {
                     var data = new Dictionary<string, object>();
