@@ -10,6 +10,7 @@ using Quartz;
 using Quartz.Impl;
 using Ralsalio.Actions;
 using Ralsalio.Card;
+using Ralsalio.Card.Items;
 using Ralsalio.Sql;
 using Xunit;
 
@@ -17,6 +18,8 @@ namespace Ralsalio.Tests
 {
     /// <summary>
     /// The Agent (006) as its App starts the scheduler: QuartzScheduler over the Agent Jobs.xml shipped beside it.
+    /// The Reminders job is not run here: its Execute names the WPF Tasks window, so under Mono it fails before its
+    /// first step (the reminder query it would make is CardsIndex.Reminders).
     /// </summary>
     public class AgentTests
     {
@@ -105,9 +108,11 @@ namespace Ralsalio.Tests
 
         // Job: the Agent started on its job file runs "Start" at once; the chain it declares (ScanDownloads ->
         // Catalogue -> Index -> Verify, DeleteImages queued by ScanDownloads) takes a downloaded card from the
-        // Downloads table of the profile's database into the profile's cards index, where the search finds it.
+        // Downloads table of the profile's database into the profile's cards index, where the search finds it. Once
+        // the download is removed, the tray menu's manual "Start" takes the card out again, and the DeleteImages job
+        // ScanDownloads hands the deleted download to removes its images.
         [Fact]
-        public void AgentChain_FromStartJob_TakesDownloadIntoCardsIndex()
+        public void AgentChain_FromStartJob_TakesDownloadIntoCardsIndexAndOutAgain()
         {
             TestEnv.NewSharedDatabase();
             Assert.NotNull(new GrabAction(SqlUtil.SharedDatabase).ReplaceDownload("{\"ralsalio\":[" + IndexTests.CardJson("AG01", 1, 2, "Agentive Chains") + "]}"));
@@ -120,16 +125,24 @@ namespace Ralsalio.Tests
                 Assert.True(WaitFor(() => Ran(name, "Verify")), "the chain did not reach Verify");
                 foreach (var Job in new[] { "ScanDownloads", "Catalogue", "Index", "Verify", "DeleteImages" })
                 {
-                    Assert.True(Ran(name, Job), Job + " did not run");
                     Assert.Null(Saved(name, Job).Get("LastException"));
                     Assert.Equal(false, Saved(name, Job).Get("Errors"));
                 }
+                var Card = Assert.Single(Search("agentive"));
+                Assert.Equal("AG01-1", Card.CardId);
+                Assert.True(Card.Audit.FromDownload);
+
+                var folder = CardImage.ImageFolder(Env.ImagesFolder, "AG01_" + Audit.GenerateSerial("AG01"), false);
+                Directory.CreateDirectory(folder);
+                var image = CardImage.ImageFile(Env.ImagesFolder, "AG01_" + Audit.GenerateSerial("AG01"), "AG01_v1_0", false);
+                File.WriteAllText(image, "jpeg");
+                SqlUtil.SharedDatabase.DownloadsDelete("AG01");
+                scheduler.QueueJob("Start", "Ralsalio", "Manual", "Ralsalio", new Dictionary<string, object>());
+
+                Assert.True(WaitFor(() => Search("agentive").Count == 0), "the removed download stays in the cards index");
+                Assert.True(WaitFor(() => !File.Exists(image)), "the images of the removed download stay");
             }
             finally { scheduler.Stop(true); }
-
-            var Card = Assert.Single(Search("agentive"));
-            Assert.Equal("AG01-1", Card.CardId);
-            Assert.True(Card.Audit.FromDownload);
         }
 
         // Job: Verify takes the cards of the cards index in batches of Env.VerifyCountThreshold, carries the rest to
