@@ -454,7 +454,7 @@ namespace Ralsalio.BranoVia.Windows
                     this.DataContext = 
                         new ObservableCollection<CardViewModel>(
                             from Card in Cards
-                            select new CardViewModel(new Messenger()) { Card = Card });
+                            select Joined(new CardViewModel(new Messenger()) { Card = Card }));
 
                     this.TasksControl.Tasks.Refresh();
                 }
@@ -508,7 +508,7 @@ namespace Ralsalio.BranoVia.Windows
                     }
 
                 if (Index == -1)
-                    Items.Add(new CardViewModel(new Messenger()) { Card = Card });
+                    Items.Add(Joined(new CardViewModel(new Messenger()) { Card = Card }));
             }
 
             // update meta
@@ -543,6 +543,16 @@ namespace Ralsalio.BranoVia.Windows
 
             if (ColumnAutoSized)
                 this.TasksControl.Tasks.AutoSizeColumns();
+        }
+
+        /// <summary>
+        /// A row's preview opens its card by sending "OpenCard" through the row's Messenger; the
+        /// window's OpenCard command then starts Plus with the card.
+        /// </summary>
+        private CardViewModel Joined(CardViewModel Item)
+        {
+            Item.Messenger.Register<string>(CardViewModel.OpenCardMessage, p => Commands.OpenCard.Execute(Item.Card, this));
+            return Item;
         }
 
         public void UpdateSystemTray()
