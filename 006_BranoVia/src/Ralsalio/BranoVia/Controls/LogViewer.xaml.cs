@@ -96,7 +96,9 @@ namespace Ralsalio.BranoVia.Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!WpfUtil.IsInDesignMode)
+            // Defaults only when no host has set the filters yet: the Log window sets them before
+            // this control is loaded (on showing), and they must stay for its later refreshes.
+            if (!WpfUtil.IsInDesignMode && Application == null)
             {
                 Application = "";
                 LoggerPrefix = "Ralsalio.BranoVia.";
