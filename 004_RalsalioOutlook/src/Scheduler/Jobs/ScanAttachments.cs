@@ -22,7 +22,7 @@ using File = System.IO.File;
 
 namespace Ralsalio.Outlook.Scheduler.Jobs
 {
-  public class ScanAttachments : ScanOutlook, Ralsalio.Scheduler.Jobs.IJob
+  public class ScanAttachments : ScanOutlook, Ralsalio.Scheduler.Jobs.IJob, IStatefulJob
   {
     private NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
     private String ImagesFolder = "";

@@ -21,7 +21,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
     /// Quartz job that reconciles card contacts in the user's contact folders with the contacts
     /// search index, one folder per item list, with progress kept in the job data map between runs.
     /// </summary>
-    public class ScanContacts : ScanOutlook, Quartz.IJob
+    public class ScanContacts : ScanOutlook, Quartz.IJob, Quartz.IStatefulJob
     {
         public ScanContacts() { }
 
