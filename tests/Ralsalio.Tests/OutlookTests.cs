@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
+using Microsoft.Office.Core;
 using Quartz;
 using Quartz.Impl;
 using Ralsalio.Card;
@@ -106,6 +108,97 @@ namespace Ralsalio.Tests
             Ribbon.Click("signature1");
             Assert.Contains("Ann", mail.HTMLBody);
             Assert.Equal("Ann 1_1." + Env.FileExtension, mail.Attachments.Cast<Outlook.Attachment>().Single().FileName);
+        }
+
+        /// <summary>The callbacks Office calls for each ribbon XML attribute: return type, then parameter types.</summary>
+        private static readonly Dictionary<string, Type[]> Callbacks = new Dictionary<string, Type[]>
+        {
+            { "onLoad", new[] { typeof(void), typeof(IRibbonUI) } },
+            { "onAction", new[] { typeof(void), typeof(IRibbonControl) } },
+            { "onChange", new[] { typeof(void), typeof(IRibbonControl), typeof(string) } },
+            { "getVisible", new[] { typeof(bool), typeof(IRibbonControl) } },
+            { "getEnabled", new[] { typeof(bool), typeof(IRibbonControl) } },
+            { "getPressed", new[] { typeof(bool), typeof(IRibbonControl) } },
+            { "getLabel", new[] { typeof(string), typeof(IRibbonControl) } },
+            { "getText", new[] { typeof(string), typeof(IRibbonControl) } },
+            { "getImage", new[] { typeof(System.Drawing.Image), typeof(IRibbonControl) } },
+        };
+
+        [Fact]
+        public void RibbonXml_NamesOnlyCallbacksTheRibbonHasAndHoldsTheIdsItTests()
+        {
+            var assembly = typeof(Ralsalio.Outlook.Ribbon).Assembly;
+            var resources = assembly.GetManifestResourceNames().Where(n => n.Contains(".RibbonXML.")).ToList();
+            Assert.Equal(4, resources.Count);
+
+            var ids = new List<string>();
+            var faults = new List<string>();
+            foreach (var resource in resources)
+            {
+                XDocument xml;
+                using (var stream = assembly.GetManifestResourceStream(resource)) { xml = XDocument.Load(stream); }
+                foreach (var element in xml.Descendants())
+                {
+                    ids.Add((string)element.Attribute("id"));
+                    foreach (var attribute in element.Attributes().Where(a => Callbacks.ContainsKey(a.Name.LocalName)))
+                    {
+                        // a toggle button's onAction also gets its pressed state
+                        var signature = element.Name.LocalName == "toggleButton" && attribute.Name.LocalName == "onAction"
+                            ? new[] { typeof(void), typeof(IRibbonControl), typeof(bool) } : Callbacks[attribute.Name.LocalName];
+                        var method = typeof(Ralsalio.Outlook.Ribbon).GetMethod(attribute.Value, signature.Skip(1).ToArray());
+                        if (method == null || !signature[0].IsAssignableFrom(method.ReturnType)) { faults.Add(resource + ": " + attribute); }
+                    }
+                }
+            }
+            Assert.Empty(faults);
+
+            // the control ids Ribbon.GetImage and the signature callbacks look for
+            var tested = ("mail_refresh calendar_refresh contacts_refresh tasks_refresh notes_refresh ralsalio_refresh contacts_autosetting ralsalio_autosetting "
+                + "customNewMailGroup1_Attachment customTabGroup1_Attachment customNewMailGroup1_OtherAttachment customTabGroup1_OtherAttachment "
+                + "tabContacts_RalsalioPlus RalsalioPlus customTaskGroup_RalsalioPlus2 custommenu_RalsalioSignature customTabGroup4_RalsalioWebsite "
+                + "ralsaliowebsite ralsaliowebsite2 RalsalioBusinessDirectory searchRalsalio searchRalsalio2").Split(' ')
+                .Concat(Enumerable.Range(1, 10).Select(i => "signature" + i));
+            Assert.Empty(tested.Except(ids));
+        }
+
+        /// <summary>
+        /// The scans fire when the add-in starts: each lists its Outlook folders and keeps the list for its next run (both are
+        /// stateful jobs), then releases the folder and store with Marshal.FinalReleaseComObject, which throws for a stand-in
+        /// object. The next run takes the first folder of the kept list and stops at the release made on the way to it, before
+        /// the folder's items (contacts; mails and their card attachments) are read.
+        /// </summary>
+        [Theory]
+        [InlineData("ScanContacts", "Contacts")]
+        [InlineData("ScanAttachments", "Inbox")]
+        public void ScanJobs_ListTheirFoldersThenStopAtTheFirstComRelease(string Job, string Folder)
+        {
+            Func<JobDataMap> data = () => Scheduler().GetJobDetail(Job, "Scan").JobDataMap;
+            Assert.True(WaitFor(() => data()["Folders"] != null), "the start run listed no folders");
+
+            ThisAddIn.Scheduler.QueueJob(Job, "Scan", "Test-" + Job, "Scan", new Dictionary<string, object>());
+            Assert.True(WaitFor(() => data()["Items"] != null), "the next run did not take up the folder list");
+
+            var folders = (List<string>)data()["Folders"];
+            Assert.Contains(folders, f => f.EndsWith("\\" + Folder));
+            Assert.DoesNotContain(folders, f => f.EndsWith("\\Deleted Items"));
+            Assert.Equal(folders[0], data()["CurrentFolder"]);
+            Assert.Empty((System.Collections.IList)data()["Items"]);
+            Assert.IsType<ArgumentException>(data()["LastException"]);
+        }
+
+        [Fact]
+        public void OutlookJobs_DeleteImagesRunsAsScanAttachmentsQueuesIt()
+        {
+            // the job file is loaded whole, every job-type resolved (SynchroniseTagsAndTasks runs on its trigger, its body is empty)
+            Assert.True(Scheduler().GetJobDetail("SynchroniseTagsAndTasks", "Synchronise").Stateful);
+
+            ThisAddIn.Scheduler.QueueJob("DeleteImages", "Scan", "DeleteImages-Attachments-Trigger", "Scan", new Dictionary<string, object>
+            {
+                { "ImagesFolder", Env.ImagesFolder },
+                { "AddedAttachments", new List<Ralsalio.Actions.Items.Attachment>() },
+                { "DeletedAttachments", new List<Ralsalio.Actions.Items.Attachment>() }
+            });
+            Assert.True(WaitFor(() => Equals(Scheduler().GetJobDetail("DeleteImages", "Scan").JobDataMap["Errors"], false)), "DeleteImages did not run cleanly");
         }
 
         [Fact]
