@@ -32,6 +32,7 @@ namespace Ralsalio.Plus
             int SessionId = Process.GetCurrentProcess().SessionId;
 
             Env.CheckFolders();
+            LogUtil.ConfigureLogging(Env.RalsalioPlusPath);
 
             // The stored credentials decide the log-in state the windows show and whether Agent
             // may be started.

@@ -32,6 +32,7 @@ namespace Ralsalio.Outlook
         private void ThisAddIn_Startup(object sender, System.EventArgs e)
         {
             Env.CheckFolders();
+            LogUtil.ConfigureLogging(Env.OutlookPath);
 
             GlobalClass.Sync_Automatically = Properties.Settings.Default.Sync_Automatically;
             GlobalClass.Sync_Interval = Properties.Settings.Default.Sync_Interval;

@@ -9,9 +9,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Shell;
 using NLog;
-using NLog.Config;
-using NLog.Layouts;
-using NLog.Targets;
 using Ralsalio.BranoVia.Windows;
 using Ralsalio.Settings;
 using Ralsalio.Web;
@@ -44,7 +41,7 @@ namespace Ralsalio.BranoVia
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             Env.CheckFolders();
-            ConfigureLogging();
+            LogUtil.ConfigureLogging(Env.RalsalioAgentPath);
             About.Current = new About { AssemblyTitle = Product.AgentR, AssemblyCompany = Product.CompanyName, AssemblyVersion = typeof(App).Assembly.GetName().Version.ToString() };
             Log.Info(string.Format("{0} started", Product.AgentR));
 
@@ -148,39 +145,6 @@ namespace Ralsalio.BranoVia
             {
                 Log.ErrorException(string.Format("Cannot open the {0} service: {1}", Env.RalsalioAgentPath, Ex.Message), Ex);
             }
-        }
-
-        /// <summary>
-        /// Every log event goes to Env.MasterLogPath as one JSON object followed by a comma (the Log viewer reads
-        /// the file as "[" + text + "]"), with the fields the viewer shows and filters on.
-        /// </summary>
-        private static void ConfigureLogging()
-        {
-            var Json = new JsonLayout();
-            var Fields = new Dictionary<string, string>
-            {
-                { "Guid", "${guid}" },
-                { "Timestamp", "${date:format=o}" },
-                { "Application", Env.RalsalioAgentPath },
-                { "LogLevel", "${level:uppercase=true}" },
-                { "Logger", "${logger}" },
-                { "Source", "${callsite:methodName=false}" },
-                { "Method", "${callsite:className=false}" },
-                { "UserAction", "${event-properties:item=UserAction}" },
-                { "Message", "${message}" },
-                { "Exception", "${exception:format=tostring}" }
-            };
-            foreach (var Field in Fields) { Json.Attributes.Add(new JsonAttribute(Field.Key, Field.Value) { IncludeEmptyValue = true }); }
-
-            var Entry = new CompoundLayout();
-            Entry.Layouts.Add(Json);
-            Entry.Layouts.Add(new SimpleLayout(","));
-
-            var Config = new LoggingConfiguration();
-            var Master = new FileTarget("Master") { FileName = Env.MasterLogPath, Layout = Entry };
-            Config.AddTarget(Master);
-            Config.AddRule(LogLevel.Debug, LogLevel.Fatal, Master);
-            LogManager.Configuration = Config;
         }
     }
 }
