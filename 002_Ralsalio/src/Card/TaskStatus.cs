@@ -4,7 +4,8 @@ namespace Ralsalio.Card
 {
     /// <summary>
     /// Task filters. Active, Complete and Incomplete are tested as flags by the cards index;
-    /// Completed is the name the Agent's task window uses for Complete.
+    /// Completed is the name the Agent's task window uses for Complete, ReminderDue the name the Reminders
+    /// job notifies it with for Reminder.
     /// </summary>
     [Flags]
     public enum TaskStatus
@@ -17,6 +18,6 @@ namespace Ralsalio.Card
         Pending = 8,
         OnGoing = 16,
         Reminder = 32,
-        ReminderDue = 64
+        ReminderDue = Reminder
     }
 }
