@@ -14,54 +14,64 @@ namespace Ralsalio.Outlook.Properties
             return typeof(Resources).Assembly.GetManifestResourceStream("Ralsalio.Outlook.Resources." + Name);
         }
 
+        private static Icon BlankIcon()
+        {
+            using (Stream s = Open("blank.ico")) { return new Icon(s); }
+        }
+
+        private static Bitmap BlankImage()
+        {
+            using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); }
+        }
+
         internal static Icon refresh
         {
-            get { using (Stream s = Open("blank.ico")) { return new Icon(s); } }
+            get { return BlankIcon(); }
         }
 
         internal static Icon ralsalio
         {
-            get { using (Stream s = Open("blank.ico")) { return new Icon(s); } }
+            get { return BlankIcon(); }
         }
 
         internal static Bitmap mycards
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap allcards
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap mysignnature
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap magnify
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap business_dir
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap listing24
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap business24
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
 
         internal static Bitmap personal24
         {
-            get { using (Stream s = Open("blank.png")) using (Bitmap b = new Bitmap(s)) { return new Bitmap(b); } }
+            get { return BlankImage(); }
         }
     }
 }
