@@ -26,8 +26,7 @@ namespace Ralsalio.Actions
 		}
 
 		/// <summary>
-		/// Returns null, not an empty list, when the CardEx table has no rows. Callers must check
-		/// for null before GetUpdatedStubs reads Count.
+		/// Returns an empty list when the CardEx table has no rows.
 		/// </summary>
 		public IList<Reference> BuildReferences()
 		{
@@ -37,7 +36,7 @@ namespace Ralsalio.Actions
 			{
 				if (CardEx.Reader == null || !CardEx.Reader.HasRows)
 				{
-					return null;
+					return References;
 				}
 
 				while (CardEx.Reader.Read())
@@ -127,8 +126,8 @@ namespace Ralsalio.Actions
 		}
 
 		/// <summary>
-		/// Fetches related short codes that have no link yet. Like BuildReferences, it returns null
-		/// when the table is empty.
+		/// Fetches related short codes that have no link yet. Like BuildReferences, it returns an
+		/// empty list when the table is empty.
 		/// </summary>
 		public IList<Card.Base> GetMissingStubs()
 		{
@@ -138,7 +137,7 @@ namespace Ralsalio.Actions
 			{
 				if (CardEx.Reader == null || !CardEx.Reader.HasRows)
 				{
-					return null;
+					return new List<Card.Base>();
 				}
 
 				while (CardEx.Reader.Read())
