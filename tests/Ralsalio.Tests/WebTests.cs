@@ -3,6 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.Threading;
+using Quartz;
+using Quartz.Impl;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using System.Collections.Generic;
 using System.Security;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -316,6 +325,143 @@ namespace Ralsalio.Tests
             Rated.LoadCardEx(Database);
             Assert.True(Rated.CardEx.VerifiedPayment);
             Assert.False(Rated.CardEx.VerifiedSms);
+        }
+
+        /*************************************************************************/
+        // The Agent's web jobs, run by the Agent's scheduler: QuartzScheduler on the shipped Agent Jobs.xml, whose start
+        // fires the scheduled jobs at once; the others are queued as the Agent's code queues them.
+        private static string AgentJobFile { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml"); } }
+
+        private static IScheduler Raw(string Name)
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
+        }
+
+        private static bool WaitFor(Func<bool> Condition)
+        {
+            var Watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (Watch.ElapsedMilliseconds > 15000) { return false; }
+                Thread.Sleep(25);
+            }
+            return true;
+        }
+
+        /// <summary>The Agent's scheduler started on its job file, which runs its scheduled jobs at once.</summary>
+        private static QuartzScheduler StartAgent(out string Name)
+        {
+            Name = "Agent-" + Guid.NewGuid().ToString("N");
+            var Agent = new QuartzScheduler(Name, AgentJobFile);
+            Agent.Start();
+            return Agent;
+        }
+
+        /// <summary>A target holding the messages the named logger writes from now on.</summary>
+        private static MemoryTarget Logged(string Logger)
+        {
+            var Target = new MemoryTarget { Layout = "${message}" };
+            var Config = LogManager.Configuration ?? new LoggingConfiguration();
+            Config.AddRule(LogLevel.Info, LogLevel.Fatal, Target, Logger);
+            LogManager.Configuration = Config;
+            return Target;
+        }
+
+        private static Base SavedPreview(string ShortCode)
+        {
+            var Preview = new AddPreviewWorkflow();
+            Preview.DownloadCard(ShortCode, ImageQuality.Display);
+            Preview.SavePreview(SqlUtil.SharedDatabase);
+            return Preview.Card;
+        }
+
+        private static CardEx StoredCardEx(Base Card)
+        {
+            Card.CardEx = null;
+            Card.LoadCardEx(SqlUtil.SharedDatabase);
+            return Card.CardEx;
+        }
+
+        // Job: Grab as UpdateList queues it ("Grab-{ShortCode}-Trigger", data ShortCode and Action DownloadPending)
+        // downloads the card into the profile's database. Its next step, GrabAction.AddHistory, decodes the thumbnail
+        // with WPF and fails under Mono, as does UpdateList itself: its Arm signs in through Web.Base.LogIn, whose body
+        // names the WPF Tasks window.
+        [Fact]
+        public void AgentGrab_QueuedAsUpdateListQueuesIt_DownloadsThePendingCard()
+        {
+            NewSharedDatabase(Username);
+            Assert.True(NetUtil.LogIn(SqlUtil.SharedDatabase, true));
+            var Agent = StartAgent(out string Name);
+            try
+            {
+                Agent.QueueJob("Grab", "Internet", "Grab-PER1-Trigger", "Internet",
+                    new Dictionary<string, object> { { "ShortCode", "PER1" }, { "Action", Web.Items.Action.DownloadPending } });
+
+                Assert.True(WaitFor(() => Raw(Name).GetJobDetail("Grab", "Internet").JobDataMap.Get("Errors") != null), "Grab did not run");
+            }
+            finally { Agent.Stop(true); }
+            using (Adapter Row = SqlUtil.SharedDatabase.Downloads("PER1")) { Assert.True(Row.Reader.Read()); }
+        }
+
+        // Job: CheckRelated, scheduled at the Agent's start, gets through an empty CardEx table (a fresh profile),
+        // and a later run fetches the newer version of a related card whose stored link is older.
+        [Fact]
+        public void AgentCheckRelated_PassesAnEmptyTable_AndUpdatesAnOlderRelatedLink()
+        {
+            NewSharedDatabase(Username);
+            var Log = Logged(typeof(BranoVia.Scheduler.Jobs.Web.CheckRelated).FullName);
+            var Agent = StartAgent(out string Name);
+            try
+            {
+                Assert.True(WaitFor(() => Log.Logs.Contains("No Related Card updates available")), "CheckRelated failed on an empty table");
+
+                Base Card = SavedPreview("BIZ1");
+                int Current = Card.CardEx.Links.Single(Link => Link.ShortCode == "REL1").CardVersion;
+                Card.CardEx.Links.Single(Link => Link.ShortCode == "REL1").CardVersion = Current - 1;
+                Card.CardEx.Save(SqlUtil.SharedDatabase, true);
+                Agent.QueueJob("CheckRelated", "Internet", "Manual", "Internet", new Dictionary<string, object>());
+
+                Assert.True(WaitFor(() => StoredCardEx(Card).RelatedUpdated != null), "CheckRelated did not update the related card");
+                Assert.Equal(Current, StoredCardEx(Card).Links.Single(Link => Link.ShortCode == "REL1").CardVersion);
+            }
+            finally { Agent.Stop(true); LogManager.Configuration = null; }
+        }
+
+        // Job: GetAds, scheduled at the Agent's start, puts the server's ads into a card whose ads are due.
+        [Fact]
+        public void AgentGetAds_PutsTheAdsIntoADueCard()
+        {
+            NewSharedDatabase(Username);
+            Base Card = SavedPreview("BIZ1");
+            Card.CardEx.AdsUpdated = DateTime.UtcNow.AddHours(-2);
+            Card.CardEx.Save(SqlUtil.SharedDatabase, true);
+
+            var Agent = StartAgent(out string Name);
+            try { Assert.True(WaitFor(() => StoredCardEx(Card).Ads.Count > 0), "GetAds did not run"); }
+            finally { Agent.Stop(true); }
+            Assert.Equal(new[] { "AD1", "AD2" }, StoredCardEx(Card).Ads);
+        }
+
+        // Job: PreparePlus, scheduled at the Agent's start, registers the server's key and prepares the help desk in
+        // the profile's database.
+        [Fact]
+        public void AgentPreparePlus_StoresTheCertificateAndTheHelpDeskSettings()
+        {
+            NewSharedDatabase(Username);
+            BranoVia.Scheduler.Jobs.Web.PreparePlus.ZendeskTimestamp = null;
+            Func<bool> Prepared = () =>
+            {
+                using (Adapter Keys = SqlUtil.SharedDatabase.PublicKeys())
+                using (Adapter Row = SqlUtil.SharedDatabase.UserSettings())
+                { return Keys.Reader.Read() && Row.Reader.Read() && SqlUtil.FieldString(Row.Reader["Zendesk"], null) != null; }
+            };
+
+            var Agent = StartAgent(out string Name);
+            try { Assert.True(WaitFor(Prepared), "PreparePlus did not run"); }
+            finally { Agent.Stop(true); }
+            UserSettings.Load(SqlUtil.SharedDatabase);
+            Assert.Equal(Server.Site, UserSettings.ZendeskSettings.Site);
+            Assert.NotNull(UserSettings.PublicKey(CardUtil.FirstCardFromString(Service.GetPreview("BIZ1", ImageQuality.M)).Audit.SchemaVersion));
         }
 
         /*************************************************************************/
