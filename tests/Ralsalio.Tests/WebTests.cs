@@ -361,7 +361,7 @@ namespace Ralsalio.Tests
         private static MemoryTarget Logged(string Logger)
         {
             var Target = new MemoryTarget { Layout = "${message}" };
-            var Config = LogManager.Configuration ?? new LoggingConfiguration();
+            var Config = new LoggingConfiguration();
             Config.AddRule(LogLevel.Info, LogLevel.Fatal, Target, Logger);
             LogManager.Configuration = Config;
             return Target;
@@ -404,11 +404,13 @@ namespace Ralsalio.Tests
         }
 
         // Job: CheckRelated, scheduled at the Agent's start, gets through an empty CardEx table (a fresh profile),
-        // and a later run fetches the newer version of a related card whose stored link is older.
+        // and a later run (queued here rather than an hour on) fetches the newer version of a related card whose stored
+        // link is older.
         [Fact]
         public void AgentCheckRelated_PassesAnEmptyTable_AndUpdatesAnOlderRelatedLink()
         {
             NewSharedDatabase(Username);
+            var Before = LogManager.Configuration;
             var Log = Logged(typeof(BranoVia.Scheduler.Jobs.Web.CheckRelated).FullName);
             var Agent = StartAgent(out string Name);
             try
@@ -424,7 +426,7 @@ namespace Ralsalio.Tests
                 Assert.True(WaitFor(() => StoredCardEx(Card).RelatedUpdated != null), "CheckRelated did not update the related card");
                 Assert.Equal(Current, StoredCardEx(Card).Links.Single(Link => Link.ShortCode == "REL1").CardVersion);
             }
-            finally { Agent.Stop(true); LogManager.Configuration = null; }
+            finally { Agent.Stop(true); LogManager.Configuration = Before; }
         }
 
         // Job: GetAds, scheduled at the Agent's start, puts the server's ads into a card whose ads are due.
