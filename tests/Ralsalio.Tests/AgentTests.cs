@@ -27,27 +27,10 @@ namespace Ralsalio.Tests
 
         private static string JobFile { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml"); } }
 
-        /// <summary>The scheduler QuartzScheduler made under this name (the factory hands back the named one).</summary>
-        private static IScheduler Raw(string Name)
-        {
-            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
-        }
-
-        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 15000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Condition())
-            {
-                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
-                Thread.Sleep(25);
-            }
-            return true;
-        }
-
         /// <summary>A job's data as its last run saved it (the stateful jobs keep it).</summary>
         private static JobDataMap Saved(string Scheduler, string Job)
         {
-            return Raw(Scheduler).GetJobDetail(Job, "Ralsalio").JobDataMap;
+            return TestEnv.Scheduler(Scheduler).GetJobDetail(Job, "Ralsalio").JobDataMap;
         }
 
         private static bool Ran(string Scheduler, string Job)
@@ -77,7 +60,7 @@ namespace Ralsalio.Tests
             scheduler.Pause();
             try
             {
-                var raw = Raw(name);
+                var raw = TestEnv.Scheduler(name);
                 Func<XElement, string, string> text = (e, n) => e.Elements().Single(c => c.Name.LocalName == n).Value;
 
                 var jobs = file.Descendants().Where(e => e.Name.LocalName == "job-detail").ToList();
@@ -122,7 +105,7 @@ namespace Ralsalio.Tests
             scheduler.Start();
             try
             {
-                Assert.True(WaitFor(() => Ran(name, "Verify")), "the chain did not reach Verify");
+                Assert.True(TestEnv.WaitFor(() => Ran(name, "Verify")), "the chain did not reach Verify");
                 foreach (var Job in new[] { "ScanDownloads", "Catalogue", "Index", "Verify", "DeleteImages" })
                 {
                     Assert.Null(Saved(name, Job).Get("LastException"));
@@ -139,8 +122,8 @@ namespace Ralsalio.Tests
                 SqlUtil.SharedDatabase.DownloadsDelete("AG01");
                 scheduler.QueueJob("Start", "Ralsalio", "Manual", "Ralsalio", new Dictionary<string, object>());
 
-                Assert.True(WaitFor(() => Search("agentive").Count == 0), "the removed download stays in the cards index");
-                Assert.True(WaitFor(() => !File.Exists(image)), "the images of the removed download stay");
+                Assert.True(TestEnv.WaitFor(() => Search("agentive").Count == 0), "the removed download stays in the cards index");
+                Assert.True(TestEnv.WaitFor(() => !File.Exists(image)), "the images of the removed download stay");
             }
             finally { scheduler.Stop(true); }
         }
@@ -169,11 +152,11 @@ namespace Ralsalio.Tests
             try
             {
                 // the start-up chain ends with Verify over the profile's index; then run it as the chain queues it
-                Assert.True(WaitFor(() => Ran(name, "Verify")), "the start-up chain did not reach Verify");
+                Assert.True(TestEnv.WaitFor(() => Ran(name, "Verify")), "the start-up chain did not reach Verify");
                 Func<int, int> Run = n =>
                 {
                     scheduler.QueueJob("Verify", "Ralsalio", "Index-Verify-Trigger-" + n, "Ralsalio", new Dictionary<string, object> { { "CardsIndexFolder", folder } });
-                    Assert.True(WaitFor(() => Raw(name).GetTrigger("Index-Verify-Trigger-" + n, "Ralsalio") == null && scheduler.JobCount("Verify", "Ralsalio") == 0));
+                    Assert.True(TestEnv.WaitFor(() => TestEnv.Scheduler(name).GetTrigger("Index-Verify-Trigger-" + n, "Ralsalio") == null && scheduler.JobCount("Verify", "Ralsalio") == 0));
                     Assert.Equal(false, Saved(name, "Verify").Get("Errors"));
                     return ((IList<CardsIndex.PrimaryKey>)Saved(name, "Verify").Get("References")).Count;
                 };

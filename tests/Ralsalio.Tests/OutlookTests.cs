@@ -68,18 +68,7 @@ namespace Ralsalio.Tests
         /// <summary>The add-in's scheduler as Quartz holds it (the factory hands back the named one).</summary>
         private static IScheduler Scheduler()
         {
-            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Product.OutlookAddIn } }).GetScheduler();
-        }
-
-        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 20000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Condition())
-            {
-                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
-                Thread.Sleep(50);
-            }
-            return true;
+            return TestEnv.Scheduler(Product.OutlookAddIn);
         }
 
         [Fact]
@@ -173,10 +162,10 @@ namespace Ralsalio.Tests
         public void ScanJobs_ListTheirFoldersThenStopAtTheFirstComRelease(string Job, string Folder)
         {
             Func<JobDataMap> data = () => Scheduler().GetJobDetail(Job, "Scan").JobDataMap;
-            Assert.True(WaitFor(() => data()["Folders"] != null), "the start run listed no folders");
+            Assert.True(TestEnv.WaitFor(() => data()["Folders"] != null), "the start run listed no folders");
 
             ThisAddIn.Scheduler.QueueJob(Job, "Scan", "Test-" + Job, "Scan", new Dictionary<string, object>());
-            Assert.True(WaitFor(() => data()["Items"] != null), "the next run did not take up the folder list");
+            Assert.True(TestEnv.WaitFor(() => data()["Items"] != null), "the next run did not take up the folder list");
 
             var folders = (List<string>)data()["Folders"];
             Assert.Contains(folders, f => f.EndsWith("\\" + Folder));
@@ -198,7 +187,7 @@ namespace Ralsalio.Tests
                 { "AddedAttachments", new List<Ralsalio.Actions.Items.Attachment>() },
                 { "DeletedAttachments", new List<Ralsalio.Actions.Items.Attachment>() }
             });
-            Assert.True(WaitFor(() => Equals(Scheduler().GetJobDetail("DeleteImages", "Scan").JobDataMap["Errors"], false)), "DeleteImages did not run cleanly");
+            Assert.True(TestEnv.WaitFor(() => Equals(Scheduler().GetJobDetail("DeleteImages", "Scan").JobDataMap["Errors"], false)), "DeleteImages did not run cleanly");
         }
 
         [Fact]
@@ -212,7 +201,7 @@ namespace Ralsalio.Tests
             Assert.Contains("*", Ribbon.Invalidated);
 
             ThisAddIn.Scheduler.QueueJob("SynchroniseSettings", "Synchronise", "Test-Settings", "Synchronise", new Dictionary<string, object>());
-            Assert.True(WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(minutes)),
+            Assert.True(TestEnv.WaitFor(() => ((SimpleTrigger)Scheduler().GetTrigger("SynchroniseCardsSchedule", "Synchronise")).RepeatInterval == TimeSpan.FromMinutes(minutes)),
                 "the synchronisation schedule did not take the new interval");
         }
 
@@ -224,7 +213,7 @@ namespace Ralsalio.Tests
 
             ThisAddIn.Scheduler.QueueJob("SynchroniseCards", "Synchronise", "Test-Cards", "Synchronise", new Dictionary<string, object>());
             Outlook.ContactItem contact = null;
-            Assert.True(WaitFor(() =>
+            Assert.True(TestEnv.WaitFor(() =>
             {
                 var folder = Fixture.Host.Contacts.Folders.Cast<Outlook.Folder>().FirstOrDefault(f => f.Name == Product.Ralsalio + " Contacts");
                 contact = folder == null ? null : folder.Items.OfType<Outlook.ContactItem>().FirstOrDefault(c => c.UserProperties.Find("ShortCode") != null && Equals(c.UserProperties.Find("ShortCode").Value, "OL01"));

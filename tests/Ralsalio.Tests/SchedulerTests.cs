@@ -72,23 +72,6 @@ namespace Ralsalio.Tests
             return path;
         }
 
-        /// <summary>The scheduler QuartzScheduler made under this name (the factory hands back the named one), to look at job data.</summary>
-        private static IScheduler Raw(string Name)
-        {
-            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
-        }
-
-        private static bool WaitFor(Func<bool> Condition, int Milliseconds = 15000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Condition())
-            {
-                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
-                Thread.Sleep(25);
-            }
-            return true;
-        }
-
         /// <summary>An image file where the card model stores it (Base.SetImageMeta / CardImage.ImageFile).</summary>
         internal static string MakeImage(string ShortCode, string FileId, bool IsPreview)
         {
@@ -116,10 +99,10 @@ namespace Ralsalio.Tests
             scheduler.QueueJob("DeleteImages", "Ralsalio", "DeleteImages-Downloads-Trigger", "Ralsalio",
                 new Dictionary<string, object> { { "DeletedDownloads", new List<Download> { new Download("GONE1", 3, "GONE1-3") } } });
 
-            Assert.True(WaitFor(() => !File.Exists(grabbed) && !File.Exists(preview)), "images of the deleted download were not deleted");
+            Assert.True(TestEnv.WaitFor(() => !File.Exists(grabbed) && !File.Exists(preview)), "images of the deleted download were not deleted");
             Assert.False(File.Exists(qr));
             Assert.False(Directory.Exists(Path.GetDirectoryName(grabbed)));
-            Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)));
+            Assert.True(TestEnv.WaitFor(() => Equals(TestEnv.Scheduler(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)));
 
             scheduler.Pause();
             Assert.Equal(QuartzSchedulerStatus.Paused, scheduler.Status);
@@ -145,8 +128,8 @@ namespace Ralsalio.Tests
                 scheduler.QueueJob("DeleteImages", "Ralsalio", "Broken", "Ralsalio", new Dictionary<string, object>
                     { { "DownloadsIndexFolder", notAFolder }, { "DeletedDownloads", new List<Download> { new Download("GONE4", 1, "GONE4-1") } } });
 
-                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), true)));
-                Assert.NotNull(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("LastException"));
+                Assert.True(TestEnv.WaitFor(() => Equals(TestEnv.Scheduler(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), true)));
+                Assert.NotNull(TestEnv.Scheduler(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("LastException"));
             }
             finally { scheduler.Stop(true); }
         }
@@ -167,16 +150,16 @@ namespace Ralsalio.Tests
 
                 // a listed job runs: the chain does not queue its next job
                 scheduler.QueueJob("Start", "Ralsalio", "Manual1", "Ralsalio", new Dictionary<string, object>());
-                Assert.True(WaitFor(() => Raw(name).GetTrigger("Manual1", "Ralsalio") == null && scheduler.JobCount("Start", "Ralsalio") == 0));
-                Assert.Null(Raw(name).GetTrigger("Start-DeleteImages-Trigger", "Ralsalio"));
-                Assert.Null(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"));
+                Assert.True(TestEnv.WaitFor(() => TestEnv.Scheduler(name).GetTrigger("Manual1", "Ralsalio") == null && scheduler.JobCount("Start", "Ralsalio") == 0));
+                Assert.Null(TestEnv.Scheduler(name).GetTrigger("Start-DeleteImages-Trigger", "Ralsalio"));
+                Assert.Null(TestEnv.Scheduler(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"));
 
                 scheduler.Interrupt();
-                Assert.True(WaitFor(() => scheduler.JobCount("Blocking", "Test") == 0), "interrupted job still runs");
+                Assert.True(TestEnv.WaitFor(() => scheduler.JobCount("Blocking", "Test") == 0), "interrupted job still runs");
 
                 // nothing listed runs: the chain queues DeleteImages, which runs and saves its state
                 scheduler.QueueJob("Start", "Ralsalio", "Manual2", "Ralsalio", new Dictionary<string, object>());
-                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)), "chain did not start DeleteImages");
+                Assert.True(TestEnv.WaitFor(() => Equals(TestEnv.Scheduler(name).GetJobDetail("DeleteImages", "Ralsalio").JobDataMap.Get("Errors"), false)), "chain did not start DeleteImages");
             }
             finally { scheduler.Stop(false); }
         }
@@ -193,13 +176,13 @@ namespace Ralsalio.Tests
             {
                 scheduler.QueueJob("Counter", "Test", "Run1", "Test", new Dictionary<string, object>());
                 scheduler.QueueJob("Counter", "Test", "Run2", "Test", new Dictionary<string, object>());
-                Assert.True(WaitFor(() => scheduler.JobCount("Counter", "Test") == 1));
+                Assert.True(TestEnv.WaitFor(() => scheduler.JobCount("Counter", "Test") == 1));
                 Thread.Sleep(300);
                 Assert.Equal(1, scheduler.JobCount("Counter", "Test"));
 
                 CountingJob.Gate.Release(2);
 
-                Assert.True(WaitFor(() => Equals(Raw(name).GetJobDetail("Counter", "Test").JobDataMap.Get("Runs"), 2)), "the second run did not see the first run's data");
+                Assert.True(TestEnv.WaitFor(() => Equals(TestEnv.Scheduler(name).GetJobDetail("Counter", "Test").JobDataMap.Get("Runs"), 2)), "the second run did not see the first run's data");
                 Assert.Equal(1, CountingJob.MostAtOnce);
             }
             finally { scheduler.Stop(false); }
@@ -220,9 +203,9 @@ namespace Ralsalio.Tests
             try
             {
                 var ticks = TickingJob.Ticks;
-                Assert.True(WaitFor(() => TickingJob.Ticks >= ticks + 2), "the trigger did not repeat");
+                Assert.True(TestEnv.WaitFor(() => TickingJob.Ticks >= ticks + 2), "the trigger did not repeat");
 
-                var raw = Raw(name);
+                var raw = TestEnv.Scheduler(name);
                 var current = raw.GetTrigger("TickerSchedule", "Test") as SimpleTrigger;
                 Assert.Equal(TimeSpan.FromMilliseconds(100), current.RepeatInterval);
                 var changed = current.Clone() as SimpleTrigger;

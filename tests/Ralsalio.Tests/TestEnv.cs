@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using Quartz;
+using Quartz.Impl;
 
 namespace Ralsalio.Tests
 {
@@ -37,6 +42,24 @@ namespace Ralsalio.Tests
             var folder = Path.Combine(Root, Name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>The scheduler a QuartzScheduler made under this name (the factory hands back the named one).</summary>
+        public static IScheduler Scheduler(string Name)
+        {
+            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
+        }
+
+        /// <summary>Polls Condition until it holds or Milliseconds have passed; says whether it held.</summary>
+        public static bool WaitFor(Func<bool> Condition, int Milliseconds = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (watch.ElapsedMilliseconds > Milliseconds) { return false; }
+                Thread.Sleep(25);
+            }
+            return true;
         }
     }
 }

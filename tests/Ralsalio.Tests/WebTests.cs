@@ -332,22 +332,6 @@ namespace Ralsalio.Tests
         // fires the scheduled jobs at once; the others are queued as the Agent's code queues them.
         private static string AgentJobFile { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent Jobs.xml"); } }
 
-        private static IScheduler Raw(string Name)
-        {
-            return new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", Name } }).GetScheduler();
-        }
-
-        private static bool WaitFor(Func<bool> Condition)
-        {
-            var Watch = Stopwatch.StartNew();
-            while (!Condition())
-            {
-                if (Watch.ElapsedMilliseconds > 15000) { return false; }
-                Thread.Sleep(25);
-            }
-            return true;
-        }
-
         /// <summary>The Agent's scheduler started on its job file, which runs its scheduled jobs at once.</summary>
         private static QuartzScheduler StartAgent(out string Name)
         {
@@ -397,7 +381,7 @@ namespace Ralsalio.Tests
                 Agent.QueueJob("Grab", "Internet", "Grab-PER1-Trigger", "Internet",
                     new Dictionary<string, object> { { "ShortCode", "PER1" }, { "Action", Web.Items.Action.DownloadPending } });
 
-                Assert.True(WaitFor(() => Raw(Name).GetJobDetail("Grab", "Internet").JobDataMap.Get("Errors") != null), "Grab did not run");
+                Assert.True(TestEnv.WaitFor(() => TestEnv.Scheduler(Name).GetJobDetail("Grab", "Internet").JobDataMap.Get("Errors") != null), "Grab did not run");
             }
             finally { Agent.Stop(true); }
             using (Adapter Row = SqlUtil.SharedDatabase.Downloads("PER1")) { Assert.True(Row.Reader.Read()); }
@@ -415,7 +399,7 @@ namespace Ralsalio.Tests
             var Agent = StartAgent(out string Name);
             try
             {
-                Assert.True(WaitFor(() => Log.Logs.Contains("No Related Card updates available")), "CheckRelated failed on an empty table");
+                Assert.True(TestEnv.WaitFor(() => Log.Logs.Contains("No Related Card updates available")), "CheckRelated failed on an empty table");
 
                 Base Card = SavedPreview("BIZ1");
                 int Current = Card.CardEx.Links.Single(Link => Link.ShortCode == "REL1").CardVersion;
@@ -423,7 +407,7 @@ namespace Ralsalio.Tests
                 Card.CardEx.Save(SqlUtil.SharedDatabase, true);
                 Agent.QueueJob("CheckRelated", "Internet", "Manual", "Internet", new Dictionary<string, object>());
 
-                Assert.True(WaitFor(() => StoredCardEx(Card).RelatedUpdated != null), "CheckRelated did not update the related card");
+                Assert.True(TestEnv.WaitFor(() => StoredCardEx(Card).RelatedUpdated != null), "CheckRelated did not update the related card");
                 Assert.Equal(Current, StoredCardEx(Card).Links.Single(Link => Link.ShortCode == "REL1").CardVersion);
             }
             finally { Agent.Stop(true); LogManager.Configuration = Before; }
@@ -439,7 +423,7 @@ namespace Ralsalio.Tests
             Card.CardEx.Save(SqlUtil.SharedDatabase, true);
 
             var Agent = StartAgent(out string Name);
-            try { Assert.True(WaitFor(() => StoredCardEx(Card).Ads.Count > 0), "GetAds did not run"); }
+            try { Assert.True(TestEnv.WaitFor(() => StoredCardEx(Card).Ads.Count > 0), "GetAds did not run"); }
             finally { Agent.Stop(true); }
             Assert.Equal(new[] { "AD1", "AD2" }, StoredCardEx(Card).Ads);
         }
@@ -459,7 +443,7 @@ namespace Ralsalio.Tests
             };
 
             var Agent = StartAgent(out string Name);
-            try { Assert.True(WaitFor(Prepared), "PreparePlus did not run"); }
+            try { Assert.True(TestEnv.WaitFor(Prepared), "PreparePlus did not run"); }
             finally { Agent.Stop(true); }
             UserSettings.Load(SqlUtil.SharedDatabase);
             Assert.Equal(Server.Site, UserSettings.ZendeskSettings.Site);
