@@ -45,6 +45,12 @@ namespace Ralsalio.Stubs.Server
             Listener.Prefixes.Add(Site + "/");
         }
 
+        /// <summary>Gives the account a Plus subscription until Expiry (no account has one otherwise; no client can ask for it).</summary>
+        public void Subscribe(string Username, DateTime Expiry)
+        {
+            Service.Subscribe(Username, Expiry);
+        }
+
         public JObject ReadData(string Name)
         {
             return Parse(File.ReadAllText(Path.Combine(DataFolder, Name)).Replace("{site}", Site));

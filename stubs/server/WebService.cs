@@ -93,6 +93,17 @@ namespace Ralsalio.Stubs.Server
             return Accounts["accounts"].Children<JObject>().FirstOrDefault(a => string.Equals((string)a["username"], Username, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>Gives the account a Plus subscription until Expiry; the in-process caller's own call, served to no client.</summary>
+        public void Subscribe(string Username, DateTime Expiry)
+        {
+            lock (Lock)
+            {
+                JObject Account = this.Account(Username);
+                Account["plus_expiry"] = Expiry.ToString(DateFormat, CultureInfo.InvariantCulture);
+                Account["plus_expired"] = false;
+            }
+        }
+
         /// <summary>The account of the session token; "session" error without one.</summary>
         private JObject Session(JObject Arguments)
         {

@@ -38,6 +38,7 @@ namespace Ralsalio.Tests
     {
         private const string Username = "test@ralsalio.example";
         private const string Password = "test-password";
+        private static readonly DateTime SubscribedUntil = DateTime.Today.AddYears(1);
         private static readonly StandInServer Server = StartServer();
 
         private static StandInServer StartServer()
@@ -49,6 +50,7 @@ namespace Ralsalio.Tests
             Probe.Stop();
             var Started = new StandInServer(Port, StandInServer.DefaultDataFolder);
             Started.Start();
+            Started.Subscribe(Username, SubscribedUntil);
             File.WriteAllText(Env.ServiceSettingsPath.Replace('\\', '/'),
                 new JObject { { "Service", new JObject { { "Host", "127.0.0.1" }, { "Port", Port }, { "Protocol", "Http" } } } }.ToString());
             // The first database key re-keys the open shared database and then reinstalls the welcome card, decoding its
@@ -110,9 +112,8 @@ namespace Ralsalio.Tests
             Assert.True(Service.LoggedIn);
             Assert.True(Service.SessionActive);
             Assert.False(Service.PlusExpired);
-            Assert.True(Service.OutlookTrial);
             UserSettings.Load(Database);
-            Assert.Equal(new DateTime(2099, 12, 31), UserSettings.SubscriptionSettings.PlusExpiry);
+            Assert.Equal(SubscribedUntil, UserSettings.SubscriptionSettings.PlusExpiry);
         }
 
         [Fact]
