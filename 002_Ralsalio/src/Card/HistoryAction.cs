@@ -1,7 +1,8 @@
 namespace Ralsalio.Card
 {
     /// <summary>
-    /// What happened to a card on download; stored by name in the History table and the index.
+    /// What happened to a card on download; stored by name in the History table and the index. StockReset is the
+    /// name the card view model reads for the Reset that GrabAction records.
     /// </summary>
     public enum HistoryAction
     {
@@ -10,7 +11,7 @@ namespace Ralsalio.Card
         Generated = 2,
         Updated = 3,
         Reset = 4,
-        StockReset = 5,
+        StockReset = Reset,
         Deleted = 6
     }
 }
