@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.ServiceModel;
 using System.Windows;
 using System.Windows.Threading;
@@ -38,16 +37,7 @@ namespace Ralsalio.Plus
             // may be started.
             Ralsalio.Settings.UserSettings.Load(SqlUtil.SharedDatabase);
 
-            Assembly Assembly = typeof(App).Assembly;
-            About.Current = new About()
-            {
-                AssemblyTitle = Assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title,
-                AssemblyVersion = Assembly.GetName().Version.ToString(),
-                AssemblyDescription = Assembly.GetCustomAttribute<AssemblyDescriptionAttribute>()?.Description,
-                AssemblyProduct = Assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product,
-                AssemblyCopyright = Assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright,
-                AssemblyCompany = Assembly.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company
-            };
+            About.Current = new About { AssemblyTitle = Product.PlusR, AssemblyCompany = Product.CompanyName, AssemblyVersion = typeof(App).Assembly.GetName().Version.ToString() };
 
             AppUtil.Agent = new AppUtil(new Ralsalio.Ipc.Settings(Settings.Agent_ServiceName, SessionId) { ProcessName = Env.RalsalioAgentPath });
 
