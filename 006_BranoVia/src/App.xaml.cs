@@ -55,15 +55,16 @@ namespace Ralsalio.BranoVia
 
             if (e.Args.Contains(TasksArgument)) { Tasks.ShowDefault(TaskStatus.Any); }
 
-            // With stored credentials: sign in, then run the jobs (as AgentService.LogIn does when Plus signs in)
+            // With stored credentials: run the jobs, then sign in (as AgentService.LogIn does when Plus signs in)
             Task.Factory.StartNew(() =>
             {
                 UserSettings.Load(SqlUtil.SharedDatabase);
                 if (UserSettings.CredentialsSet)
                 {
-                    NetUtil.LogIn(SqlUtil.SharedDatabase, false);
                     InitialiseScheduler();
                     StartScheduler();
+                    try { NetUtil.LogIn(SqlUtil.SharedDatabase, false); }
+                    catch (Exception Ex) { Log.ErrorException(Ex.Message, Ex); }
                 }
                 Dispatcher.Invoke(new Action(() => { if (Tasks.Default != null) { Tasks.Default.LoggedIn(Service.LoggedIn); } }));
             });

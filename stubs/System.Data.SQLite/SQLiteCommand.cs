@@ -38,7 +38,7 @@ namespace System.Data.SQLite
         {
             using (SqliteCommand Command = Create())
             {
-                return Command.ExecuteNonQuery();
+                return SQLiteException.Raise(Command.ExecuteNonQuery);
             }
         }
 
@@ -49,12 +49,12 @@ namespace System.Data.SQLite
         public object ExecuteScalar()
         {
             using (SqliteCommand Command = Create())
-            using (SqliteDataReader Reader = Command.ExecuteReader())
+            using (SqliteDataReader Reader = SQLiteException.Raise(Command.ExecuteReader))
             {
                 object Result = null;
-                if (Reader.FieldCount > 0 && Reader.Read())
+                if (Reader.FieldCount > 0 && SQLiteException.Raise(Reader.Read))
                     Result = SQLiteDataReader.Convert(Reader, 0);
-                while (Reader.NextResult()) { }
+                while (SQLiteException.Raise(Reader.NextResult)) { }
                 return Result;
             }
         }
@@ -62,7 +62,7 @@ namespace System.Data.SQLite
         public SQLiteDataReader ExecuteReader()
         {
             SqliteCommand Command = Create();
-            return new SQLiteDataReader(Command, Command.ExecuteReader());
+            return new SQLiteDataReader(Command, SQLiteException.Raise(Command.ExecuteReader));
         }
 
         public void Dispose()

@@ -103,7 +103,7 @@ namespace System.Data.SQLite
         private void Check(int Result, string What)
         {
             if (Result != raw.SQLITE_OK)
-                throw new SqliteException(string.Format("SQLite {0} failed: {1}", What, raw.sqlite3_errmsg(Inner.Handle).utf8_to_string()), Result);
+                throw new SQLiteException(string.Format("SQLite {0} failed: {1}", What, raw.sqlite3_errmsg(Inner.Handle).utf8_to_string()));
         }
 
         public void Open()
@@ -114,7 +114,7 @@ namespace System.Data.SQLite
             if (Inner != null)
                 Inner.Dispose();
             Inner = new SqliteConnection(Builder.ConnectionString);
-            Inner.Open();
+            SQLiteException.Raise(() => { Inner.Open(); return true; });
 
             // The key goes to the native handle before anything reads the file.
             if (!string.IsNullOrEmpty(Password))

@@ -22,7 +22,7 @@ namespace System.Data.SQLite
             this.Inner = Inner;
         }
 
-        public bool Read() { return Inner.Read(); }
+        public bool Read() { return SQLiteException.Raise(Inner.Read); }
 
         public bool HasRows { get { return Inner.HasRows; } }
 

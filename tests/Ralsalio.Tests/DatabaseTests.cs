@@ -41,7 +41,7 @@ namespace Ralsalio.Tests
         }
 
         [Fact]
-        public void EncryptedDatabase_ValidatesToVersion3_AndOpensOnlyWithItsKey()
+        public void EncryptedDatabase_ValidatesToVersion3_AndOpensOnlyWithItsKey_UserSettingsReportAWrongKey()
         {
             string File = Path.Combine(TestEnv.NewFolder("db"), "Ralsalio.db");
             var Database = new RalsalioDatabase(File, ProtectedKey("right-key"));
@@ -60,6 +60,7 @@ namespace Ralsalio.Tests
             Assert.NotEqual("SQLite format 3\0", Encoding.ASCII.GetString(Header));
             Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(File, null).UserVersion());
             Assert.ThrowsAny<Exception>(() => new RalsalioDatabase(File, ProtectedKey("wrong-key")).UserVersion());
+            Assert.Equal(SettingsErrorCode.DatabaseError, UserSettings.Load(new RalsalioDatabase(File, ProtectedKey("wrong-key"))));
             Assert.Equal(3, new RalsalioDatabase(File, ProtectedKey("right-key")).UserVersion());
         }
 

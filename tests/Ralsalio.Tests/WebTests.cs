@@ -453,7 +453,7 @@ namespace Ralsalio.Tests
 
         /*************************************************************************/
         [Fact]
-        public void ZendeskWorkflow_PreparesTheHelpDesk_AndTicketsAreFiled()
+        public void ZendeskWorkflow_PreparesTheHelpDesk_TicketsAreFiled_AndRequestersFoundAndRemoved()
         {
             var Database = NewDatabase();
             var Zendesk = new RalsalioZendesk(null);
@@ -462,7 +462,7 @@ namespace Ralsalio.Tests
             UserSettings.Load(Database);
             Assert.Equal(Server.Site, UserSettings.ZendeskSettings.Site);
 
-            var Request = new Request { Subject = "Card problem", Description = "Wrong phone", ApiCategory = Zendesk.ApiCategoryMatching("card"),
+            var Request = new Request { Anonymous = false, Name = "Ann", Email = "ann@example.com", Subject = "Card problem", Description = "Wrong phone", ApiCategory = Zendesk.ApiCategoryMatching("card"),
                 RalsalioProduct = Zendesk.RalsalioProductMatching("plus"), RalsalioVersion = Zendesk.RalsalioPlusVersionMatching("0.1.0") };
             Base Card = CardUtil.FirstCardFromString(Service.GetPreview("BIZ1", ImageQuality.M));
             int? Report = Zendesk.ReportCard(Card, Request, AppSource.Plus);
@@ -473,6 +473,12 @@ namespace Ralsalio.Tests
             Assert.NotNull(Crash);
             Assert.Equal(201, (int)Server.HelpDeskTickets[Report.Value]["group_id"]);
             Assert.Contains("api_source_outlook", Server.HelpDeskTickets[Crash.Value]["tags"].Select(Tag => (string)Tag));
+
+            // the requester is found by address and removed; an unknown address gives null
+            Assert.NotNull(Zendesk.User("ann@example.com"));
+            Assert.True(Zendesk.DeleteUser("ann@example.com"));
+            Assert.Null(Zendesk.User("ann@example.com"));
+            Assert.Null(Zendesk.DeleteUser("nobody@example.com"));
         }
 
         [Fact]

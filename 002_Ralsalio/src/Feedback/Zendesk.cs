@@ -121,9 +121,6 @@ namespace Ralsalio.Feedback
 
             var Request = new RestRequest(Path, Method);
 
-            // The parameter list is cleared before the Accept header is added, so the header is
-            // the only parameter sent.
-            Request.Parameters.Clear();
             Request.AddHeader("Accept", "application/json");
 
             var Response = Client.Execute(Request);
