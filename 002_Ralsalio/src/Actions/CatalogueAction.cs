@@ -228,7 +228,11 @@ namespace Ralsalio.Actions
                     AddCards(Index);
                     DeleteCards();
 
-                    //  Remove Source from Collection
+                    //  Remove Source from Collection, unless the threshold stopped this batch;
+                    //  cards left only because their row already exists go with it
+                    if (Processed >= Env.CatalogueCountThreshold)
+                        break;
+                    Cards.Clear();
                     Sources.Remove(CurrentSource);
                 }
                 catch (Exception Xception)
@@ -339,8 +343,8 @@ namespace Ralsalio.Actions
                 {
                     Scanned Latest = SourceIndex.Card(Item.Source, Item.Reference, Item.ShortCode, Item.CardId);
                     int AlreadyExists = Database.ScannedExists(Item.Source, Item.Reference, Item.ShortCode, Item.CardId);
-                    // A row that already exists is left in this.Cards and not counted, so it stays
-                    // pending for this source.
+                    // A row that already exists is left in this.Cards and not counted; Catalogue
+                    // drops it when this source's batch ends.
                     if (AlreadyExists > 0)
                     {
                         Log.Warn(string.Format("Card '{2} | {3}' already exists in database for Source/Reference: {0}/{1}", Item.Source, Item.Reference, Item.ShortCode, Item.CardId));
