@@ -93,12 +93,12 @@ namespace Ralsalio.Actions
 					IList<JObject> Decks = JsonUtil.ToPreviewDeck(PreviewDeck);
 					foreach (JObject Deck in Decks)
 					{
-						// This parses the whole reply, not the current deck, and uses it only for
-						// the null check; the card that gets added comes from Deck.
-						Card.Base CardLink = Card.Base.JsonToCard(Json);
+						// This parses the current deck once and adds the card only when it
+						// could be parsed.
+						Card.Base CardLink = Card.Base.JsonToCard(Deck);
 						if (CardLink != null)
 						{
-							Result.Add(Card.Base.JsonToCard(Deck));
+							Result.Add(CardLink);
 						}
 					}
 
