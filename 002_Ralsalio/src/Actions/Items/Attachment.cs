@@ -217,11 +217,11 @@ namespace Ralsalio.Actions.Items
 
                 int rcFolder = Attachment.Folder == null ? 0 : Attachment.Folder.GetHashCode();
                 int rcEntryId = Attachment.EntryId == null ? 0 : Attachment.EntryId.GetHashCode();
-                int rcShortCode = Attachment.ShortCode == null ? 0 : Attachment.ShortCode.GetHashCode();
+                int rcFileName = Attachment.FileName == null ? 0 : Attachment.FileName.GetHashCode();
 
                 return rcFolder ^
                     rcEntryId ^
-                    rcShortCode;
+                    rcFileName;
             }
         }
 
@@ -271,7 +271,7 @@ namespace Ralsalio.Actions.Items
 
                 int rcFolder = Attachment.Folder == null ? 0 : Attachment.Folder.GetHashCode();
                 int rcEntryId = Attachment.EntryId == null ? 0 : Attachment.EntryId.GetHashCode();
-                int rcShortCode = Attachment.ShortCode == null ? 0 : Attachment.ShortCode.GetHashCode();
+                int rcFileName = Attachment.FileName == null ? 0 : Attachment.FileName.GetHashCode();
 
                 int rcCreated = Attachment.Created.GetHashCode();
 
@@ -283,7 +283,7 @@ namespace Ralsalio.Actions.Items
 
                 return rcFolder ^
                     rcEntryId ^
-                    rcShortCode ^
+                    rcFileName ^
                     rcCreated ^ rcUpdated ^
                     rcJsonCreated ^ rcUserVersion;
             }
