@@ -241,22 +241,11 @@ namespace Ralsalio.Actions.Items
                 if (Object.ReferenceEquals(Contact, null))
                     return 0;
 
-                int rcFolder = Contact.Folder == null ? 0 : Contact.Folder.GetHashCode();
-                int rcEntryId = Contact.EntryId == null ? 0 : Contact.EntryId.GetHashCode();
                 int rcShortCode = Contact.ShortCode == null ? 0 : Contact.ShortCode.GetHashCode();
                 int rcCardId = Contact.CardId == null ? 0 : Contact.CardId.GetHashCode();
 
-                int rcCreated = Contact.Created.GetHashCode();
-                int rcUpdated = Contact.Updated.GetHashCode();
-
-                int rcUserVersion = Contact.UserVersion.GetHashCode();
-
-                return rcFolder ^
-                    rcEntryId ^
-                    rcShortCode ^
-                    rcCardId ^
-                    rcCreated ^ rcUpdated ^
-                    rcUserVersion;
+                return rcShortCode ^
+                    rcCardId;
             }
         }
     }
