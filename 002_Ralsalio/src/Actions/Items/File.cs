@@ -170,8 +170,8 @@ namespace Ralsalio.Actions.Items
         public class CompareWithoutAction : IEqualityComparer<File>
         {
             /// <summary>
-            /// This compares ShortCode, CardId, JsonCreated and UserVersion, while GetHashCode
-            /// below hashes FileName, Created, Updated, JsonCreated and UserVersion.
+            /// This compares ShortCode, CardId, JsonCreated and UserVersion, the same fields
+            /// GetHashCode below hashes.
             /// </summary>
             public bool Equals(File Left, File Right)
             {
@@ -191,22 +191,20 @@ namespace Ralsalio.Actions.Items
             }
 
             /// <summary>
-            /// Hashes FileName and both timestamps, which this comparer's Equals does not compare.
+            /// Hashes the same four fields this comparer's Equals compares.
             /// </summary>
             public int GetHashCode(File File)
             {
                 if (ReferenceEquals(File, null))
                     return 0;
 
-                int hashShortCode = File.FileName == null ? 0 : File.FileName.GetHashCode();
-                int hashCreated = File.Created.GetHashCode();
-                int hashUpdated = File.Updated.GetHashCode();
+                int hashShortCode = File.ShortCode == null ? 0 : File.ShortCode.GetHashCode();
+                int hashCardId = File.CardId == null ? 0 : File.CardId.GetHashCode();
                 int hashJsonCreated = File.JsonCreated.GetHashCode();
                 int hashUserVersion = File.UserVersion.GetHashCode();
 
                 return hashShortCode ^
-                    hashCreated ^
-                    hashUpdated ^
+                    hashCardId ^
                     hashJsonCreated ^
                     hashUserVersion;
             }
