@@ -172,7 +172,10 @@ namespace Ralsalio.Actions
 
             // The earlier error is cleared before verifying again so a remaining failure comes
             // from the new attempt.
-            Base.CardEx.Exception = null;
+            if (Base.CardEx != null)
+            {
+                Base.CardEx.Exception = null;
+            }
             Base.Verify(Database);
         }
 
