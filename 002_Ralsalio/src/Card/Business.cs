@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -429,7 +430,7 @@ namespace Ralsalio.Card
 			object ImageQualityJson = null;
 			// Parses the schema version as a number, so a version such as "1.10" compares as 1.1
 			// and falls below 1.4.
-			double SchemaVersion = double.Parse( this.Audit.SchemaVersion );
+			double SchemaVersion = double.Parse( this.Audit.SchemaVersion, CultureInfo.InvariantCulture );
 			if ( ImageQuality != null )
 			{
 				ImageQualityJson = ( (Ralsalio.Web.ImageQuality) ImageQuality ).ToString().ToLower();
