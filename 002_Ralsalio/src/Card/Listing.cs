@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using Ralsalio.Card.Items;
@@ -219,7 +220,7 @@ namespace Ralsalio.Card
         protected override JObject ToJsonObject()
         {
             object _image_quality = null;
-            double _schema_version = double.Parse(Audit.SchemaVersion);
+            double _schema_version = double.Parse(Audit.SchemaVersion, CultureInfo.InvariantCulture);
             if (ImageQuality.HasValue)
             {
                 _image_quality = ImageQuality.Value.ToString().ToLower();
