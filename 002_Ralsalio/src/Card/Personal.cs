@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Lucene.Net.Documents;
@@ -163,9 +164,9 @@ namespace Ralsalio.Card
 		{
 			object ImageQuality = null;
 			// Audit.SchemaVersion must parse as a double, or this throws before any JSON is built.
-			// double.Parse uses the current culture, so a value like "1.4" depends on the culture
-			// using '.' as its decimal separator.
-			double SchemaVersion = double.Parse(Audit.SchemaVersion);
+			// double.Parse uses the invariant culture, so a value like "1.4" always reads with '.'
+			// as its decimal separator.
+			double SchemaVersion = double.Parse(Audit.SchemaVersion, CultureInfo.InvariantCulture);
 			if (this.ImageQuality != null)
 			{
 				ImageQuality = this.ImageQuality.Value.ToString().ToLower();
