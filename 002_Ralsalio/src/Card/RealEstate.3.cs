@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Ralsalio.Card.Items;
 using Ralsalio.Web;
@@ -21,11 +22,11 @@ namespace Ralsalio.Card
             // This stays null when the card has no image quality, so Card.ImageQuality is emitted
             // as null rather than left out.
             object imageQuality = null;
-            // Audit.SchemaVersion is parsed with the current culture, so a value like "1.4" only
-            // parses as one point four where the decimal separator is a dot. The parsed number
+            // Audit.SchemaVersion is parsed with the invariant culture, so a value like "1.4"
+            // parses as one point four whatever the machine's culture. The parsed number
             // only chooses the image-quality format; the document itself carries
             // Audit.SchemaVersion as the original string.
-            var schemaVersion = Double.Parse(Audit.SchemaVersion);
+            var schemaVersion = Double.Parse(Audit.SchemaVersion, CultureInfo.InvariantCulture);
             if (ImageQuality != null)
             {
                 // From schema 1.4 onward the quality goes out as the lower-cased enum name, e.g. a
