@@ -116,6 +116,13 @@ namespace Ralsalio.Card
 
             CardGroup = Document.Get("CardGroup");
 
+            var CardVersionField = Document.Get("CardVersion");
+            if (CardVersionField != null)
+                CardVersion = int.Parse(CardVersionField);
+            var CardTypeField = Document.Get("CardType");
+            if (CardTypeField != null)
+                CardType = (CardType)int.Parse(CardTypeField);
+
             // A missing field gives null.
             Related = (Document.Get("Related") as string);
             Ads = (Document.Get("Ads") as string);
