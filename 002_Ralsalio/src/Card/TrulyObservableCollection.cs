@@ -23,13 +23,32 @@ namespace Ralsalio.Card
         public TrulyObservableCollection(IList<T> Collection)
             : base(Collection)
         {
+            foreach (Object item in this.Items) {
+                if (item is INotifyPropertyChanged) {
+                    (item as INotifyPropertyChanged).PropertyChanged += Item_PropertyChanged;
+                }
+            }
             this.CollectionChanged += new NotifyCollectionChangedEventHandler(TrulyObservableCollection_CollectionChanged);
         }
 
         public TrulyObservableCollection(IEnumerable<T> Collection)
             : base(Collection)
         {
+            foreach (Object item in this.Items) {
+                if (item is INotifyPropertyChanged) {
+                    (item as INotifyPropertyChanged).PropertyChanged += Item_PropertyChanged;
+                }
+            }
             this.CollectionChanged += new NotifyCollectionChangedEventHandler(TrulyObservableCollection_CollectionChanged);
+        }
+
+        protected override void ClearItems() {
+            foreach (Object item in this.Items) {
+                if (item is INotifyPropertyChanged) {
+                    (item as INotifyPropertyChanged).PropertyChanged -= Item_PropertyChanged;
+                }
+            }
+            base.ClearItems();
         }
 
         private void TrulyObservableCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
