@@ -454,12 +454,23 @@ namespace Ralsalio {
 		}
 
 		/*************************************************************************/
+		private static bool StartsWithHost(string Url, string Prefix) {
+			if (!Url.StartsWith(Prefix)) {
+				return false;
+			}
+			if (Prefix.EndsWith("/") || Url.Length == Prefix.Length) {
+				return true;
+			}
+			return "/?#".IndexOf(Url[Prefix.Length]) >= 0;
+		}
+
+		/*************************************************************************/
 		public static void NavigateUrl(string Url) {
 			// Checks the scheme first, then the host prefix.
 			if (!Url.StartsWith("http:") && !Url.StartsWith("https://")) {
 				throw new System.ServiceModel.ProtocolException("Only http: or https: is supported");
 			}
-			else if (!Url.StartsWith(string.Format("http://{0}", Env.RalsalioDomain)) && !Url.StartsWith(string.Format("https://{0}", Env.RalsalioDomain)) && !Url.StartsWith(ZendeskSettings.ZendeskDomain)) {
+			else if (!StartsWithHost(Url, string.Format("http://{0}", Env.RalsalioDomain)) && !StartsWithHost(Url, string.Format("https://{0}", Env.RalsalioDomain)) && !StartsWithHost(Url, ZendeskSettings.ZendeskDomain)) {
 				throw new System.UriFormatException(string.Format("Allowed prefixes for direct navigation are '{0}' and '{1}'", Env.RalsalioDomain, ZendeskSettings.ZendeskDomain));
 			}
 			else {
