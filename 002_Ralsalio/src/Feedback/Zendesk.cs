@@ -423,7 +423,7 @@ namespace Ralsalio.Feedback
 
         /// <summary>
         /// Returns the id of the first user the search finds, or null if there is none. The email
-        /// is placed in the query string without escaping.
+        /// is escaped before it is placed in the query string.
         /// </summary>
         public Int32? User(String Email)
         {
@@ -432,7 +432,7 @@ namespace Ralsalio.Feedback
                 throw new ArgumentNullException("Email");
             }
 
-            JObject Json = JsonFrom(String.Format("/api/v2/users/search.json?query={0}", Email), Method.GET);
+            JObject Json = JsonFrom(String.Format("/api/v2/users/search.json?query={0}", Uri.EscapeDataString(Email)), Method.GET);
             
             var Users = Json.SelectToken("users");
 
