@@ -177,11 +177,12 @@ namespace Ralsalio {
         }
 
         public static BitmapFrame Pad(ImageSource Source, double Width, double Height, System.Windows.Media.Brush BackgroundBrush) {
-            // Each axis is scaled on its own test. For example, a 400x300 source padded to 200x200
-            // gives a 266.7x150 image rectangle. A source that fits on an axis fills that axis of
-            // the canvas.
-            double imageWidth = (Source.Height > Height) ? Source.Width * (Height / Source.Height) : Width;
-            double imageHeight = (Source.Width > Width) ? Source.Height * (Width / Source.Width) : Height;
+            // Each axis is tested on its own and scaled by the smaller canvas ratio. For example, a
+            // 400x300 source padded to 200x200 gives a 200x150 image rectangle. A source that fits on
+            // an axis fills that axis of the canvas.
+            double scale = Math.Min(Width / Source.Width, Height / Source.Height);
+            double imageWidth = (Source.Height > Height) ? Source.Width * scale : Width;
+            double imageHeight = (Source.Width > Width) ? Source.Height * scale : Height;
 
             var outline = new Rect(0, 0, Width, Height);
             // Centres the image rectangle on the background canvas.
@@ -220,6 +221,7 @@ namespace Ralsalio {
         public static BitmapImage PngBitmapToImage(Bitmap Bitmap) {
             using (MemoryStream memory = new MemoryStream()) {
                 Bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
+                memory.Position = 0;
                 return StreamToImage(memory);
             }
         }
