@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Security;
 using System.Linq;
+using System.Globalization;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -238,7 +239,7 @@ namespace Ralsalio
         {
             string Result = JsonEmptyString (JsonToken, Selector);
             double I;
-            if (double.TryParse (Result, out I)) {
+            if (double.TryParse (Result, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out I)) {
                 return I;
             }
             return DefaultValue;
