@@ -256,8 +256,8 @@ namespace Ralsalio
             }
             finally
             {
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
@@ -358,8 +358,8 @@ namespace Ralsalio
                     Searcher.Dispose();
                 }
 
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
@@ -441,8 +441,8 @@ namespace Ralsalio
 		            Searcher.Dispose();
 	            }
 
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
@@ -536,8 +536,8 @@ namespace Ralsalio
                     Searcher.Dispose();
                 }
 
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
@@ -607,8 +607,8 @@ namespace Ralsalio
             }
             finally
             {
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
@@ -648,8 +648,8 @@ namespace Ralsalio
             }
             finally
             {
-                // Close the reader if not in transaction
-                if (Writer == null && Reader != null)
+                // Close the reader, including one taken from the writer
+                if (Reader != null)
                 {
                     Reader.Flush();
                     Reader.Close();
