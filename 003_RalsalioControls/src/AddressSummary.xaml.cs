@@ -118,11 +118,8 @@ namespace Ralsalio.Controls
 
         public void DecreaseZoom()
         {
-            System.Windows.FrameworkElement root = WpfUtil.GetRoot(ZoomControl);
-            // Position of the content's top-left in root coordinates; half the content size is
-            // added to zoom about its centre.
-            System.Windows.Point ptZoomControlCenter = ZoomContent.TransformToAncestor(root).Transform(new System.Windows.Point(0, 0));
-            System.Windows.Point ptCenter = new System.Windows.Point(ptZoomControlCenter.X + (ZoomContent.ActualWidth / 2), ptZoomControlCenter.Y + (ZoomContent.ActualHeight / 2));
+            // Half the content size, in content coordinates, to zoom about its centre.
+            System.Windows.Point ptCenter = new System.Windows.Point(ZoomContent.ActualWidth / 2, ZoomContent.ActualHeight / 2);
             // Each step changes ContentScale by a fixed 0.1, e.g. 1.0 becomes 0.9; any lower bound
             // is left to ZoomAndPanControl.
             ZoomControl.ZoomAboutPoint(ZoomControl.ContentScale - 0.1, ptCenter);
@@ -131,9 +128,7 @@ namespace Ralsalio.Controls
 
         public void IncreaseZoom()
         {
-            System.Windows.FrameworkElement root = WpfUtil.GetRoot(ZoomControl);
-            System.Windows.Point ptZoomControlCenter = ZoomContent.TransformToAncestor(root).Transform(new System.Windows.Point(0, 0));
-            System.Windows.Point ptCenter = new System.Windows.Point(ptZoomControlCenter.X + (ZoomContent.ActualWidth / 2), ptZoomControlCenter.Y + (ZoomContent.ActualHeight / 2));
+            System.Windows.Point ptCenter = new System.Windows.Point(ZoomContent.ActualWidth / 2, ZoomContent.ActualHeight / 2);
             ZoomControl.ZoomAboutPoint(ZoomControl.ContentScale + 0.1, ptCenter);
             Zoomable.ZoomMode = ZoomMode.Custom;
         }
