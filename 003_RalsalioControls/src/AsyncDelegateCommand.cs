@@ -11,7 +11,7 @@ namespace Ralsalio.Controls
     public class AsyncDelegateCommand<T> : ICommand
     {
         private Func<bool> _canExecute;
-        private BackgroundWorker _worker = new BackgroundWorker();
+        private BackgroundWorker _worker = new BackgroundWorker { WorkerSupportsCancellation = true };
 
         public AsyncDelegateCommand(Action<T> action, Func<bool> canExecute = null, Action<object> completed = null, Action<Exception> error = null)
         {
