@@ -95,13 +95,33 @@ namespace Ralsalio.Controls
             DetailsScrollViewer.Zoom = InformationScrollViewer.Zoom;
         }
         
+        private List<Block> originalInformationBlocks;
+        private List<Block> originalDetailsBlocks;
+        private List<Inline> originalContactInlines;
+
         /// <summary>
-        /// Removed blocks and inlines are never put back, so they stay hidden for any later card
-        /// shown in this control. The short description is dropped when blank or whitespace; the
+        /// Removed blocks and inlines are put back before each tidy, so every card starts from the
+        /// full layout. The short description is dropped when blank or whitespace; the
         /// other fields are dropped only when null or empty.
         /// </summary>
         void Tidy()
         {
+            if (originalInformationBlocks == null)
+            {
+                originalInformationBlocks = InformationFlowDocument.Blocks.ToList();
+                originalDetailsBlocks = DetailsFlowDocument.Blocks.ToList();
+                originalContactInlines = ContactDetails.Inlines.ToList();
+            }
+            else
+            {
+                InformationFlowDocument.Blocks.Clear();
+                InformationFlowDocument.Blocks.AddRange(originalInformationBlocks);
+                DetailsFlowDocument.Blocks.Clear();
+                DetailsFlowDocument.Blocks.AddRange(originalDetailsBlocks);
+                ContactDetails.Inlines.Clear();
+                ContactDetails.Inlines.AddRange(originalContactInlines);
+            }
+
             // Quick fix to gut empty fields.
             if (this.DataContext is CardViewModel)
             {
