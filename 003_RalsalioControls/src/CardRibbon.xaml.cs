@@ -196,7 +196,7 @@ namespace Ralsalio.Controls
         {
             ContentControl RatingsStar = (ContentControl)sender;
 
-            if (CardControlViewModel.Card != null && CardControlViewModel.Card.Meta != null && RatingsStar != null && RatingsStar.Tag != null)
+            if (CardControlViewModel != null && CardControlViewModel.Card != null && CardControlViewModel.Card.Meta != null && RatingsStar != null && RatingsStar.Tag != null)
             {
                 int convertedTag = 0;
                 // TryParse guards the comparison, but the else branch still converts a Tag that
@@ -211,10 +211,10 @@ namespace Ralsalio.Controls
                 {
                     CardControlViewModel.Card.Meta.Rating = Convert.ToInt16(RatingsStar.Tag);
                 }
-            }
 
-            // Saves even when the guard above skipped the update, and throws if Card is null.
-            CardControlViewModel.Card.SaveMeta(SqlUtil.SharedDatabase);
+                // Saves only when the guard above allowed the update.
+                CardControlViewModel.Card.SaveMeta(SqlUtil.SharedDatabase);
+            }
             
         }
         #endregion
