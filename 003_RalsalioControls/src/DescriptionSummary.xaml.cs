@@ -13,6 +13,7 @@ namespace Ralsalio.Controls
     public partial class DescriptionSummary : UserControl, IDynamicControl, IZoomable
     {
         private CardViewModel CardViewModel { get; set; }
+        private readonly System.Collections.Generic.List<System.Windows.Documents.Block> originalBlocks;
 
         public bool Dirty { get { return false; } }
 
@@ -25,12 +26,15 @@ namespace Ralsalio.Controls
         public DescriptionSummary()
         {
             InitializeComponent();
+            originalBlocks = new System.Collections.Generic.List<System.Windows.Documents.Block>(InformationFlowDocument.Blocks);
             ZoomFit();
         }
 
         private void Tidy()
         {
             // Runs only once a card is present; without one, both paragraphs stay in the document.
+            InformationFlowDocument.Blocks.Clear();
+            InformationFlowDocument.Blocks.AddRange(originalBlocks);
             if (CardViewModel == null || CardViewModel.Card == null)
                 return;
 
@@ -39,8 +43,8 @@ namespace Ralsalio.Controls
                 // Real-estate cards show the property title instead of the short description, and
                 // drop the title too when it is empty.
                 case CardType.RealEstate:
-                    // Blocks removed here are not put back, so a later data context cannot show a
-                    // paragraph an earlier one removed.
+                    // Blocks removed here are put back at the start of the next Tidy, so a later
+                    // data context can show a paragraph an earlier one removed.
                     InformationFlowDocument.Blocks.Remove(DescriptionShort);
                     // The cast assumes a card of type RealEstate is a RealEstate instance;
                     // otherwise realEstate is null on the next line.
