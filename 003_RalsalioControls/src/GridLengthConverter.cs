@@ -40,17 +40,17 @@ namespace Ralsalio.Controls
         {
             if (value == null)
             {
-                return -1;
+                return -1.0;
             }
             GridLength gridLength = (GridLength)value;
             if (gridLength.GridUnitType == GridUnitType.Star)
             {
-                return -1;
+                return -1.0;
             }
             GridLength autoLength = ((GridLength)value);
             if (autoLength.IsAuto)
             {
-                return -2;
+                return -2.0;
             }
             return ((GridLength)value).Value;
         }
