@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using Ralsalio.Card;
 
 namespace Ralsalio.Controls
@@ -11,16 +13,20 @@ namespace Ralsalio.Controls
     {
         private CardViewModel CardViewModel { get; set; }
         public bool Replacement { get; set; }
+        private readonly List<Inline> priceHeadingInlines;
+        private readonly List<Inline> priceInlines;
 
         public InfoCondensed()
         {
             InitializeComponent();
             Replacement = false;
+            priceHeadingInlines = new List<Inline>(PriceHeading.Inlines);
+            priceInlines = new List<Inline>(Price.Inlines);
         }
 
         /// <summary>
         /// Each Exact or Maximum price drops the heading colon and the separate value run. Only a
-        /// Negotiable price keeps the negotiable text. Removed inlines are not restored, so running
+        /// Negotiable price keeps the negotiable text. The original inlines are restored first, so running
         /// it twice on the same card has no further effect.
         /// </summary>
         public void Tidy()
@@ -28,6 +34,10 @@ namespace Ralsalio.Controls
             if ((CardViewModel != null) && (CardViewModel.Card is Info))
             {
                 Info info = CardViewModel.Card as Info;
+                PriceHeading.Inlines.Clear();
+                PriceHeading.Inlines.AddRange(priceHeadingInlines);
+                Price.Inlines.Clear();
+                Price.Inlines.AddRange(priceInlines);
                 if ((info.PriceType == InfoPriceType.Exact) || (info.PriceType == InfoPriceType.Maximum))
                 {
                     PriceHeading.Inlines.Remove(PriceColon);
