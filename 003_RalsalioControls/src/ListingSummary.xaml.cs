@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ralsalio.Card;
@@ -34,8 +35,15 @@ namespace Ralsalio.Controls
         public ListingSummary()
         {
             InitializeComponent();
+            this.originalDetailsBlocks = new List<Block>(this.DetailsFlowDocument.Blocks);
+            this.originalInformationBlocks = new List<Block>(this.InformationFlowDocument.Blocks);
+            this.originalContactInlines = new List<Inline>(this.ContactDetails.Inlines);
             ZoomFit();
         }
+
+        private readonly List<Block> originalDetailsBlocks;
+        private readonly List<Block> originalInformationBlocks;
+        private readonly List<Inline> originalContactInlines;
 
         #endregion
 
@@ -84,8 +92,8 @@ namespace Ralsalio.Controls
         #region Implementation
 
         /// <summary>
-        /// Removed blocks and inlines are never put back here, so a part hidden for one card stays
-        /// hidden after DataContext changes to a card that has that value. Calling this again is
+        /// Blocks and inlines removed for an earlier card are put back first, so a card shows every
+        /// part that has a value. Calling this again is
         /// harmless, because removing an element that is already gone only returns false.
         /// </summary>
         private void Tidy()
@@ -98,6 +106,13 @@ namespace Ralsalio.Controls
 
                 if (listing == null)
                     return;
+
+                this.DetailsFlowDocument.Blocks.Clear();
+                this.DetailsFlowDocument.Blocks.AddRange(this.originalDetailsBlocks);
+                this.InformationFlowDocument.Blocks.Clear();
+                this.InformationFlowDocument.Blocks.AddRange(this.originalInformationBlocks);
+                this.ContactDetails.Inlines.Clear();
+                this.ContactDetails.Inlines.AddRange(this.originalContactInlines);
 
                 //
                 // Hide the Slogan inline if its empty
