@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 
 namespace Ralsalio.Controls
 {
@@ -10,12 +12,21 @@ namespace Ralsalio.Controls
             InitializeComponent();
         }
 
+        private List<TableRow> allRows;
+
         /// <summary>
         /// Hides the table row of every day whose hours are null or empty; does nothing without a
         /// card or a typed OperatingHours value.
         /// </summary>
         private void Tidy()
         {
+            if (allRows == null) allRows = new List<TableRow>(Week.Rows);
+            else
+            {
+                Week.Rows.Clear();
+                foreach (var row in allRows) Week.Rows.Add(row);
+            }
+
             if (DataContext is CardViewModel)
             {
                 var cardview = DataContext as CardViewModel;
@@ -37,8 +48,8 @@ namespace Ralsalio.Controls
                         return;
                     }
 
-                    // Removal only ever shrinks the Week group; rows removed here are not added
-                    // back by this control.
+                    // Removal only ever shrinks the Week group; rows removed here are added
+                    // back at the start of the next tidy.
                     if (string.IsNullOrEmpty(oh.Monday)) Week.Rows.Remove(Monday);
                     if (string.IsNullOrEmpty(oh.Tuesday)) Week.Rows.Remove(Tuesday);
                     if (string.IsNullOrEmpty(oh.Wednesday)) Week.Rows.Remove(Wednesday);
