@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using Ralsalio.Card;
 using Ralsalio.Card.Items;
@@ -34,6 +36,7 @@ namespace Ralsalio.Controls
             set { InformationScrollViewer.MinZoom = value; }
         }
         public ZoomMode ZoomMode { get; set; }
+        private readonly List<TableRow> allRows;
         /// <summary>
         /// Fit is offered only while the view is in Actual mode; ZoomFit switches back to Fit.
         /// </summary>
@@ -45,16 +48,20 @@ namespace Ralsalio.Controls
         public OperatingHoursSummary()
         {
             InitializeComponent();
+            allRows = new List<TableRow>(Week.Rows);
             // The control starts in Fit mode, so CanZoomFit is false until the user zooms in or
             // out.
             ZoomFit();
         }
         /// <summary>
-        /// Removes the row of each weekday with a null or empty hours string. Removal is one-way:
-        /// rows dropped for one card are not restored if a later card has hours for that day.
+        /// Removes the row of each weekday with a null or empty hours string. All rows are
+        /// restored first, so rows dropped for one card reappear if a later card has hours for that day.
         /// </summary>
         void Tidy()
         {
+            Week.Rows.Clear();
+            foreach (TableRow row in allRows)
+                Week.Rows.Add(row);
             if (DataContext is CardViewModel)
             {
                 CardViewModel model = DataContext as CardViewModel;
