@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -14,6 +15,8 @@ namespace Ralsalio.Controls
         #region private zoom and pan
         private ZoomAndPanHelper ZoomAndPanHelper;
         #endregion
+        private List<Block> AllBlocks;
+        private List<Inline> AllAgentNameInlines;
         #region public properties
         /// <summary>
         /// The panel is read-only, so it never reports unsaved changes.
@@ -108,9 +111,20 @@ namespace Ralsalio.Controls
         /// </summary>
         private void Tidy()
         {
-            // Blocks are removed from the document rather than hidden, and nothing here adds them
-            // back, so a later DataContext is shown only with the blocks that survived earlier
-            // passes.
+            // Blocks are removed from the document rather than hidden; the full set is put back
+            // at the start of each pass, so every DataContext starts from all blocks.
+            if (AllBlocks == null)
+            {
+                AllBlocks = new List<Block>(Details.Blocks);
+                AllAgentNameInlines = new List<Inline>(AgentName.Inlines);
+            }
+            else
+            {
+                Details.Blocks.Clear();
+                Details.Blocks.AddRange(AllBlocks);
+                AgentName.Inlines.Clear();
+                AgentName.Inlines.AddRange(AllAgentNameInlines);
+            }
             if (DataContext is RealEstate)
             {
                 RealEstate realestate = DataContext as RealEstate;
