@@ -76,10 +76,14 @@ namespace Ralsalio.Controls
 
                     // The row index is read from this expander's own Grid.Row, which defaults to
                     // 0, even when the grid found is a more distant ancestor.
+                    var previousRow = RowDefinition;
                     RowDefinition = Grid.RowDefinitions[Grid.GetRow(this)];
                     // The measured height is stored as an absolute pixel value, so a star or Auto
                     // row becomes fixed once this runs.
-                    OriginalHeight = new GridLength(RowDefinition.ActualHeight);
+                    if (this.IsExpanded || RowDefinition != previousRow)
+                    {
+                        OriginalHeight = new GridLength(RowDefinition.ActualHeight);
+                    }
                 }
             }
 
