@@ -308,6 +308,12 @@ namespace Ralsalio.Outlook
                 Changed += ",NickName";
             }
 
+            PhysicalAddressEntry businessAddress;
+            if (!Contact.PhysicalAddresses.TryGetValue(PhysicalAddressKey.Business, out businessAddress))
+            {
+                Contact.PhysicalAddresses[PhysicalAddressKey.Business] = new PhysicalAddressEntry();
+            }
+
             // When a second address line exists, Street is stored as both lines joined by one
             // space. For example, "12 High St" and "Unit 4" become "12 High St Unit 4".
             if (!string.IsNullOrEmpty(Listing.Address.Address2))
@@ -353,19 +359,19 @@ namespace Ralsalio.Outlook
                 Changed += ",CountryOrRegion";
             }
 
-            if (Listing.Phone1.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone])
+            if (Listing.Phone1.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = Listing.Phone1.Number;
                 Changed += ",BusinessPhone";
             }
 
-            if (Listing.Phone2.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone2])
+            if (Listing.Phone2.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessPhone2))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone2] = Listing.Phone2.Number;
                 Changed += ",BusinessPhone2";
             }
 
-            if (Listing.Fax.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessFax])
+            if (Listing.Fax.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessFax))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessFax] = Listing.Fax.Number;
                 Changed += ",BusinessFax";
@@ -499,6 +505,12 @@ namespace Ralsalio.Outlook
 
             // The business schema does not compare the street, so only city, state, postcode and
             // country are kept in line for these cards.
+            PhysicalAddressEntry businessAddress;
+            if (!Contact.PhysicalAddresses.TryGetValue(PhysicalAddressKey.Business, out businessAddress))
+            {
+                Contact.PhysicalAddresses[PhysicalAddressKey.Business] = new PhysicalAddressEntry();
+            }
+
             if (Business.Address.City != Contact.PhysicalAddresses[PhysicalAddressKey.Business].City)
             {
                 Contact.PhysicalAddresses[PhysicalAddressKey.Business].City = Business.Address.City;
@@ -523,103 +535,103 @@ namespace Ralsalio.Outlook
                 Changed += ",CountryOrRegion";
             }
 
-            if (Business.Phone1.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone])
+            if (Business.Phone1.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = Business.Phone1.Number;
                 Changed += ",BusinessPhone";
             }
 
-            if (Business.Phone2.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone2])
+            if (Business.Phone2.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessPhone2))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone2] = Business.Phone2.Number;
                 Changed += ",BusinessPhone2";
             }
 
-            if (Business.BusinessFax.Number != Contact.PhoneNumbers[PhoneNumberKey.BusinessFax])
+            if (Business.BusinessFax.Number != PhoneOrNull(Contact, PhoneNumberKey.BusinessFax))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.BusinessFax] = Business.BusinessFax.Number;
                 Changed += ",BusinessFax";
             }
 
-            if (Business.Mobile1.Number != Contact.PhoneNumbers[PhoneNumberKey.MobilePhone])
+            if (Business.Mobile1.Number != PhoneOrNull(Contact, PhoneNumberKey.MobilePhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.MobilePhone] = Business.Mobile1.Number;
                 Changed += ",MobilePhone";
             }
 
-            if (Business.HomeFax.Number != Contact.PhoneNumbers[PhoneNumberKey.HomeFax])
+            if (Business.HomeFax.Number != PhoneOrNull(Contact, PhoneNumberKey.HomeFax))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.HomeFax] = Business.HomeFax.Number;
                 Changed += ",HomeFax";
             }
 
-            if (Business.OtherFax.Number != Contact.PhoneNumbers[PhoneNumberKey.OtherFax])
+            if (Business.OtherFax.Number != PhoneOrNull(Contact, PhoneNumberKey.OtherFax))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.OtherFax] = Business.OtherFax.Number;
                 Changed += ",OtherFax";
             }
 
-            if (Business.Callback.Number != Contact.PhoneNumbers[PhoneNumberKey.Callback])
+            if (Business.Callback.Number != PhoneOrNull(Contact, PhoneNumberKey.Callback))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.Callback] = Business.Callback.Number;
                 Changed += ",Callback";
             }
 
-            if (Business.Car.Number != Contact.PhoneNumbers[PhoneNumberKey.CarPhone])
+            if (Business.Car.Number != PhoneOrNull(Contact, PhoneNumberKey.CarPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.CarPhone] = Business.Car.Number;
                 Changed += ",CarPhone";
             }
 
-            if (Business.Home1.Number != Contact.PhoneNumbers[PhoneNumberKey.HomePhone])
+            if (Business.Home1.Number != PhoneOrNull(Contact, PhoneNumberKey.HomePhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.HomePhone] = Business.Home1.Number;
                 Changed += ",HomePhone";
             }
 
-            if (Business.Home2.Number != Contact.PhoneNumbers[PhoneNumberKey.HomePhone2])
+            if (Business.Home2.Number != PhoneOrNull(Contact, PhoneNumberKey.HomePhone2))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.HomePhone2] = Business.Home2.Number;
                 Changed += ",HomePhone2";
             }
 
-            if (Business.Isdn.Number != Contact.PhoneNumbers[PhoneNumberKey.Isdn])
+            if (Business.Isdn.Number != PhoneOrNull(Contact, PhoneNumberKey.Isdn))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.Isdn] = Business.Isdn.Number;
                 Changed += ",Isdn";
             }
 
-            if (Business.OtherPhone.Number != Contact.PhoneNumbers[PhoneNumberKey.OtherTelephone])
+            if (Business.OtherPhone.Number != PhoneOrNull(Contact, PhoneNumberKey.OtherTelephone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.OtherTelephone] = Business.OtherPhone.Number;
                 Changed += ",OtherTelephone";
             }
 
-            if (Business.Pager.Number != Contact.PhoneNumbers[PhoneNumberKey.Pager])
+            if (Business.Pager.Number != PhoneOrNull(Contact, PhoneNumberKey.Pager))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.Pager] = Business.Pager.Number;
                 Changed += ",Pager";
             }
 
-            if (Business.Primary.Number != Contact.PhoneNumbers[PhoneNumberKey.PrimaryPhone])
+            if (Business.Primary.Number != PhoneOrNull(Contact, PhoneNumberKey.PrimaryPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.PrimaryPhone] = Business.Primary.Number;
                 Changed += ",PrimaryPhone";
             }
 
-            if (Business.RadioBand.Number != Contact.PhoneNumbers[PhoneNumberKey.RadioPhone])
+            if (Business.RadioBand.Number != PhoneOrNull(Contact, PhoneNumberKey.RadioPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.RadioPhone] = Business.RadioBand.Number;
                 Changed += ",RadioPhone";
             }
 
-            if (Business.Telex.Number != Contact.PhoneNumbers[PhoneNumberKey.Telex])
+            if (Business.Telex.Number != PhoneOrNull(Contact, PhoneNumberKey.Telex))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.Telex] = Business.Telex.Number;
                 Changed += ",Telex";
             }
 
-            if (Business.Tty.Number != Contact.PhoneNumbers[PhoneNumberKey.TtyTddPhone])
+            if (Business.Tty.Number != PhoneOrNull(Contact, PhoneNumberKey.TtyTddPhone))
             {
                 Contact.PhoneNumbers[PhoneNumberKey.TtyTddPhone] = Business.Tty.Number;
                 Changed += ",TtyTddPhone";
@@ -679,6 +691,12 @@ namespace Ralsalio.Outlook
         private void CompareWithPersonalSchema(Ralsalio.Card.Personal Personal, Contact Contact)
         {
 
+        }
+
+        private static string PhoneOrNull(Contact contact, PhoneNumberKey key)
+        {
+            string number;
+            return contact.PhoneNumbers.TryGetValue(key, out number) ? number : null;
         }
 
         /// <summary>

@@ -227,21 +227,18 @@ namespace Microsoft.Exchange.WebServices.Data
         public object Clone() { return MemberwiseClone(); }
     }
 
-    /// <summary>A contact's addresses; reading a missing key gives a new, empty entry.</summary>
+    /// <summary>A contact's addresses; reading a missing key throws KeyNotFoundException.</summary>
     public class PhysicalAddressDictionary : ICloneable
     {
         internal Dictionary<PhysicalAddressKey, PhysicalAddressEntry> Entries = new Dictionary<PhysicalAddressKey, PhysicalAddressEntry>();
 
         public PhysicalAddressEntry this[PhysicalAddressKey key]
         {
-            get
-            {
-                PhysicalAddressEntry entry;
-                if (!Entries.TryGetValue(key, out entry)) Entries[key] = entry = new PhysicalAddressEntry();
-                return entry;
-            }
+            get { return Entries[key]; }
             set { Entries[key] = value; }
         }
+
+        public bool TryGetValue(PhysicalAddressKey key, out PhysicalAddressEntry entry) { return Entries.TryGetValue(key, out entry); }
 
         public object Clone()
         {
@@ -249,16 +246,18 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
-    /// <summary>A contact's phone numbers; a missing key reads as null.</summary>
+    /// <summary>A contact's phone numbers; reading a missing key throws KeyNotFoundException.</summary>
     public class PhoneNumberDictionary : ICloneable
     {
         internal Dictionary<PhoneNumberKey, string> Entries = new Dictionary<PhoneNumberKey, string>();
 
         public string this[PhoneNumberKey key]
         {
-            get { string number; return Entries.TryGetValue(key, out number) ? number : null; }
+            get { return Entries[key]; }
             set { Entries[key] = value; }
         }
+
+        public bool TryGetValue(PhoneNumberKey key, out string number) { return Entries.TryGetValue(key, out number); }
 
         public object Clone() { return new PhoneNumberDictionary { Entries = new Dictionary<PhoneNumberKey, string>(Entries) }; }
     }
