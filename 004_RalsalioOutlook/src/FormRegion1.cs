@@ -70,7 +70,7 @@ namespace Ralsalio.Outlook
 
         #region on Inspector
         /// <summary>
-        /// Runs on the timer thread each second. The timer is paused during the pass so ticks do
+        /// Runs on the form region's UI thread each second. The timer is paused during the pass so ticks do
         /// not pile up, and re-enabling it restarts the 1000 ms interval.
         /// </summary>
         public void ChangeCategoryColor()
@@ -265,11 +265,12 @@ namespace Ralsalio.Outlook
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread rather than the UI thread.
+        /// With the form region as its SynchronizingObject, the timer raises Elapsed on the UI thread.
         /// </summary>
         private void Initial_Timer()
         {
             TimerForInspector = new System.Timers.Timer();
+            TimerForInspector.SynchronizingObject = this;
             TimerForInspector.Interval = 1000;
             TimerForInspector.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent_Inspector);
             TimerForInspector.Enabled = true;
