@@ -354,6 +354,7 @@ namespace Ralsalio.Outlook
         {
             this.TimerForInspector = new System.Timers.Timer();
             this.TimerForInspector.Interval = 1000; // 1000 milliseconds = 1 second
+            this.TimerForInspector.SynchronizingObject = this;
             this.TimerForInspector.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent_Inspector);
             TimerForInspector.Enabled = true;
             TimerForInspector.Start();
