@@ -378,11 +378,12 @@ namespace Ralsalio.Outlook
             }
         }
         /// <summary>
-        /// The timer ticks every second on a thread-pool thread and drives ChangeCategoryColor.
+        /// The timer ticks every second on the form's UI thread and drives ChangeCategoryColor.
         /// </summary>
         private void Initial_Timer()
         {
             TimerForInspector = new System.Timers.Timer();
+            TimerForInspector.SynchronizingObject = this;
             TimerForInspector.Interval = 1000;
             TimerForInspector.Elapsed += new System.Timers.ElapsedEventHandler(OnTimedEvent_Inspector);
             TimerForInspector.Enabled = true;
