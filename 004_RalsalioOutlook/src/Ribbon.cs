@@ -649,8 +649,8 @@ namespace Ralsalio.Outlook {
 
         /// <summary>
         /// Renaming is turned off only for the built-in "&lt;Ralsalio&gt; Contacts" folder among
-        /// Ralsalio contact folders. folder and oFolder are the same RCW, so the second release
-        /// lowers the count again.
+        /// Ralsalio contact folders. folder and oFolder are the same RCW, so it is released only
+        /// once.
         /// </summary>
         public bool GetEnableForRenameFolder(IRibbonControl control) {
             Outlook.Folder oFolder = control.Context as Outlook.Folder;
@@ -663,6 +663,7 @@ namespace Ralsalio.Outlook {
                         if (oFolder != null) {
                             Marshal.ReleaseComObject(oFolder);
                             oFolder = null;
+                            folder = null;
                         }
 
                         if (folder != null) {
@@ -681,6 +682,7 @@ namespace Ralsalio.Outlook {
                         if (folder != null) {
                             Marshal.ReleaseComObject(folder);
                             folder = null;
+                            oFolder = null;
                         }
 
                         if (oFolder != null) {
@@ -700,6 +702,7 @@ namespace Ralsalio.Outlook {
                     if (folder != null) {
                         Marshal.ReleaseComObject(folder);
                         folder = null;
+                        oFolder = null;
                     }
 
                     if (oFolder != null) {
@@ -1393,10 +1396,12 @@ namespace Ralsalio.Outlook {
                 }
                 else if (type == "2") {
                     for (int i = 1; i <= selObject.Count; i++) {
-                        // The as-cast gives null for a non-contact item in the selection, and the
-                        // next line then throws; the catch below logs it and drops the whole
-                        // forward.
+                        // The as-cast gives null for a non-contact item in the selection; such
+                        // items are skipped.
                         oItem = selObject[i] as Outlook.ContactItem;
+                        if (oItem == null) {
+                            continue;
+                        }
                         oProp = oItem.UserProperties.Find("Card Num");
                         if (oProp != null) {
                             cards.Add(oProp.Value.ToString());
