@@ -228,19 +228,27 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
                   }
                   // Every matching attachment is parsed to its first card so its version and audit
                   // fields can be compared with the index without loading the whole deck.
-                  Ralsalio.Card.Base cardBase = CardUtil.FirstCardFromString(json);
+                  try
+                  {
+                    Ralsalio.Card.Base cardBase = CardUtil.FirstCardFromString(json);
 
-                  Attachments.Add(
-                    new Attachment(CurrentFolder, mailItem.EntryID, attachment.FileName,
-                            mailItem.CreationTime, mailItem.LastModificationTime, cardBase.Audit.JsonCreated, cardBase.Audit.UserVersion)
-                            {
-                              ShortCode = cardBase.ShortCode,
-                              CardVersion = cardBase.CardVersion,
-                              CardId = cardBase.CardId,
-                              Id = cardBase.Star.Id,
-                              StarId = cardBase.Star.StarId
-                            }
-                  );
+                    Attachments.Add(
+                      new Attachment(CurrentFolder, mailItem.EntryID, attachment.FileName,
+                              mailItem.CreationTime, mailItem.LastModificationTime, cardBase.Audit.JsonCreated, cardBase.Audit.UserVersion)
+                              {
+                                ShortCode = cardBase.ShortCode,
+                                CardVersion = cardBase.CardVersion,
+                                CardId = cardBase.CardId,
+                                Id = cardBase.Star.Id,
+                                StarId = cardBase.Star.StarId
+                              }
+                    );
+                  }
+                  catch (Exception exception)
+                  {
+                    SetLastException(exception);
+                    Log.ErrorException(String.Format("Cannot read card data from attachment '{0}'", attachment.FileName), exception);
+                  }
                 }
               }
             }
@@ -295,7 +303,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
           Attachments.Remove(attachment);
         }
         // The folder is removed only after its items are queued; if a COMException is thrown
-        // earlier, the folder stays at the head of the list and is scanned again on the next pass.
+        // earlier, the catch below removes the folder so the scan moves on to the next one.
         Folders.RemoveAt(0);
 
       }
@@ -303,6 +311,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
       {
         SetLastException(exception);
         Log.ErrorException("Error referring to Outlook Folder items", exception);
+        Folders.RemoveAt(0);
       }
       finally
       {
