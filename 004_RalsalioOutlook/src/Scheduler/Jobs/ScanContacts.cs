@@ -208,7 +208,7 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
                             Contacts.Add(new Contact(
                                 CurrentFolder,
                                 OlItem.EntryID,
-                                OlItemProperty.Value as string,
+                                (OlItemProperty != null) ? OlItemProperty.Value as string : null,
                                 OlItemPropertyCardNum.Value as string,
                                 OlItem.CreationTime,
                                 OlItem.LastModificationTime,
@@ -255,14 +255,15 @@ namespace Ralsalio.Outlook.Scheduler.Jobs
                 IdentifyFilesToDelete(IndexedContacts);
                 IdentifyFilesToAdd(IndexedContacts);
 
-                // The folder is removed only after both lists are built, so a COM failure above
-                // leaves it at the head to be tried again.
+                // The folder is removed only after both lists are built; after a COM failure above,
+                // the catch below removes it so the scan moves on to the next one.
                 Folders.RemoveAt(0);
             }
             catch (COMException CErr)
             {
                 SetLastException(CErr);
                 Log.ErrorException("Error referring to Outlook Folder items", CErr);
+                Folders.RemoveAt(0);
             }
             finally
             {
