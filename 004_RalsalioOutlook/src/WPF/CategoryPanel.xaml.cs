@@ -331,6 +331,11 @@ namespace Ralsalio.Outlook.WPF
                 windowFormRegionCollection = null;
                 // Categories is rebuilt from the remaining tags in display order, joined with the
                 // same ", " that InitCategories splits on.
+                string previousCategories = contactItem.Categories;
+                bool keepInternal = previousCategories != null
+                    && System.Text.RegularExpressions.Regex.Split(previousCategories, ", ").Contains("Ralsalio")
+                    && deleteTagString != "Ralsalio"
+                    && !Tagging.Any(t => t.Text == "Ralsalio");
                 contactItem.Categories = "";
                 for (int j = 0; j < Tagging.Count; j++)
                 {
@@ -344,6 +349,11 @@ namespace Ralsalio.Outlook.WPF
                         contactItem.Categories = contactItem.Categories + ", " + labelCatsName.Text;
                     }
                     labelCatsName = null;
+                }
+                // The internal category is not shown as a tag, so it is carried over here.
+                if (keepInternal)
+                {
+                    contactItem.Categories = string.IsNullOrEmpty(contactItem.Categories) ? "Ralsalio" : contactItem.Categories + ", Ralsalio";
                 }
                 // The contact is saved before the tags are re-laid out.
                 contactItem.Save();
