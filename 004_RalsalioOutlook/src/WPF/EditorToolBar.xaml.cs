@@ -121,6 +121,7 @@ namespace Ralsalio.Outlook.WPF
 
             // Sizes are stored as strings because CustomisingMenu and FontSize_SelectionChanged
             // match and report them by string equality with _isFontSizeChanged.
+            FontSizeList = new List<string>();
             FontSizeList.Add("8");
             FontSizeList.Add("9");
             FontSizeList.Add("10");
@@ -400,9 +401,9 @@ namespace Ralsalio.Outlook.WPF
 
 		/// <summary>
 		/// Every click handler follows this pattern: record the action in its field, then raise the
-		/// event with a snapshot of all toolbar fields. The flags are set to true here but never
+		/// event with a snapshot of all toolbar fields. Most flags are set to true here and never
 		/// cleared outside Init and the alignment handlers, so the args describe every action since
-		/// the last load, not just this one.
+		/// the last load, not just this one. Bold, italic and underline follow their buttons' checked state.
 		/// </summary>
 		private void Bold_Click(object sender, RoutedEventArgs e)
 		{
@@ -411,7 +412,7 @@ namespace Ralsalio.Outlook.WPF
 		    // reaches the subscribers.
 		    if (CausedByClick)
 		    {
-                _isBoldClicked = true;
+                _isBoldClicked = Bold.IsChecked == true;
                 var args = new EditorToolBarEventArgs(_isFontNameChanged,
                                                        _isFontSizeChanged,
                                                        _isBoldClicked,
@@ -430,8 +431,8 @@ namespace Ralsalio.Outlook.WPF
                                                        _isHyperlinkClicked,
                                                        _ImageRemove,
                                                        _CardRemove);
-                // Subscribers receive the fields after the update, so _isBoldClicked is true in
-                // the args.
+                // Subscribers receive the fields after the update, so _isBoldClicked matches the
+                // button in the args.
                 if (BoldButtonClick != null) BoldButtonClick(this, args);
 		    }
 		}
@@ -440,9 +441,9 @@ namespace Ralsalio.Outlook.WPF
 		{
             if (CausedByClick)
             {
-                // As with Bold, this only ever sets the flag, so a second click does not report
-                // italic as off.
-                _isItalicClicked = true;
+                // As with Bold, the flag follows the button, so a second click reports italic
+                // as off.
+                _isItalicClicked = Italic.IsChecked == true;
                 var args = new EditorToolBarEventArgs(_isFontNameChanged,
                                                        _isFontSizeChanged,
                                                        _isBoldClicked,
@@ -470,8 +471,8 @@ namespace Ralsalio.Outlook.WPF
 		{
             if (CausedByClick)
             {
-                // Same rule as Bold: only ever set true here.
-                _isUnderClicked = true;
+                // Same rule as Bold: the flag follows the button.
+                _isUnderClicked = Underline.IsChecked == true;
                 var args = new EditorToolBarEventArgs(_isFontNameChanged,
                                                        _isFontSizeChanged,
                                                        _isBoldClicked,
@@ -836,6 +837,7 @@ namespace Ralsalio.Outlook.WPF
             {
                 // The selection is read as a string, so the args carry a family name such as the
                 // one FillFontComboBox added.
+                if (FontComboBox.SelectedValue == null) return;
                 var fontOption = FontComboBox.SelectedValue.ToString();
                 _isFontNameChanged = fontOption;
                 var args = new EditorToolBarEventArgs(_isFontNameChanged,
