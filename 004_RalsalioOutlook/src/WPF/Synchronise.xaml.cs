@@ -248,8 +248,8 @@ namespace Ralsalio.Outlook.WPF
 
         private void UpdateCardsWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Nothing is done when the grid is empty or the argument is not a List<UpdateItem>.
-            if (this.DataGrid.Items.Count == 0)
+            // Nothing is done when the list is empty or the argument is not a List<UpdateItem>.
+            if (e.Argument is List<UpdateItem> && (e.Argument as List<UpdateItem>).Count == 0)
             {
                 return;
             }
@@ -271,8 +271,8 @@ namespace Ralsalio.Outlook.WPF
                 {
                     cardsIndex.Open(Env.CardsIndexFolder);
 
-                    // The total counts selected rows in the list, so that list and the grid need
-                    // to agree on selection.
+                    // The total counts selected rows in the list.
+                    List<UpdateItem> argumentItems = e.Argument as List<UpdateItem>;
                     this.TotalItems = 0;
                     foreach (UpdateItem updateItem in e.Argument as List<UpdateItem>)
                     {
@@ -282,12 +282,12 @@ namespace Ralsalio.Outlook.WPF
                         }
                     }
 
-                    // After the refresh, the grid holds only selected rows.
-                    for (int i = 0; i < this.DataGrid.Items.Count; i++)
+                    // Only selected rows in the list are processed.
+                    for (int i = 0; i < argumentItems.Count; i++)
                     {
-                        if (this.DataGrid.Items[i] is UpdateItem)
+                        if (argumentItems[i] is UpdateItem)
                         {
-                            UpdateItem updateItem = this.DataGrid.Items[i] as UpdateItem;
+                            UpdateItem updateItem = argumentItems[i] as UpdateItem;
                             if (updateItem.Selected)
                             {
                                 UpdateCard updateCard = new UpdateCard();
@@ -376,7 +376,14 @@ namespace Ralsalio.Outlook.WPF
             // this window.
             this.Toolbar.Visibility = System.Windows.Visibility.Hidden;
             this.Cancel.Content = "Close";
-            this.InfoBar.Custom("Synchronisation Successful", InfoBarStatus.Success);
+            if (null != e.Error)
+            {
+                this.InfoBar.ErrorException(e.Error);
+            }
+            else
+            {
+                this.InfoBar.Custom("Synchronisation Successful", InfoBarStatus.Success);
+            }
 
             Functions functions = new Functions();
             functions.ChangeViewFieldForTableView();
