@@ -250,7 +250,16 @@ namespace Ralsalio.Outlook.WinForms
         {
             //generate thumbnail for preview purposes
             string path2 = GlobalClass.SignatureFolder + "\\" + itemname + " [Ralsalio]_files\\" + shortcode + ".png";
-            Bitmap originalImg = new Bitmap(imagePath);
+            Bitmap originalImg;
+            try
+            {
+                originalImg = new Bitmap(imagePath);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.ToString(), Product.OutlookAddInR);
+                return;
+            }
             int thumbWidth = 0;
             int thumbHeight = 0;
 
