@@ -192,7 +192,7 @@ namespace Ralsalio.BranoVia.Controls
             // Get latest 200 lines added
             var Latest = from Line in Lines.Children()
                          where (Application == "" || Line["Application"].Value<string>() == Application) &&
-                               (UserActionPrefix == "" || Line["UserAction"].Value<string>().StartsWith(UserActionPrefix) || 
+                               (string.IsNullOrEmpty(UserActionPrefix) || Line["UserAction"].Value<string>().StartsWith(UserActionPrefix) || 
                                                           Line["LogLevel"].Value<string>() == "ERROR") && 
                                IntLogLevel(Line["LogLevel"].Value<string>()) <= LogLevel
                          orderby Line["Timestamp"].Value<DateTime>() descending
