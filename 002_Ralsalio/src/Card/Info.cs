@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
@@ -234,7 +235,7 @@ namespace Ralsalio.Card
 		{
             object QualityString = null;
             // Audit.SchemaVersion must parse as a number, such as "1.3", or this throws.
-            var SchemaVersion = double.Parse(Audit.SchemaVersion);
+            var SchemaVersion = double.Parse(Audit.SchemaVersion, CultureInfo.InvariantCulture);
 
             // Quality is a lower-case enum name from schema 1.4 on; before 1.4 it is the integer
             // value, so 1.3 gives a number and 1.4 a word.
