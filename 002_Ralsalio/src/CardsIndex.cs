@@ -50,8 +50,8 @@ namespace Ralsalio
 			try
 			{
 				// A reader taken from an open Writer is near-real-time and sees uncommitted
-				// changes; it is left open in the finally block, which closes only readers opened
-				// here from the Directory.
+				// changes; the finally block closes it as it does a reader opened from the
+				// Directory.
 				if (Writer != null)
 				{
 					reader = Writer.GetReader();
@@ -88,12 +88,9 @@ namespace Ralsalio
 			}
 			finally
 			{
-				if (Writer == null)
+				if (reader != null)
 				{
-					if (reader != null)
-					{
-						reader.Close();
-					}
+					reader.Close();
 				}
 			}
 
@@ -175,14 +172,11 @@ namespace Ralsalio
 					searcher.Close();
 					searcher.Dispose();
 				}
-				if (Writer == null)
+				if (reader != null)
 				{
-					if (reader != null)
-					{
-						reader.Flush();
-						reader.Close();
-						reader.Dispose();
-					}
+					reader.Flush();
+					reader.Close();
+					reader.Dispose();
 				}
 			}
 
@@ -252,14 +246,11 @@ namespace Ralsalio
 					searcher.Close();
 					searcher.Dispose();
 				}
-				if (Writer == null)
+				if (reader != null)
 				{
-					if (reader != null)
-					{
-						reader.Flush();
-						reader.Close();
-						reader.Dispose();
-					}
+					reader.Flush();
+					reader.Close();
+					reader.Dispose();
 				}
 			}
 
@@ -340,14 +331,11 @@ namespace Ralsalio
 					searcher.Close();
 					searcher.Dispose();
 				}
-				if (Writer == null)
+				if (reader != null)
 				{
-					if (reader != null)
-					{
-						reader.Flush();
-						reader.Close();
-						reader.Dispose();
-					}
+					reader.Flush();
+					reader.Close();
+					reader.Dispose();
 				}
 			}
 

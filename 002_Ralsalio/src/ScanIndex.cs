@@ -66,8 +66,8 @@ namespace Ralsalio
             }
             finally
             {
-                if (Writer == null && IR != null)                                   // writer is not open,
-                { IR.Flush(); IR.Close(); IR.Dispose(); }                           // close/dispose reader if allocated it
+                if (IR != null)                                                     // reader was taken,
+                { IR.Flush(); IR.Close(); IR.Dispose(); }                           // close/dispose reader
             }
 
             return Output;
@@ -127,11 +127,10 @@ namespace Ralsalio
             finally
             {
                 // The searcher is closed first, since it wraps the reader. The reader is closed
-                // only when this method opened it, and the open writer keeps ownership of its own
-                // reader.
+                // too, also one taken from the open writer.
                 if (IS != null) { IS.Close(); IS.Dispose(); }               // close/dispose searcher
-                if (Writer == null && IR != null)                           // writer is not open,
-                { IR.Flush(); IR.Close(); IR.Dispose(); }                   // close/dispose reader if allocated it
+                if (IR != null)                                             // reader was taken,
+                { IR.Flush(); IR.Close(); IR.Dispose(); }                   // close/dispose reader
             }
 
             return Cards;
@@ -180,8 +179,8 @@ namespace Ralsalio
             finally
             {
                 if (IS != null) { IS.Close(); IS.Dispose(); }               // close/dispose searcher
-                if (Writer == null && IR != null)                           // writer is not open,
-                { IR.Flush(); IR.Close(); IR.Dispose(); }                   // close/dispose reader if allocated it
+                if (IR != null)                                             // reader was taken,
+                { IR.Flush(); IR.Close(); IR.Dispose(); }                   // close/dispose reader
             }
 
             return Cards;
