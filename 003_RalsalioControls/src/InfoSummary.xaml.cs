@@ -18,6 +18,10 @@ namespace Ralsalio.Controls
     public partial class InfoSummary : UserControl, IDynamicControl, IZoomable
     {
         private CardViewModel CardViewModel { get; set; }
+        private readonly List<Block> originalBlocks;
+        private readonly List<Inline> originalContactInlines;
+        private readonly List<Inline> originalPriceHeadingInlines;
+        private readonly List<Inline> originalPriceInlines;
 
         /// <summary>
         /// Always false: this control only displays the card and has nothing to save.
@@ -61,6 +65,10 @@ namespace Ralsalio.Controls
         public InfoSummary()
         {
             InitializeComponent();
+            this.originalBlocks = new List<Block>(this.FlowDocument.Blocks);
+            this.originalContactInlines = new List<Inline>(this.ContactDetails.Inlines);
+            this.originalPriceHeadingInlines = new List<Inline>(this.PriceHeading.Inlines);
+            this.originalPriceInlines = new List<Inline>(this.Price.Inlines);
 
             // Starts in Fit mode so CanZoomFit is false until the user zooms.
             ZoomFit();
@@ -110,8 +118,8 @@ namespace Ralsalio.Controls
         }
 
         /// <summary>
-        /// Removes the blocks and inlines for empty fields. Nothing here adds them back, so a
-        /// removal lasts for this control instance. Does nothing unless the card is an Info.
+        /// Removes the blocks and inlines for empty fields, after putting back those removed for an
+        /// earlier card. Does nothing unless the card is an Info.
         /// Address must not be null.
         /// </summary>
         private void Tidy()
@@ -119,6 +127,15 @@ namespace Ralsalio.Controls
             if (this.CardViewModel != null && this.CardViewModel.Card is Info)
             {
                 Info CurrentInfo = (this.CardViewModel.Card as Info);
+
+                this.FlowDocument.Blocks.Clear();
+                this.FlowDocument.Blocks.AddRange(this.originalBlocks);
+                this.ContactDetails.Inlines.Clear();
+                this.ContactDetails.Inlines.AddRange(this.originalContactInlines);
+                this.PriceHeading.Inlines.Clear();
+                this.PriceHeading.Inlines.AddRange(this.originalPriceHeadingInlines);
+                this.Price.Inlines.Clear();
+                this.Price.Inlines.AddRange(this.originalPriceInlines);
 
                 if (String.IsNullOrEmpty(CurrentInfo.Name))
                 {

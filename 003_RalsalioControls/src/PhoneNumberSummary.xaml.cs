@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using Ralsalio.Card;
 using Ralsalio.Card.Items;
@@ -48,10 +50,12 @@ namespace Ralsalio.Controls
 		}
 
 		private CardControlViewModel CardControlViewModel { get; set; }
+		private readonly List<Inline> originalPhoneInlines;
 
 		public PhoneNumberSummary()
 		{
 			this.InitializeComponent();
+			this.originalPhoneInlines = new List<Inline>(this.Phone.Inlines);
 			this.ZoomFit();
 		}
 
@@ -65,11 +69,14 @@ namespace Ralsalio.Controls
 		}
 
 		/// <summary>
-		/// Removes the country image when the shown phone's code is empty or whitespace. Nothing
-		/// here adds it back.
+		/// Removes the country image when the shown phone's code is empty or whitespace, after
+		/// putting it back if an earlier phone removed it.
 		/// </summary>
 		private void Tidy()
 		{
+			this.Phone.Inlines.Clear();
+			this.Phone.Inlines.AddRange(this.originalPhoneInlines);
+
 			if (this.CardControlViewModel == null)
 				return;
 
