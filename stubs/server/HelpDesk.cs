@@ -42,7 +42,7 @@ namespace Ralsalio.Stubs.Server
                     return new JObject { { "groups", Data["groups"] } };
                 if (Method == "GET" && Path == "users/search.json")
                 {
-                    string Email = Uri.UnescapeDataString((Query ?? "").TrimStart('?').Split('&').Where(p => p.StartsWith("query=")).Select(p => p.Substring(6)).FirstOrDefault() ?? "");
+                    string Email = Uri.UnescapeDataString((Query ?? "").TrimStart('?').Split('&').Where(p => p.StartsWith("query=")).Select(p => p.Substring(6)).FirstOrDefault()?.Replace('+', ' ') ?? "");
                     var Found = new JArray();
                     if (Users.TryGetValue(Email, out int Id)) Found.Add(new JObject { { "id", Id }, { "email", Email } });
                     return new JObject { { "users", Found } };

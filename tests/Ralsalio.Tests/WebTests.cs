@@ -474,6 +474,11 @@ namespace Ralsalio.Tests
             Assert.Equal(201, (int)Server.HelpDeskTickets[Report.Value]["group_id"]);
             Assert.Contains("api_source_outlook", Server.HelpDeskTickets[Crash.Value]["tags"].Select(Tag => (string)Tag));
 
+            // a requester whose address holds a plus sign is found by that address
+            Request.Email = "ann+cards@example.com";
+            Assert.NotNull(Zendesk.ReportCard(Card, Request, AppSource.Plus));
+            Assert.NotNull(Zendesk.User("ann+cards@example.com"));
+
             // the requester is found by address and removed; an unknown address gives null
             Assert.NotNull(Zendesk.User("ann@example.com"));
             Assert.True(Zendesk.DeleteUser("ann@example.com"));
