@@ -181,5 +181,31 @@ namespace Ralsalio.Tests
             Assert.Equal(Written.ToString(), Out.ToString());
             Assert.Equal(Written is int ? JTokenType.Integer : JTokenType.String, Out.Type);
         }
+
+        /// <summary>
+        /// The schema version reads the same whatever the machine's culture: where the decimal separator is a comma, every
+        /// card type still writes a schema 1.3 card's image quality as an int.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(7)]
+        public void ImageQuality_SchemaVersionReadTheSameUnderACommaDecimalCulture(int Type)
+        {
+            var Culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var Card = CardUtil.FirstCardFromString(@"{""ralsaliocard"":{""schemaversion"":""1.3"",""cardversion"":""1"",""type"":" + Type + @",""shortcode"":""IQ"",""cardid"":""IQ-1"",""image_quality"":2}}");
+
+                Assert.Equal(JTokenType.Integer, JObject.Parse(Card.ToJson()).SelectToken("ralsaliocard.image_quality").Type);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = Culture;
+            }
+        }
     }
 }
