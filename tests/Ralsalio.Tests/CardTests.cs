@@ -9,7 +9,7 @@ using Xunit;
 namespace Ralsalio.Tests
 {
     /// <summary>
-    /// The card model: decks read into cards and written back (J1), stubs, and the rules the JSON
+    /// The card model: decks read into cards and written back, stubs, and the rules the JSON
     /// readers and writers rest on.
     /// </summary>
     public class CardTests

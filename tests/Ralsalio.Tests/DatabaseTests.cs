@@ -11,8 +11,8 @@ using Xunit;
 namespace Ralsalio.Tests
 {
     /// <summary>
-    /// The encrypted SQLite database (J8-J10) and what is kept in it: CardEx (J4), Meta (J5), history
-    /// rows (J7) and the upgrade actions of the shared database (J9, J10).
+    /// The encrypted SQLite database and what is kept in it: CardEx, Meta, history rows and the
+    /// upgrade actions of the shared database.
     /// </summary>
     [Collection("SharedDatabase")]
     public class DatabaseTests
