@@ -141,13 +141,13 @@ namespace Ralsalio.Actions.Items
             /// <summary>
             /// Uses only the key fields, matching Equals; a null item hashes to 0.
             /// </summary>
-            public int GetHashCode(Download IndexedCard)
+            public int GetHashCode(Download Download)
             {
-                if (ReferenceEquals(IndexedCard, null))
+                if (ReferenceEquals(Download, null))
                     return 0;
 
-                int hashShortCode = IndexedCard.ShortCode == null ? 0 : IndexedCard.ShortCode.GetHashCode();
-                int hashCardId = IndexedCard.CardId == null ? 0 : IndexedCard.CardId.GetHashCode();
+                int hashShortCode = Download.ShortCode == null ? 0 : Download.ShortCode.GetHashCode();
+                int hashCardId = Download.CardId == null ? 0 : Download.CardId.GetHashCode();
 
                 return hashShortCode ^ hashCardId;
             }

@@ -161,9 +161,9 @@ namespace Ralsalio.Actions.Items
                 if (ReferenceEquals(File, null))
                     return 0;
 
-                int hashShortCode = File.FileName == null ? 0 : File.FileName.GetHashCode();
+                int hashFileName = File.FileName == null ? 0 : File.FileName.GetHashCode();
 
-                return hashShortCode;
+                return hashFileName;
             }
         }
 

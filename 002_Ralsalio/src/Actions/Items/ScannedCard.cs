@@ -120,15 +120,15 @@ namespace Ralsalio.Actions.Items {
             /// Must hash only the four key fields; adding a field that Equals ignores would break
             /// lookups for equal cards.
             /// </summary>
-            public int GetHashCode( ScannedCard IndexedCard ) {
-                if( ReferenceEquals( IndexedCard, null ) ) {
+            public int GetHashCode( ScannedCard ScannedCard ) {
+                if( ReferenceEquals( ScannedCard, null ) ) {
                     return 0;
                 }
                 
-                int HashSource = IndexedCard.Source == null ? 0 : IndexedCard.Source.GetHashCode();
-                int HashReference = IndexedCard.Reference == null ? 0 : IndexedCard.Reference.GetHashCode();
-                int HashShortCode = IndexedCard.ShortCode == null ? 0 : IndexedCard.ShortCode.GetHashCode();
-                int HashCardId = IndexedCard.CardId == null ? 0 : IndexedCard.CardId.GetHashCode();
+                int HashSource = ScannedCard.Source == null ? 0 : ScannedCard.Source.GetHashCode();
+                int HashReference = ScannedCard.Reference == null ? 0 : ScannedCard.Reference.GetHashCode();
+                int HashShortCode = ScannedCard.ShortCode == null ? 0 : ScannedCard.ShortCode.GetHashCode();
+                int HashCardId = ScannedCard.CardId == null ? 0 : ScannedCard.CardId.GetHashCode();
                 return HashSource ^ HashReference ^ HashShortCode ^ HashCardId;
             } // GetHashCode( ScannedCard )
         } // CompareOnPrimaryKey{}
