@@ -144,7 +144,7 @@ namespace Ralsalio.Controls
                         if (string.IsNullOrEmpty(business.Address.MultiLine))
                             DetailsFlowDocument.Blocks.Remove(Address); 
                         
-                        if (((Ralsalio.Card.Base)business).Phone1.IsEmpty)
+                        if (business.Phone1.IsEmpty)
                         {
                             // Heading, flag image, number and line break go together so an empty
                             // field leaves no blank line behind.

@@ -424,7 +424,7 @@ namespace Ralsalio.Controls
             // The index is opened on every call and disposed by the using block.
             using (CardsIndex Index = new CardsIndex())
             {
-                ((LuceneIndex)Index).Open(Env.CardsIndexFolder);
+                Index.Open(Env.CardsIndexFolder);
                 ShortCodes = Index.DistinctShortCodes();
             }
 

@@ -47,12 +47,11 @@ namespace Ralsalio.Controls
             {
                 return -1.0;
             }
-            GridLength autoLength = ((GridLength)value);
-            if (autoLength.IsAuto)
+            if (gridLength.IsAuto)
             {
                 return -2.0;
             }
-            return ((GridLength)value).Value;
+            return gridLength.Value;
         }
     }
 }

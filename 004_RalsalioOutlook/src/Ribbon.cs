@@ -1426,9 +1426,9 @@ namespace Ralsalio.Outlook {
                     // Opens and closes the index once for each card rather than once for the whole
                     // batch.
                     using (CardsIndex index = new CardsIndex()) {
-                        ((LuceneIndex)index).Open(Env.CardsIndexFolder);
+                        index.Open(Env.CardsIndexFolder);
                         card = index.Card(cards[i]);
-                        ((LuceneIndex)index).Close();
+                        index.Close();
                     }
 
                     if (card != null) {
@@ -2049,12 +2049,12 @@ namespace Ralsalio.Outlook {
 
                             using (CardsIndex index = new CardsIndex())
                             {
-                                ((LuceneIndex)index).Open(Env.CardsIndexFolder);
+                                index.Open(Env.CardsIndexFolder);
                                 // Exact term match on the CardId field, so the stored card number
                                 // must equal the indexed value character for character.
                                 Query q = new TermQuery(new Term("CardId", shortCode));
                                 cards = index.Cards(q);
-                                ((LuceneIndex)index).Close();
+                                index.Close();
                             }
 
                             if (cards.Count > 0) {
