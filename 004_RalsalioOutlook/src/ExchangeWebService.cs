@@ -308,11 +308,7 @@ namespace Ralsalio.Outlook
                 Changed += ",NickName";
             }
 
-            PhysicalAddressEntry businessAddress;
-            if (!Contact.PhysicalAddresses.TryGetValue(PhysicalAddressKey.Business, out businessAddress))
-            {
-                Contact.PhysicalAddresses[PhysicalAddressKey.Business] = new PhysicalAddressEntry();
-            }
+            AddBusinessAddressIfMissing(Contact);
 
             // When a second address line exists, Street is stored as both lines joined by one
             // space. For example, "12 High St" and "Unit 4" become "12 High St Unit 4".
@@ -505,11 +501,7 @@ namespace Ralsalio.Outlook
 
             // The business schema does not compare the street, so only city, state, postcode and
             // country are kept in line for these cards.
-            PhysicalAddressEntry businessAddress;
-            if (!Contact.PhysicalAddresses.TryGetValue(PhysicalAddressKey.Business, out businessAddress))
-            {
-                Contact.PhysicalAddresses[PhysicalAddressKey.Business] = new PhysicalAddressEntry();
-            }
+            AddBusinessAddressIfMissing(Contact);
 
             if (Business.Address.City != Contact.PhysicalAddresses[PhysicalAddressKey.Business].City)
             {
@@ -691,6 +683,15 @@ namespace Ralsalio.Outlook
         private void CompareWithPersonalSchema(Ralsalio.Card.Personal Personal, Contact Contact)
         {
 
+        }
+
+        private static void AddBusinessAddressIfMissing(Contact contact)
+        {
+            PhysicalAddressEntry address;
+            if (!contact.PhysicalAddresses.TryGetValue(PhysicalAddressKey.Business, out address))
+            {
+                contact.PhysicalAddresses[PhysicalAddressKey.Business] = new PhysicalAddressEntry();
+            }
         }
 
         private static string PhoneOrNull(Contact contact, PhoneNumberKey key)
