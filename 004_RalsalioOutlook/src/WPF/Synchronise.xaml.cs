@@ -249,12 +249,8 @@ namespace Ralsalio.Outlook.WPF
         private void UpdateCardsWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Nothing is done when the list is empty or the argument is not a List<UpdateItem>.
-            if (e.Argument is List<UpdateItem> && (e.Argument as List<UpdateItem>).Count == 0)
-            {
-                return;
-            }
-
-            if (!(e.Argument is List<UpdateItem>))
+            List<UpdateItem> argumentItems = e.Argument as List<UpdateItem>;
+            if (argumentItems == null || argumentItems.Count == 0)
             {
                 return;
             }
@@ -272,9 +268,8 @@ namespace Ralsalio.Outlook.WPF
                     cardsIndex.Open(Env.CardsIndexFolder);
 
                     // The total counts selected rows in the list.
-                    List<UpdateItem> argumentItems = e.Argument as List<UpdateItem>;
                     this.TotalItems = 0;
-                    foreach (UpdateItem updateItem in e.Argument as List<UpdateItem>)
+                    foreach (UpdateItem updateItem in argumentItems)
                     {
                         if (updateItem.Selected)
                         {
