@@ -55,14 +55,14 @@ namespace Ralsalio.Tests
 
         // ScanDownloads job: Downloads table → Downloads scan index; its Added and Deleted lists are the data of the
         // DeleteImages job it queues.
-        private ScanDownloadsAction ScanDownloads()
+        private ScanDownloadsAction ScanDownloads(string ShortCode = null)
         {
             using (var DownloadsIndex = new ScanIndex(Env.DownloadsSource))
             {
                 DownloadsIndex.Open(DownloadsFolder);
                 var Action = new ScanDownloadsAction(Database, DownloadsIndex, null);
                 DownloadsIndex.BeginTransaction();
-                Action.Index(ImagesFolder, new[] { "Source", "Reference", "ShortCode", "CardId" });
+                Action.Index(ImagesFolder, new[] { "Source", "Reference", "ShortCode", "CardId" }, ShortCode, null);
                 DownloadsIndex.CommitTransaction();
                 DownloadsIndex.Close();
                 return Action;
@@ -152,6 +152,8 @@ namespace Ralsalio.Tests
             var Grab = new GrabAction(Database);
             Grab.ReplaceDownload(Deck("PL02", 1, "Pipeline Traders"));
             Assert.Equal("PL02-1", Downloads(RunAgent().Added));
+            // an empty short code compares every download with the whole index, as no short code does
+            Assert.Equal("", Downloads(ScanDownloads("").Added));
 
             Grab.ReplaceDownload(Deck("PL02", 1, "Renamed Traders", "2024-02-01T00:00:00"));
             RunAgent();

@@ -64,7 +64,7 @@ namespace Ralsalio.Actions {
 				_Download.Close();
 
 				IList<Lucene.Net.Documents.Document> _Scanned = null;
-				if (ShortCode != null) {
+				if (!string.IsNullOrEmpty(ShortCode)) {
 					Lucene.Net.Search.BooleanQuery _Query = new Lucene.Net.Search.BooleanQuery();
 					_Query.Add(
 						new Lucene.Net.Search.BooleanClause(new Lucene.Net.Search.TermQuery(new Lucene.Net.Index.Term("ShortCode", ShortCode)), 
