@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Text;
 using Ralsalio.Card;
@@ -201,6 +202,13 @@ namespace Ralsalio.Tests
             Assert.Equal(CardType.Business, Other.CardEx.CardType);
             Assert.True(Other.CardEx.RatingEquals(Card.CardEx));
             Assert.False(Other.CardEx.Dirty);
+
+            // stored extension data may list more ads than the card has images
+            Card.CardEx.Ads = Enumerable.Range(0, Card.Images.Count + 1).Select(n => "AD" + n).ToList();
+            Card.SaveCardEx(Database);
+            Other = WelcomeCard();
+            Other.LoadCardEx(Database);
+            Assert.Equal(Card.Images.Count + 1, Other.CardEx.Ads.Count);
         }
 
         [Fact]

@@ -161,7 +161,7 @@ namespace Ralsalio.Card {
 			
 			for (int i = 0; i < CardEx.Ads.Count; i++) {
 				int j = i + (Images.Count - CardEx.Ads.Count);
-				if (j < Images.Count) {
+				if (j >= 0 && j < Images.Count) {
 					CardImage Image = Images[j];
 					if (!String.IsNullOrEmpty(Image.Ad) && Image.Ad != CardEx.Ads[i]) {
 						Image.Ad = CardEx.Ads[i];
