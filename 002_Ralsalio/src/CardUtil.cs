@@ -42,7 +42,7 @@ namespace Ralsalio {
         /// </summary>
         public static Card.Base FirstCardFromFile(string Path) {
             var cards = CardsFromFile(Path);
-            if (cards.Count > 0) {
+            if (cards != null && cards.Count > 0) {
                 return cards[0];
             }
             return null;

@@ -57,6 +57,7 @@ namespace Ralsalio.Tests
             var Again = CardUtil.FirstCardFromString(Written);
             Assert.IsType<Business>(Again);
             Assert.Equal(Written, Again.ToJsonDeck());
+            Assert.Null(CardUtil.FirstCardFromFile(""));
         }
 
         [Fact]
