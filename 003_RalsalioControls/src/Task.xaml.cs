@@ -107,6 +107,7 @@ namespace Ralsalio.Controls
                     }
                     Heading.Content = Title;
                     CreateTimeList();
+                    IsCached = true;
                 }
 
                 //Requery on every load
@@ -364,6 +365,7 @@ namespace Ralsalio.Controls
                         Commands.TaskComplete.Execute(TaskAction, ElementSender);
                         Commands.HaveMeta.Execute(this.CardViewModel.Card.Meta, ElementSender);
                     }
+                    else { return; }
                     break;
                 case TaskAction.Cancel:
                     CancelEdit(); 
